@@ -1,0 +1,7 @@
+namespace DorveNo.Common.Classes
+{
+    public class StartLongRunningTaskMessage
+    {
+        public string CidDos { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DorveNo.Common.Classes
+{
+    public class StopLongRunningTaskMessage
+    {
+        public StopLongRunningTaskMessage()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace DorveNo.DataTransferObjects.DTO.Synevel
+{
+    /// <summary>
+    /// Only uuid is kept. Any other keys in the response are dropped.
+    /// </summary>
+    public class SynevelUser
+    {
+        public string uuid { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using DorveNo.Common;
+using DorveNo.Common.Stores;
+using DorveNo.DataTransferObjects;
+using DorveNo.Operations.DependencyServices;
+using DorveNo.Operations.Exceptions;
+using Xamarin.Forms;
+
+namespace DorveNo.Vehicles.ViewModels
+{
+    enum ViewDisplayed
+    {
+        /// <summary>
+        /// Value 0, so an unset ViewDisplayed field means the vehicle form.
+        /// </summary>
+        AddVehicle,
+        Brands,
+        Models
+    }
+}
