@@ -9,13 +9,25 @@ namespace DorveNo.Common.Enums
         AG,
         BMW,
         BMWi,
-        MINI
+        MINI,
+        MasterApp,
+        Bresil,
+        Bellelio,
+        Ellato,
+        CoreProduct,
+        FB,
+        Default = Touring
     }
 
     public enum ApplicationIdentifiers
     {
         Assist,
-        Travel
+        Travel,
+        Touring,
+        Ellato,
+        Guide,
+        DorveNo = Assist,
+        Handle = Travel
     }
 
     /// <summary>

@@ -7,6 +7,9 @@ namespace DorveNo.Common.Settings
 	{
 		en,
 		nl,
-		fr
+		fr,
+		SystemDefault,
+		Dutch = nl,
+		French = fr
 	}
 }

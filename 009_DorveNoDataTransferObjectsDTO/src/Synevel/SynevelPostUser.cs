@@ -8,7 +8,7 @@ namespace DorveNo.DataTransferObjects.DTO.Synevel {
         public string username { get; set; }
         public string password { get; set; }
         public string email { get; set; }
-        public Address address { get; set; }
+        public PostalAddress address { get; set; }
         public string mobile { get; set; }
         public string language { get; set; }
         public string firstName { get; set; }

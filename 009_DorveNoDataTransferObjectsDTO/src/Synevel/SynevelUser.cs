@@ -3,7 +3,7 @@ namespace DorveNo.DataTransferObjects.DTO.Synevel
     /// <summary>
     /// Only uuid is kept. Any other keys in the response are dropped.
     /// </summary>
-    public class SynevelUser
+    public class SynevelUserData
     {
         public string uuid { get; set; }
     }

@@ -35,7 +35,7 @@ namespace DorveNo.Operations.Mulesoft
         /// Takes only an env string and needs no token, so it can be used to obtain the token that
         /// the other calls expect.
         /// </summary>
-        public static Task<MulesoftResponse> GetTokenMulesoft(string env)
+        public static Task<MulesoftResponse> GetTokenMulesoft(string env = "_p_")
         {
             return Task.Run(() =>
             {

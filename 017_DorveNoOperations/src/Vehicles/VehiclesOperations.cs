@@ -13,7 +13,7 @@ namespace DorveNo.Operations.Vehicles
     public class VehiclesOperations
     {
 
-        public static Task<string> GetToken(string client, string client_secret = "")
+        public static Task<string> GetToken(string client = "_p_", string client_secret = "")
         {
             // Every vehicle call builds and disposes a fresh agent on a thread-pool task; a
             // failure in the agent faults the returned task.

@@ -1,0 +1,37 @@
+// Stands in for the framework's UI library: its start-up call, screen-size service contract and stream helper.
+using System.IO;
+using Xamarin.Forms;
+
+namespace MobileFabric.UI
+{
+    public static class XForms
+    {
+        // The library has no renderers or effects of its own to set up here.
+        public static void Init()
+        {
+        }
+    }
+}
+
+namespace MobileFabric.UI.Services
+{
+    public interface IScreenSizeService
+    {
+        Size GetScreenSize();
+    }
+}
+
+namespace MobileFabric.UI.Helpers
+{
+    public static class StreamExtensions
+    {
+        public static byte[] ReadToEnd(this Stream stream)
+        {
+            using (var memory = new MemoryStream())
+            {
+                stream.CopyTo(memory);
+                return memory.ToArray();
+            }
+        }
+    }
+}
