@@ -24,10 +24,10 @@ namespace DorveNo.Common.Enums
         Assist,
         Travel,
         Touring,
-        Ellato,
-        Guide,
         DorveNo = Assist,
-        Handle = Travel
+        Ellato = Assist,
+        Handle = Travel,
+        Guide = Travel
     }
 
     /// <summary>

@@ -458,7 +458,7 @@ namespace DorveNo.Onboarding.ViewModels
                 {
                     var currLang = TranslatorManager.GetLanguage();
 
-                    await ProfileOperations.LinkUserRegisteringToUser(new UserRegistering(preguid, null, (int)UserRegisteringStepId.Profile, currLang, (int)((IWhiteLabelSettings)ShellViewModel).WhiteLabelIdentifier), _identityToken);
+                    await ProfileOperations.LinkUserRegisteringToUser(new UserRegistering(preguid, null, (int)DorveNo.Common.Enums.RegisteringStatus.ProfileCreated, currLang, (int)((IWhiteLabelSettings)ShellViewModel).WhiteLabelIdentifier), _identityToken);
 
                     await MobileFabricApplication.ShellViewModel.SavePersistentPropertyAsync("ProfileCreatedStepKey", string.Empty);
 

@@ -12,11 +12,8 @@ using Xamarin.Forms;
 using MobileFabric.Communication.Classes;
 using MobileFabric.Infrastructure.Classes;
 using MobileFabric.Infrastructure.Interfaces;
-using DorveNo.Common.Classes.Security;
-using DorveNo.Common.Classes.Session;
 using Microsoft.Practices.Unity;
 using System.Collections.ObjectModel;
-using DorveNo.Common.Classes.Assistance;
 using DorveNo.Operations.Assistance;
 
 namespace DorveNo.Onboarding.ViewModels
@@ -42,7 +39,7 @@ namespace DorveNo.Onboarding.ViewModels
             SetUIText();
             // The assistance check runs only when the Ellato app also carries the Ellato white
             // label. Any other combination builds the list at once with the middle page forced on.
-            if ((base.ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Ellato) &&
+            if ((base.ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Ellato) &&
                 ((ShellViewModel as IWhiteLabelSettings).WhiteLabelIdentifier == WhiteLabelIdentifiers.Ellato))
             {
                 // For Ellato this builds the list without the middle page first, so the carousel
@@ -122,7 +119,7 @@ namespace DorveNo.Onboarding.ViewModels
             var formattedString1 = new FormattedString();
 
             //Guide page with special color
-            if (TranslatorManager.GetLanguage() == Language.FRENCH && base.ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Guide)
+            if (TranslatorManager.GetLanguage() == (int)DorveNo.Common.Settings.Languages.fr && base.ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Guide)
             {
                 // French Guide highlights parts 1 and 4 in yellow, with the rest in white. Other
                 // languages keep parts 1 to 3 in the brand secondary colour.
@@ -140,7 +137,7 @@ namespace DorveNo.Onboarding.ViewModels
                 formattedString1.Spans.Add(new Span { Text = TxtMessage1Part3, ForegroundColor = Color.FromHex(whiteLabelSettings.WhiteLabelSettings.global.secondaryText.color), FontSize = 18 });
                 // Only the Guide app adds parts 4 and 5. In Ellato these parts are empty strings,
                 // so leaving them out changes nothing visible.
-                if (base.ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Guide)
+                if (base.ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Guide)
                 {
                     formattedString1.Spans.Add(new Span { Text = " " + TxtMessage1Part4, ForegroundColor = Color.FromHex("#ffcc00"), FontSize = 18 });
                     formattedString1.Spans.Add(new Span { Text = " " + TxtMessage1Part5, ForegroundColor = Color.White, FontSize = 18 });
@@ -160,12 +157,12 @@ namespace DorveNo.Onboarding.ViewModels
             {
                 // Ellato's middle page uses Message2 texts, which SetUIText fills from landing
                 // page index 1.
-                if (base.ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Ellato)
+                if (base.ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Ellato)
                 {
                     formattedString2.Spans.Add(new Span { Text = TxtMessage2Part1 + " ", ForegroundColor = Color.FromHex(whiteLabelSettings.WhiteLabelSettings.global.secondaryText.color), FontSize = 18 });
                     formattedString2.Spans.Add(new Span { Text = TxtMessage2Part2, ForegroundColor = Color.FromHex(whiteLabelSettings.WhiteLabelSettings.global.secondaryText.color), FontSize = 18 });
                 }
-                else if (base.ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Guide)
+                else if (base.ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Guide)
                 {
                     //Guide 2nd page
                     formattedString2.Spans.Add(new Span { Text = TxtWelcomePart1 + " ", ForegroundColor = Color.White, FontSize = 18 });
@@ -184,14 +181,14 @@ namespace DorveNo.Onboarding.ViewModels
             var formattedString3 = new FormattedString();
             // Ellato uses Welcome parts 1, 2, 5 and 6, which come from landing page index 2.
             // Parts 2, 5 and 6 are empty strings there.
-            if (base.ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Ellato)
+            if (base.ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Ellato)
             {
                 formattedString3.Spans.Add(new Span { Text = TxtWelcomePart1 + " ", ForegroundColor = Color.FromHex(whiteLabelSettings.WhiteLabelSettings.global.secondaryText.color), FontSize = 18 });
                 formattedString3.Spans.Add(new Span { Text = TxtWelcomePart2 + " ", ForegroundColor = Color.FromHex(whiteLabelSettings.WhiteLabelSettings.global.secondaryText.color), FontSize = 18 });
                 formattedString3.Spans.Add(new Span { Text = TxtWelcomePart5 + " ", ForegroundColor = Color.FromHex(whiteLabelSettings.WhiteLabelSettings.global.secondaryText.color), FontSize = 18 });
                 formattedString3.Spans.Add(new Span { Text = TxtWelcomePart6, ForegroundColor = Color.FromHex(whiteLabelSettings.WhiteLabelSettings.global.secondaryText.color), FontSize = 18 });
             }
-            else if (base.ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Guide)
+            else if (base.ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Guide)
             {
                 // For Guide, the third page shows Message2 texts, with part 2 highlighted in
                 // yellow.
@@ -208,7 +205,7 @@ namespace DorveNo.Onboarding.ViewModels
             // single collection change.
             List<CarouselItem> list = new List<CarouselItem>();
 
-            if (base.ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Ellato)
+            if (base.ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Ellato)
             {
                 // Ellato icons come from landing page entries 0 to 2, in the same order as their
                 // titles and texts.
@@ -297,7 +294,7 @@ namespace DorveNo.Onboarding.ViewModels
         /// </summary>
         void SetUIText()
         {
-            if (base.ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Ellato)
+            if (base.ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Ellato)
             {
                 var whiteLabelSettings = (ShellViewModel as IWhiteLabelSettings);
 

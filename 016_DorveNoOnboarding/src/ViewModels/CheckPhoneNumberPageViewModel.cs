@@ -1,7 +1,5 @@
 using MobileFabric.Infrastructure.Classes;
-using MobileFabric.Infrastructure.Enums;
 using MobileFabric.Infrastructure.Interfaces;
-using MobileFabric.Infrastructure.ViewModels;
 using Microsoft.Practices.Unity;
 using System;
 using System.Collections.Generic;

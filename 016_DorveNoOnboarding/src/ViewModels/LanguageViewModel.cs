@@ -143,7 +143,7 @@ namespace DorveNo.Onboarding.ViewModels
                     (
                         preUserGuid,
                         null,
-                        (int)Enum.Step.INIT,
+                        (int)DorveNo.Common.Enums.RegisteringStatus.AppInstalled,
                         currentLanguage,
                         (int)(MobileFabricApplication.ShellViewModel as IWhiteLabelSettings).WhiteLabelIdentifier
                     ));

@@ -173,7 +173,7 @@ namespace DorveNo.Onboarding.ViewModels
                 if (!String.IsNullOrEmpty(userGuid) && stepSaved == null)
                 {
                     var language = TranslatorManager.GetLanguage();
-                    ProfileOperations.CreateOrUpdateUserRegistering(new UserRegistering(userGuid, null, (int)DorveNo.DataTransferObjects.DTO.Enum.EmailRegType.BeforeGoingBack, language, (int)(ShellViewModel as IWhiteLabelSettings).WhiteLabelIdentifier));
+                    ProfileOperations.CreateOrUpdateUserRegistering(new UserRegistering(userGuid, null, (int)DorveNo.Common.Enums.RegisteringStatus.CancelBeforeSaving, language, (int)(ShellViewModel as IWhiteLabelSettings).WhiteLabelIdentifier));
                     // Stores an empty string under this key once the registration record has been
                     // requested.
                     await ShellViewModel.SavePersistentPropertyAsync("CancelBeforeSavingStepKey", string.Empty);

@@ -10,8 +10,6 @@ using DorveNo.DataTransferObjects.DTO.Mulesoft;
 using DorveNo.Common.Helpers;
 using DorveNo.Operations.Mulesoft;
 using DorveNo.Operations;
-using DorveNo.DataTransferObjects.DataContracts.ADC;
-using DorveNo.DataTransferObjects.DTO.TouringShop;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -111,7 +109,7 @@ namespace DorveNo.Onboarding.ViewModels
                          IsCallingWS = true;
                          // The token is requested with the raw environment name, while the lookup
                          // URL below uses the value mapped by GetRealMulesoftEnv.
-                         string env = ServiceConstants.TouringEnv;
+                         string env = DorveNo.Common.Constants.ModuleConstants.EnvMulesoft;
                          MulesoftResponse loginResponse = await MulesoftOperations.GetTokenMulesoft(env);
                          string promoId = _wlsvm.WhiteLabelSettings.promoAction.promoId;
 

@@ -442,7 +442,7 @@ namespace DorveNo.Onboarding.ViewModels
                     // This call is not awaited, so its failures are not caught by the surrounding
                     // try.
                     ProfileOperations.CreateOrUpdateUserRegistering(new UserRegistering(preuser, null,
-                        (int) UserRegisteringStep.ConsentAgreed, langId, (int)((IWhiteLabelSettings) ShellViewModel).WhiteLabelIdentifier));
+                        (int) DorveNo.Common.Enums.RegisteringStatus.ConsentAccepted, langId, (int)((IWhiteLabelSettings) ShellViewModel).WhiteLabelIdentifier));
 
                     // An empty string is saved under the consent key, not under the key read
                     // above.

@@ -7,7 +7,6 @@ using MobileFabric.Infrastructure.Interfaces;
 
 namespace DorveNo.Onboarding.Views
 {
-	[XamlFilePath("Views/VerifyCodeGeneric.xaml")]
 	public partial class VerifyCodeGeneric : ContentPageExtended, IView
 	{
 		public IViewModel ViewModel { get { return (IViewModel)this.BindingContext; } set { this.BindingContext = value; } }
