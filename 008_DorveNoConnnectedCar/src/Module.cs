@@ -2,8 +2,6 @@ using Microsoft.Practices.Unity;
 using MobileFabric.Infrastructure.Classes;
 using DorveNo.ConnnectedCar.ViewModels;
 using DorveNo.ConnnectedCar.Views;
-using DorveNo.Operations.RequestParameters;
-using DorveNo.Operations.RequestParameters.ConnectedCar;
 
 namespace DorveNo.ConnnectedCar
 {

@@ -9,7 +9,6 @@ using MobileFabric.Infrastructure.Classes;
 using MobileFabric.Infrastructure.Interfaces;
 using Newtonsoft.Json;
 using DorveNo.Common.Classes;
-using DorveNo.Common.Exceptions;
 using DorveNo.Common.Helpers;
 using DorveNo.Common.Interfaces;
 using DorveNo.ConnnectedCar.UserControls;

@@ -1,6 +1,5 @@
 using DorveNo.DataTransferObjects.DTO.Synevel;
 using DorveNo.DataTransferObjects.DTO.Synevel.DtoApp;
-using DorveNo.DataTransferObjects.DTO.Terms;
 using DorveNo.Operations.Synevel;
 using MobileFabric.Infrastructure.Classes;
 using MobileFabric.Infrastructure.Interfaces;
@@ -16,13 +15,10 @@ using DorveNo.ConnnectedCar;
 using DorveNo.DataTransferObjects.DTO;
 using DorveNo.Common.Interfaces;
 using DorveNo.Common;
-using DorveNo.DataTransferObjects.DTO.Synevel.Simulations;
 using Xamarin.Forms;
-using DorveNo.DataTransferObjects.DTO.TestDrive;
 using Xamarin.Forms.PlatformConfiguration;
 using Color = Xamarin.Forms.Color;
 using Newtonsoft.Json.Linq;
-using DorveNo.DataTransferObjects.DTO.Accidents;
 
 namespace DorveNo.ConnnectedCar.ViewModels
 {

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DorveNo.ConnnectedCar.Views
 {
-    [XamlFilePath("Views/LogsPage.xaml")]
     public partial class LogsPage : GenericPage, IView
     {
         public IViewModel ViewModel

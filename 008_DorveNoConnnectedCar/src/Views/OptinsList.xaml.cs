@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DorveNo.ConnnectedCar.Views
 {
-    [XamlFilePath("Views/OptinsList.xaml")]
     public partial class OptinsList : GenericPage, IView
     {
         public IViewModel ViewModel

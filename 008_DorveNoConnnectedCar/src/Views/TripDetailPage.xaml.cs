@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using DorveNo.Common.Constants;
-using DorveNo.Common.Controls;
 using DorveNo.Common.CustomControls;
 using DorveNo.Common.Helpers;
 using DorveNo.ConnnectedCar.ViewModels;
