@@ -12,7 +12,6 @@ using System.Windows.Input;
 using DorveNo.Common.Classes;
 using DorveNo.DataTransferObjects.DTO;
 using DorveNo.DataTransferObjects.DTO.TrackAndTrace;
-using DorveNo.DataTransferObjects.DTO.Vehicles;
 using DorveNo.Operations.Assistance;
 using DorveNo.Operations.Vehicles;
 using TK.CustomMap.Api;
@@ -25,14 +24,12 @@ using Xamarin.Forms.Maps;
 using Xamarin.Forms.PlatformConfiguration.TizenSpecific;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using DorveNo.DataTransferObjects.DTO.EventsNotification;
 using Xamarin.Essentials;
 using DorveNo.Operations.Profile;
 using DorveNo.Common.Converters;
 using DorveNo.Common.Interfaces;
-using DorveNo.DataTransferObjects.DTO.Bellelio;
-using MobileFabric.UI.Statics;
 using Location = Xamarin.Essentials.Location;
+using Partner = DorveNo.Common.Classes.Partner;
 
 namespace DorveNo.Map.ViewModels
 {

@@ -1,8 +1,5 @@
 using DorveNo.Common;
-using DorveNo.Common.Stores;
 using DorveNo.DataTransferObjects;
-using DorveNo.Operations.DependencyServices;
-using DorveNo.Operations.Exceptions;
 using Xamarin.Forms;
 
 namespace DorveNo.Vehicles.ViewModels

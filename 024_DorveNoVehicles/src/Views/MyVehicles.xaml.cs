@@ -1,5 +1,4 @@
 using DorveNo.Common.CustomControls;
-using DorveNo.Common.DataTemplates;
 using DorveNo.Common.Services;
 using DorveNo.DataTransferObjects.DTO;
 using DorveNo.Vehicles.DataTemplates;
