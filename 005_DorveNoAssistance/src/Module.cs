@@ -1,6 +1,3 @@
-using DorveNo.Assistance.Models;
-using DorveNo.Assistance.ServiceProxies;
-using DorveNo.Assistance.Services;
 using DorveNo.Assistance.ViewModels;
 using MobileFabric.Communication.Implementations;
 using Microsoft.Practices.Unity;

@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using Microsoft.Practices.ObjectBuilder2;
 using Microsoft.Practices.Unity;
 using MobileFabric.Communication.Classes;
 using MobileFabric.Infrastructure.Classes;

@@ -14,7 +14,6 @@ using DorveNo.Common.Classes.Wizard;
 using DorveNo.Common.Converters;
 using DorveNo.Common.Interfaces;
 using DorveNo.Common.Services;
-using DorveNo.Common.Validators;
 using DorveNo.DataTransferObjects.DTO;
 using DorveNo.Operations.Assistance;
 using Xamarin.Forms;

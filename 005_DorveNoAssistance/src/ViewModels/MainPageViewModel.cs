@@ -1,7 +1,6 @@
 using MobileFabric.Communication.Classes;
 using MobileFabric.Infrastructure.Classes;
 using MobileFabric.Infrastructure.Interfaces;
-using MobileFabric.UI.Helpers;
 using Newtonsoft.Json;
 using PCLCrypto;
 using PCLStorage;
@@ -30,7 +29,7 @@ using DorveNo.DataTransferObjects.DTO.Mulesoft;
 using DorveNo.DataTransferObjects.DTO.Mulesoft.Form.Enum;
 using DorveNo.DataTransferObjects.DTO.Mulesoft.Form.RequestForm;
 using DorveNo.DataTransferObjects.DTO.Mulesoft.Form.ResponseForm;
-using DorveNo.Maps.CustomControls;
+using GridType = DorveNo.Assistance.ViewModels.EditEntryType;
 using DorveNo.Operations.Assistance;
 using DorveNo.Operations.Mulesoft;
 using DorveNo.Operations.Profile;

@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using DorveNo.Assistance.Models;
 using DorveNo.Assistance.ViewModels;
 using DorveNo.Common.CustomControls;
 using DorveNo.Common.Services;

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DorveNo.Assistance.Views
 {
-    [XamlFilePath("Views/WaitingScreen.xaml")]
     public partial class WaitingScreen : GenericPage, IView
     {
         /// <summary>

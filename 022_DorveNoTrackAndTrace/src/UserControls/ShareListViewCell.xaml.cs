@@ -1,6 +1,4 @@
-using DorveNo.TrackAndTrace.Models;
 using MobileFabric.UI.CustomControls;
-using DT = DorveNo.TrackAndTrace.Datatransfer.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -15,10 +15,7 @@ using Plugin.Media.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using DorveNo.Common.Classes;
-using DorveNo.Common.Enumerations;
 using DorveNo.Common.Interfaces;
-using DorveNo.Common.Models;
-using DorveNo.Common.StaticClasses;
 using DorveNo.DataTransferObjects.DTO;
 using DorveNo.DataTransferObjects.DTO.TrackAndTrace;
 using DorveNo.Operations.Assistance;
@@ -421,21 +418,20 @@ namespace DorveNo.TrackAndTrace.ViewModels
 
         private void CheckIfCidDosExist(string phoneNumber, string smartCallId)
         {
-            // GetCiddos is synchronous inside this async lambda. The success callback runs
-            // GetEvents and starts both refresh timers only after _cidDos has been looked up from
-            // the phone number and SmartCall ID.
+            // GetCiddos is synchronous inside this async lambda, so GetEvents and both refresh
+            // timers start only after _cidDos has been looked up from the phone number and
+            // SmartCall ID.
             CallAuthorizedService(async ()  =>
             {
                 GetCiddos(phoneNumber, smartCallId);
-            }, false, true, null, () =>
-            {
+
                 // Get the events from the server
 
                 GetEvents();
 
                 // Start refreshing the events
                 StartGetEventsTimer();
-            });        
+            }, false, true);        
         }
         
         private void GetAllEventsLabels()
