@@ -21,7 +21,7 @@ namespace DorveNo.Profile
         {
             _container = container;
             Title = "Profile";
-            StartPage = typeof(MyProfile);
+            StartPage = typeof(Views.MyProfile);
             IconSource = "modules_icon.png";
             Settings.Add("ToLoad", false);
 

@@ -11,8 +11,9 @@ using DorveNo.Common.Enums;
 using DorveNo.Common.Classes;
 using DorveNo.Common.Interfaces;
 using DorveNo.Common.Services;
-using DorveNo.Common.Messages;
 using DorveNo.Common.Converters;
+using App = DorveNo.Common.Classes.App;
+using Partner = DorveNo.Common.Classes.Partner;
 
 namespace DorveNo.MyApps.ViewModels
 {

@@ -26,8 +26,6 @@ using System.Linq;
 using DorveNo.Operations.Vehicles;
 using DorveNo.DataTransferObjects.DTO.Mulesoft.Form.RequestForm;
 using DorveNo.Operations.Mulesoft;
-using DorveNo.Common.Cells;
-using DorveNo.Common.WhiteLabel;
 using DorveNo.Common.Managers;
 using DorveNo.DataTransferObjects.DTO.Travel;
 using DorveNo.Operations.NotificationReport;
@@ -390,6 +388,7 @@ namespace DorveNo.Profile.ViewModels
             ShellViewModel.IsBusy = false;
             _token = ShellViewModel.GetUserToken();
             _customer = ShellViewModel.GetUser<LorreVikProfile>();
+            _hozintManager = container.Resolve<HozintManager>();
 
             // A password only exists for accounts that did not sign in through Google or Facebook,
             // so the password section is hidden for those.
@@ -777,10 +776,10 @@ namespace DorveNo.Profile.ViewModels
                 ShellViewModel.SetApplicationProperty("IsDeafMute", IsDeafMute);
                 ShellViewModel.SavePersistentPropertyAsync("IsDeafMute", IsDeafMute);
 
-                // The travel-safety refresh runs only for this one white-label identifier. It
+                // The travel-safety refresh runs only in the travel edition (ACPL). It
                 // follows the profile save so the data is fetched again under the current language
                 // and settings.
-                if (ShellViewModel.GetApplicationIdentifier() == (int)WLIdentifier.ACPL)
+                if (ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Handle)
                 {
                     ShellViewModel.SavePersistentPropertyAsync("HasAcceptHozintReports", HasAcceptHozintReports);
                     ShellViewModel.SetApplicationProperty("HasAcceptHozintReports", HasAcceptHozintReports);

@@ -9,9 +9,7 @@ using MobileFabric.Infrastructure.Classes;
 using MobileFabric.Infrastructure.Interfaces;
 using DorveNo.Common.Classes;
 using DorveNo.Common.Interfaces;
-using DorveNo.Common.Network;
 using DorveNo.Common.Settings;
-using DorveNo.Common.Utils;
 using DorveNo.Services.Views;
 using Xamarin.Forms;
 

@@ -5,7 +5,6 @@ using MobileFabric.Communication.Classes;
 using MobileFabric.Infrastructure.Classes;
 using MobileFabric.Infrastructure.Interfaces;
 using DorveNo.Common.Classes;
-using DorveNo.Common.Utils;
 using Xamarin.Forms;
 
 namespace DorveNo.Services.ViewModels
