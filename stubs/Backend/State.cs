@@ -35,7 +35,7 @@ namespace DorveNo.Backend
         public JsonNode Settings;
     }
 
-    public class State
+    public partial class State
     {
         public readonly string Dir;
         public readonly List<string> Outbox = new List<string>();

@@ -11,11 +11,12 @@ namespace MobileFabric.Communication.Classes
 {
     public abstract class BaseServiceAgent : IDisposable
     {
-        protected HttpClient HttpClient { get; }
+        private readonly HttpClient _httpClient;
 
+        // The shared client is kept but never disposed here; the agents' requests use their own clients.
         protected BaseServiceAgent(HttpClient httpClient)
         {
-            HttpClient = httpClient;
+            _httpClient = httpClient;
         }
 
         // The result converts to whatever type the caller returns it as.

@@ -9,10 +9,6 @@ namespace MobileFabric.Communication.Classes
 
         public string ErrorCode { get; }
 
-        public ServiceException()
-        {
-        }
-
         public ServiceException(string serviceExceptionMessage, string errorCode, Exception innerException)
             : base(serviceExceptionMessage, innerException)
         {

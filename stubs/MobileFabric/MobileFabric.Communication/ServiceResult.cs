@@ -6,7 +6,5 @@ namespace MobileFabric.Communication.Models
         public T ServiceResultData { get; set; }
 
         public string ServiceResultMessage { get; set; }
-
-        public string ServiceResultCode { get; set; }
     }
 }

@@ -27,7 +27,6 @@ namespace MobileFabric.Infrastructure.Classes
         {
             ModulesManager = modulesManager;
             PagesManager = pagesManager;
-            ThemesManager = themesManager;
             PagesManager.PagePopped += OnPagePopped;
             PagesManager.PoppedToRoot += OnPoppedToRoot;
         }
@@ -35,8 +34,6 @@ namespace MobileFabric.Infrastructure.Classes
         public ModulesManager ModulesManager { get; }
 
         public PagesManager PagesManager { get; }
-
-        public ThemesManager ThemesManager { get; }
 
         public IConnectivityService ConnectivityService { get; } = new ConnectivityService();
 
@@ -306,7 +303,8 @@ namespace MobileFabric.Infrastructure.Classes
             }
             Leave(left);
             PagesManager.CurrentPage = PagesManager.ModalPages.LastOrDefault() ?? PagesManager.Pages.LastOrDefault();
-            Arrive(PagesManager.CurrentPage, parameters ?? new NavigationParameters(), false);
+            // Without parameters the page returned to gets the current navigation's instance, which the page left may have filled.
+            Arrive(PagesManager.CurrentPage, parameters ?? Container.Resolve<NavigationParameters>(), false);
         }
 
         // Back to the first page of the stack.

@@ -1,5 +1,4 @@
 // Stands in for the framework's UI library: its start-up call, screen-size service contract and stream helper.
-using System.IO;
 using Xamarin.Forms;
 
 namespace MobileFabric.UI
@@ -18,20 +17,5 @@ namespace MobileFabric.UI.Services
     public interface IScreenSizeService
     {
         Size GetScreenSize();
-    }
-}
-
-namespace MobileFabric.UI.Helpers
-{
-    public static class StreamExtensions
-    {
-        public static byte[] ReadToEnd(this Stream stream)
-        {
-            using (var memory = new MemoryStream())
-            {
-                stream.CopyTo(memory);
-                return memory.ToArray();
-            }
-        }
     }
 }
