@@ -11,12 +11,12 @@ using DorveNo.Common.Interfaces;
 using DorveNo.Common.Managers;
 using DorveNo.DataTransferObjects.DTO;
 using DorveNo.DataTransferObjects.DTO.Travel.Hozint;
-using DorveNo.MyApps.Presentation.Views;
+using DorveNo.MyApps.Views;
 using DorveNo.Operations.Hozint;
 using DorveNo.Operations.Profile;
 using DorveNo.Operations.Vehicles;
-using DorveNo.Profile.Presentation.Views;
-using DorveNo.TrackAndTrace.Presentation.Views;
+using DorveNo.Profile.Views;
+using DorveNo.TrackAndTrace.Views;
 using DorveNo.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -57,9 +57,9 @@ namespace DorveNo
             _parameters = parameters;
             _whiteLabelIdentifier = whiteLabelIdentifier;
             InitializeComponent();
+            TranslatorManager.Init();
             Run();
             XForms.Init();
-            TranslatorManager.Init();
         }
 
         #region Overidden Methods
@@ -305,7 +305,7 @@ namespace DorveNo
         {
             // The push parameters given to the constructor are handed to the bootstrapper along
             // with the container.
-            Bootstrapper bootstrapper = new Bootstrapper(this._parameters, this.Container);
+            Bootstrapper bootstrapper = new Bootstrapper(this._parameters, Container);
             bootstrapper.Run(this._whiteLabelIdentifier);
         }
 

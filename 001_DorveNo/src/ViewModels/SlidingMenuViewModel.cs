@@ -14,7 +14,6 @@ using DorveNo.Common.Enums;
 using DorveNo.DataTransferObjects.DTO;
 using DorveNo.Common.Services;
 using DorveNo.Common.Converters;
-using MobileFabric.UI.Interfaces;
 
 namespace DorveNo.ViewModels
 {
@@ -200,7 +199,7 @@ namespace DorveNo.ViewModels
                         };
 
                         //Set title
-                        if (ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Touring)
+                        if (ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Touring)
                         {
                             MenuItem.title = TranslatorManager.GetTranslation(module.Title);
                         }
@@ -261,7 +260,7 @@ namespace DorveNo.ViewModels
                 // order.
                 MenuList = new ObservableCollection<MenuItem>(menuList.OrderBy(o => o.order));
 
-                if (ShellViewModel.GetApplicationIdentifier() == ApplicationIdentifiers.Touring)
+                if (ShellViewModel.GetApplicationIdentifier() == (int)ApplicationIdentifiers.Touring)
                 {
                     MenuTerms = new MenuItem()
                     {

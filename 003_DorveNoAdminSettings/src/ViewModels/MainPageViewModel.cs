@@ -7,10 +7,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using DorveNo.Common.Classes;
-using DorveNo.Common.Classes.Message;
 using DorveNo.Common.Interfaces;
 using DorveNo.DataTransferObjects.DTO;
-using DorveNo.DataTransferObjects.DTO.AdminSettings;
 using DorveNo.Operations.WhiteLabel;
 using Xamarin.Forms;
 

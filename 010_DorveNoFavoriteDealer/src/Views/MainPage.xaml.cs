@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using TK.CustomMap;
 using System.Collections.Generic;
-using DorveNo.Common.ViewModels;
 using DorveNo.Common.CustomControls;
 using DorveNo.Common.Interfaces;
 using DorveNo.Common.Constants;
@@ -17,7 +16,6 @@ using System.IO;
 using System.Linq;
 using DorveNo.Common.Converters;
 using DorveNo.DataTransferObjects.DTO;
-using DorveNo.Common.Views;
 
 namespace DorveNo.FavoriteDealer.Views
 {

@@ -12,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DorveNo.UserFeedback.Views
 {
-    [XamlFilePath("Views/MainPage.xaml")]
     public partial class MainPage : GenericPage, global::MobileFabric.Infrastructure.Interfaces.IView
     {
         /// <summary>

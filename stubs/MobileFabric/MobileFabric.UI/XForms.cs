@@ -1,4 +1,4 @@
-// Stands in for the framework's UI library: its start-up call, screen-size service contract and stream helper.
+// Stands in for the framework's UI library: its start-up call and screen-size service contract.
 using Xamarin.Forms;
 
 namespace MobileFabric.UI
