@@ -1,0 +1,69 @@
+// Stands in for the phone's sign-in services (Google, Apple, fingerprint). Google: the account is the ID token a run
+// gives in DORVENO_GOOGLE_ID_TOKEN (a JWT; its "sub" is the id), none given: the user cancelled. Apple hands on to the
+// Xamarin.AppleSignIn stand-in. The fingerprint is accepted unless DORVENO_BIOMETRIC is "fail"; the answer goes to the
+// shell as the phone's handler does.
+using System;
+using System.Threading.Tasks;
+using DorveNo.Common.Interfaces;
+using DorveNo.Common.Services;
+using MobileFabric.Infrastructure.Classes;
+using Xamarin.AppleSignIn;
+using Xamarin.Forms;
+
+namespace DorveNo.Phone.Services
+{
+    public sealed class GoogleSignIn : IGoogleSigninService
+    {
+        string _id, _idToken;
+
+        public event EventHandler UserIsLoaded;
+
+        public void GoogleSignin()
+        {
+            var raw = Environment.GetEnvironmentVariable("DORVENO_GOOGLE_ID_TOKEN");
+            Asked.Record("google sign-in" + (string.IsNullOrEmpty(raw) ? " cancelled" : ""));
+            if (string.IsNullOrEmpty(raw))
+                return;
+            _idToken = raw;
+            _id = JwtToken.Parse(raw).Payload.TryGetValue("sub", out var sub) ? sub?.ToString() : null;
+            UserIsLoaded?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void GoogleSignout()
+        {
+            Asked.Record("google sign-out");
+            _id = _idToken = null;
+        }
+
+        public string GetGoogleId() => _id;
+
+        public string GetIDToken() => _idToken;
+
+        public string GetAccessToken() => null;
+    }
+
+    public sealed class AppleSignIn : IAppleSignInService
+    {
+        readonly AppleSignInService _service = new AppleSignInService();
+
+        public bool Callback(string url) => _service.Callback(url);
+
+        public Task<AppleAccount> SignInAsync()
+        {
+            Asked.Record("apple sign-in");
+            return _service.SignInAsync();
+        }
+    }
+
+    public sealed class Biometrics : IBiometricServices
+    {
+        public bool Initialized { get; set; } = true;
+
+        public void AskBiometric()
+        {
+            var ok = Asked.Setting("DORVENO_BIOMETRIC", "ok") != "fail";
+            Asked.Record("fingerprint " + (ok ? "accepted" : "refused"));
+            Device.BeginInvokeOnMainThread(() => (MobileFabricApplication.ShellViewModel as IWhiteLabelSettings)?.RaiseBioMetricAnalyseDone(ok));
+        }
+    }
+}
