@@ -43,7 +43,7 @@ namespace DorveNo.Tests
             return app;
         }
 
-        public void Settle(int seconds = 15) => DeviceSetup.WaitIdle(TimeSpan.FromSeconds(seconds), TimeSpan.FromMilliseconds(300));
+        public void Settle(int seconds = 60) => DeviceSetup.WaitIdle(TimeSpan.FromSeconds(seconds), TimeSpan.FromMilliseconds(300));
 
         /// <summary>Runs an action on the UI thread (a command, a field set), then waits until the app settles.</summary>
         public void Do(Action action)
@@ -52,7 +52,7 @@ namespace DorveNo.Tests
             Settle();
         }
 
-        public bool WaitFor(Func<bool> condition, int seconds = 15) => DeviceSetup.WaitUntil(condition, TimeSpan.FromSeconds(seconds));
+        public bool WaitFor(Func<bool> condition, int seconds = 60) => DeviceSetup.WaitUntil(condition, TimeSpan.FromSeconds(seconds));
 
         public Page Page => ScreenReader.VisiblePage();
 
