@@ -24,7 +24,7 @@ namespace DorveNo.Host
                 return 2;
             }
             var interactive = args.Contains("-i");
-            var wait = TimeSpan.FromSeconds(int.Parse(Environment.GetEnvironmentVariable("DORVENO_WAIT_SECONDS") ?? "15"));
+            var wait = TimeSpan.FromSeconds(int.Parse(Environment.GetEnvironmentVariable("DORVENO_WAIT_SECONDS") ?? "60"));
             DeviceSetup.Init();
             if (interactive) Dialogs.Answerer = Ask;
             Console.WriteLine($"Starting edition {edition}, white label {whiteLabel}");
