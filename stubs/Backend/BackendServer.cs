@@ -1,6 +1,7 @@
 // Stands in for the app's backend servers as one local program: Kestrel on 127.0.0.1 only, acting as the HTTP proxy
 // the app is pointed at (Proxy.cs), routing each request by its Host to the file of that host under Hosts/.
 // Tests start it in-process: using var server = BackendServer.Start(); then use server.Port, server.Log, server.State.
+// The program prints one line per request it answered (logRequests).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,7 +35,7 @@ namespace DorveNo.Backend
         }
 
         /// <summary>Starts the server on 127.0.0.1:port (0 picks a free port); dir holds ca.pem, ca.key.pem and Seed/.</summary>
-        public static BackendServer Start(int port = 0, string dir = null)
+        public static BackendServer Start(int port = 0, string dir = null, bool logRequests = false)
         {
             dir ??= Path.GetDirectoryName(typeof(BackendServer).Assembly.Location);
             var state = new State(dir);
@@ -47,6 +48,8 @@ namespace DorveNo.Backend
                 l.Use(next => ctx => proxy.Handle(ctx, next));
             }));
             var app = builder.Build();
+            if (logRequests)
+                app.Use(async (c, next) => { await next(); Console.WriteLine(c.Request.Method + " " + c.Request.Host + c.Request.Path + " -> " + c.Response.StatusCode); });
 
             // Each host is one static class in Hosts/ with Map(WebApplication, State).
             foreach (var host in typeof(BackendServer).Assembly.GetTypes().Where(t => t.Namespace == "DorveNo.Backend.Hosts"))

@@ -9,7 +9,7 @@ namespace DorveNo.Backend
         {
             int i = Array.IndexOf(args, "--port");
             var port = int.Parse(i >= 0 && i + 1 < args.Length ? args[i + 1] : Environment.GetEnvironmentVariable("BACKEND_PORT") ?? "5080");
-            using var server = BackendServer.Start(port);
+            using var server = BackendServer.Start(port, logRequests: true);
             Console.WriteLine("Backend stand-in on 127.0.0.1:" + server.Port + ". Point the app at it with HTTPS_PROXY=HTTP_PROXY=" +
                               server.ProxyUrl + " SSL_CERT_FILE=" + server.CaCertPath);
             server.WaitForShutdown();
