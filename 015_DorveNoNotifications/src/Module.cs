@@ -18,6 +18,7 @@ namespace DorveNo.Notifications
             IconSource = "modules_icon.png";
 
             Settings.Add("ToLoad", true);
+            Settings.Add("ImageSelected", "NotificationsIcon_yellow.png");
             Settings.Add("NeedToBeLoggedIn", true);
         }
     }

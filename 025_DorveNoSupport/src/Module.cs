@@ -24,6 +24,7 @@ namespace DorveNo.Support
             IconSource = "modules_icon.png";
             Settings.Add("ToLoad", true);
             Settings.Add("Order", 8);
+            Settings.Add("ImageSelected", "SupportIcon_yellow.png");
 
             (container.Resolve<IShellViewModel>() as IWhiteLabelSettings).ResourcesReady += ShellViewModel_ResourcesReady;
         }

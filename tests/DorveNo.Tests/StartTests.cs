@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using DorveNo.Common.Interfaces;
 using DorveNo.DataTransferObjects.DTO;
@@ -37,7 +38,7 @@ namespace DorveNo.Tests
             string token = await ProfileOperations.Login("ann@example.com", "Secret123!", 0);
 
             Assert.Equal("Ann", (await ProfileOperations.GetProfile(token)).FirstName);
-            await Assert.ThrowsAsync<ServiceException>(() => ProfileOperations.Login("ann@example.com", "wrong", 0));
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => ProfileOperations.Login("ann@example.com", "wrong", 0));
             await Assert.ThrowsAsync<ServiceException>(() => ProfileOperations.GetProfile("not-issued"));
         }
     }

@@ -1466,8 +1466,8 @@ namespace DorveNo.Assistance.ViewModels
 
                             await AssistanceOperations.PostAssistance(_infoProspect, _touringToken);
 
-                            ShellViewModel.SetApplicationProperty("PhoneNumber", PhoneNumber);
-                            ShellViewModel.SavePersistentPropertyAsync("PhoneNumber", PhoneNumber, false);
+                            ShellViewModel.SetApplicationProperty("PhoneNumber", _infoProspect.phoneNumber.number);
+                            ShellViewModel.SavePersistentPropertyAsync("PhoneNumber", _infoProspect.phoneNumber.number, false);
 
                             NavigationParameters deafMuteParameters = new NavigationParameters();
                             deafMuteParameters.Parameters.Add("isTTAvailable", isTTAvailable);
@@ -1477,8 +1477,8 @@ namespace DorveNo.Assistance.ViewModels
                             return;
                         }
 
-                        ShellViewModel.SetApplicationProperty("PhoneNumber", PhoneNumber);
-                        ShellViewModel.SavePersistentPropertyAsync("PhoneNumber", PhoneNumber, false);
+                        ShellViewModel.SetApplicationProperty("PhoneNumber", _infoProspect.phoneNumber.number);
+                        ShellViewModel.SavePersistentPropertyAsync("PhoneNumber", _infoProspect.phoneNumber.number, false);
 
                         // When callConfirm is off and exactly one of call or call-back is enabled,
                         // that action runs directly and the choice page is skipped. If neither is

@@ -232,12 +232,11 @@ namespace DorveNo.Call.ViewModels
                     bool outOfbelgium = false;
                     if (_location != null)
                     {
-                        // When GetCountry returns true, the context is set to ABROAD, and
-                        // outOfbelgium is set to its negation; both values feed the branches
-                        // below.
+                        // GetCountry returns true in Belgium; outside it the context is ABROAD,
+                        // and outOfbelgium feeds the branches below.
                         var result = await AssistanceOperations.GetCountry(_location.lat.ToString(), _location.lng.ToString());
                         outOfbelgium = !result;
-                        if (result)
+                        if (outOfbelgium)
                         {
                             callContext = "ABROAD";
                         }

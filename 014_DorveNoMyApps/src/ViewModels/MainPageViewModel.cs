@@ -306,7 +306,7 @@ namespace DorveNo.MyApps.ViewModels
 
         private void CancelExecute()
         {
-            ShellViewModel.NavigateToPrevious();
+            ShellViewModel.NavigateToPrevious(true);
         }
         #endregion
 

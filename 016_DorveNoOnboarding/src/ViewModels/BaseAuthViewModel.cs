@@ -208,7 +208,7 @@ namespace DorveNo.Onboarding.ViewModels
 
                         // A null or empty identifier from the lookup falls back to home instead of
                         // opening the assistance page.
-                        if (!string.IsNullOrEmpty(cidDos))
+                        if (!string.IsNullOrEmpty(cidDos) && cidDos != "401")
                         {
                             //4. Todo correcto, pagina 401
                             var parameters = new NavigationParameters();

@@ -329,7 +329,7 @@ namespace DorveNo.Onboarding.ViewModels
                                     // That case's live tracking is opened instead of the home
                                     // page.
                                     var cidDos = await AssistanceOperations.GetCiddosWith401Case(_touringToken, Phone.number,((IWhiteLabelSettings) ShellViewModel).WhiteLabelSettings.global.application.origin);
-                                    if (!string.IsNullOrEmpty(cidDos))
+                                    if (!string.IsNullOrEmpty(cidDos) && cidDos != "401")
                                     {
                                         var np= new NavigationParameters();
                                         np.Parameters.Add("cidDos", cidDos);
@@ -414,7 +414,7 @@ namespace DorveNo.Onboarding.ViewModels
                                     }
 
                                     var cidDos = await AssistanceOperations.GetCiddosWith401Case(_touringToken,  Phone.number,  ((IWhiteLabelSettings)ShellViewModel).WhiteLabelSettings.global.application.origin);
-                                    if (!string.IsNullOrEmpty(cidDos))
+                                    if (!string.IsNullOrEmpty(cidDos) && cidDos != "401")
                                     {
                                         var np= new NavigationParameters();
                                         np.Parameters.Add("cidDos", cidDos);
@@ -645,7 +645,7 @@ namespace DorveNo.Onboarding.ViewModels
                     // sign-up, no token was fetched above, so it may still be the value read in
                     // the constructor.
                     var cidDos = await AssistanceOperations.GetCiddosWith401Case(_touringToken, Phone.number, ((IWhiteLabelSettings)ShellViewModel).WhiteLabelSettings.global.application.origin);
-                    if (!string.IsNullOrEmpty(cidDos))
+                    if (!string.IsNullOrEmpty(cidDos) && cidDos != "401")
                     {                        
                         np.Parameters.Add("cidDos", cidDos);
                         ShellViewModel.NavigateToModulePage(
@@ -657,7 +657,7 @@ namespace DorveNo.Onboarding.ViewModels
                     {
                         if (phoneNumberVerified)
                         {
-                            var customerInfo = await ProfileOperations.GetCustomerInfo(Phone.number, _touringToken, _wlsvm.WhiteLabelSettings.global.application.origin);
+                            var customerInfo = await ProfileOperations.GetCustomerInfo(_touringToken, Phone.number, _wlsvm.WhiteLabelSettings.global.application.origin);
                             _customerInfo = customerInfo;
 
                             // A record counts as usable only if it has both a first and a last

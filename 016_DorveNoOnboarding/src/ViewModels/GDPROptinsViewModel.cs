@@ -260,11 +260,9 @@ namespace DorveNo.Onboarding.ViewModels
                 return;
             }
             NavigationParameters localNavigationParameters = new NavigationParameters();
-            // This overwrites the code on the shared GDPROption object, which is also the cell's
-            // own option. After this, NavigatedTo no longer matches the cell, and the saved DTO
-            // carries "HelpButton" as its code for that option.
-            option.GDPROption.code = "HelpButton";
-            localNavigationParameters.Parameters.Add("ValidatingGDPROption", option.GDPROption);
+            // The Terms page gets a copy coded "HelpButton", so it only shows the document and
+            // NavigatedTo ignores its return; the cell's own option keeps its code for saving.
+            localNavigationParameters.Parameters.Add("ValidatingGDPROption", new GDPROption { code = "HelpButton", label = option.GDPROption.label, title = option.GDPROption.title, helpFileLocation = option.GDPROption.helpFileLocation });
             ShellViewModel.NavigateToModulePage("DorveNo.Terms.Views.Terms, DorveNo.Terms", false, localNavigationParameters);
         }
 

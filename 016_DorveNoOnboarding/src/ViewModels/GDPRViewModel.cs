@@ -355,9 +355,9 @@ namespace DorveNo.Onboarding.ViewModels
             var navParams = new NavigationParameters();
             navParams.Parameters.Add("ValidatingGDPROption", option.GDPROption);
 
-            // Opened by assembly-qualified name as a modal page; its result comes back through
-            // NavigatedTo under the same key.
-            ShellViewModel.NavigateToModulePage("DorveNo.Terms.Views.Terms, DorveNo.Terms", parameters: navParams, modalview: true);
+            // Opened by assembly-qualified name, in the navigation stack as the Terms page goes back
+            // (only its SYNEVEL case is modal); its result comes back through NavigatedTo under the same key.
+            ShellViewModel.NavigateToModulePage("DorveNo.Terms.Views.Terms, DorveNo.Terms", parameters: navParams);
         }
 
         private void OnButtonPress()

@@ -63,11 +63,19 @@ namespace DorveNo.ServiceAgents.Profile
         }
 
         /// <summary>
-        /// The token or "DoubleAuthNeeded:userId" when a second factor is required.
+        /// The token or "DoubleAuthNeeded:userId" when a second factor is required. A wrong password comes to the
+        /// callers as a plain exception with the server's message, which they read for "password".
         /// </summary>
         public string Login(string email, string password, int appId)
         {
-            return Execute<string>(() => Post("Login", new { Email = email, Password = password, AppId = appId }, null));
+            try
+            {
+                return Execute<string>(() => Post("Login", new { Email = email, Password = password, AppId = appId }, null));
+            }
+            catch (ServiceException e) when (e.ErrorCode == "WrongPassword")
+            {
+                throw new UnauthorizedAccessException(e.ServiceExceptionMessage, e);
+            }
         }
 
         public LorreVikProfile GetProfile(string token)
@@ -105,9 +113,20 @@ namespace DorveNo.ServiceAgents.Profile
             return Execute<bool>(() => Post("LinkUserRegisteringToUser", userRegistering, token));
         }
 
+        /// <summary>
+        /// A wrong old password comes to the callers as a plain exception with the server's message, which they read
+        /// for "OldPasswordIncorrect".
+        /// </summary>
         public bool ChangePassword(string oldPassword, string newPassword, string confirmPassword, string token)
         {
-            return Execute<bool>(() => Post("ChangePassword", new { OldPassword = oldPassword, NewPassword = newPassword, ConfirmPassword = confirmPassword }, token));
+            try
+            {
+                return Execute<bool>(() => Post("ChangePassword", new { OldPassword = oldPassword, NewPassword = newPassword, ConfirmPassword = confirmPassword }, token));
+            }
+            catch (ServiceException e) when (e.ErrorCode == "OldPasswordIncorrect")
+            {
+                throw new UnauthorizedAccessException(e.ServiceExceptionMessage, e);
+            }
         }
 
         /// <summary>

@@ -462,7 +462,8 @@ namespace DorveNo.Vehicles.ViewModels
 
             CallAuthorizedService(async () =>
             {
-                var vehicle = _vehicle ?? new Vehicle();
+                // An edited vehicle is saved as a new copy, so the lists set its type flags afresh.
+                var vehicle = _vehicle == null ? new Vehicle() : new Vehicle(new VehicleToStore(_vehicle));
                 vehicle.Name = Name;
                 vehicle.licencePlate = LicencePlate;
                 vehicle.vin = VINCode;
@@ -495,9 +496,13 @@ namespace DorveNo.Vehicles.ViewModels
                     profile.Vehicles.RemoveAll(v => v.Id == vehicle.id);
                     profile.Vehicles.Add(new VehicleToStore(vehicle));
                     profile.VehiclesList = profile.VehiclesList ?? new List<Vehicle>();
-                    if (!profile.VehiclesList.Contains(vehicle))
+                    var index = profile.VehiclesList.FindIndex(v => v.id == vehicle.id);
+                    if (index >= 0)
                     {
-                        profile.VehiclesList.RemoveAll(v => v.id == vehicle.id);
+                        profile.VehiclesList[index] = vehicle;
+                    }
+                    else
+                    {
                         profile.VehiclesList.Add(vehicle);
                     }
                     ShellViewModel.SetUser(profile);

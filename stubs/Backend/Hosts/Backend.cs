@@ -278,6 +278,10 @@ namespace DorveNo.Backend.Hosts
             g.Get(st, "GetCustomerInfo", c =>
             {
                 if (st.Bearer(c).Token == null) return Http.Unauthorized();
+                if (st.CustomerByPhone(c.Request.Query["number"]) is JsonObject k)
+                    return Http.Ok(new { id = Http.Str(k, "customerNumber"), customerNumber = Http.Str(k, "customerNumber"), memberNumber = Http.Str(k, "customerNumber"),
+                        lastName = Http.Str(k, "lastName"), firstName = Http.Str(k, "firstName"), genderEnum = Http.Str(k, "genderEnum"),
+                        preferredLanguageEnum = Http.Str(k, "preferredLanguageEnum"), email = Http.Str(k, "email") });
                 var u = st.UserByPhone(c.Request.Query["number"]);
                 if (u == null) return Http.Ok(null);
                 var p = u.Profile;

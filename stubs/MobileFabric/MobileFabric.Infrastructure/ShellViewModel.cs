@@ -364,14 +364,15 @@ namespace MobileFabric.Infrastructure.Classes
             Arrive(page, parameters, true);
         }
 
-        // A pop the shell did not ask for (the back button): keep the pages in step and tell both view models.
+        // A pop the shell did not ask for (the back button): keep the pages in step and tell both view models; as
+        // NavigateToPrevious, the page returned to gets the current navigation's parameters.
         private void OnPagePopped(object sender, NavigationEventArgs e)
         {
             if (!PagesManager.Pages.Remove(e.Page))
                 return;
             Leave(e.Page);
             PagesManager.CurrentPage = PagesManager.ModalPages.LastOrDefault() ?? PagesManager.Pages.LastOrDefault();
-            Arrive(PagesManager.CurrentPage, new NavigationParameters(), false);
+            Arrive(PagesManager.CurrentPage, Container.Resolve<NavigationParameters>(), false);
         }
 
         private void OnPoppedToRoot(object sender, EventArgs e)

@@ -25,6 +25,7 @@ namespace DorveNo.Phone.Services
             DependencyService.Register<IGoogleSigninService, GoogleSignIn>();
             DependencyService.Register<IAppleSignInService, AppleSignIn>();
             DependencyService.Register<IBiometricServices, Biometrics>();
+            Geocoding.Init();
         }
     }
 }

@@ -1,11 +1,13 @@
 // Stands in for the phone's sign-in services (Google, Apple, fingerprint). Google: the account is the ID token a run
-// gives in DORVENO_GOOGLE_ID_TOKEN (a JWT; its "sub" is the id), none given: the user cancelled. Apple hands on to the
-// Xamarin.AppleSignIn stand-in. The fingerprint is accepted unless DORVENO_BIOMETRIC is "fail"; the answer goes to the
-// shell as the phone's handler does.
+// gives in DORVENO_GOOGLE_ID_TOKEN (a JWT; its "sub" is the id, its email and names fill the profile), none given: the
+// user cancelled. Apple hands on to the Xamarin.AppleSignIn stand-in. The fingerprint is accepted unless
+// DORVENO_BIOMETRIC is "fail"; the answer goes to the shell as the phone's handler does.
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using DorveNo.Common.Interfaces;
 using DorveNo.Common.Services;
+using DorveNo.DataTransferObjects.DTO;
 using MobileFabric.Infrastructure.Classes;
 using Xamarin.AppleSignIn;
 using Xamarin.Forms;
@@ -25,8 +27,11 @@ namespace DorveNo.Phone.Services
             if (string.IsNullOrEmpty(raw))
                 return;
             _idToken = raw;
-            _id = JwtToken.Parse(raw).Payload.TryGetValue("sub", out var sub) ? sub?.ToString() : null;
-            UserIsLoaded?.Invoke(this, EventArgs.Empty);
+            var claims = JwtToken.Parse(raw).Payload;
+            _id = claims.TryGetValue("sub", out var sub) ? sub?.ToString() : null;
+            // The sender is the profile the account fills in, as the phone's handler gives it.
+            UserIsLoaded?.Invoke(new LorreVikProfile { IsGoogle = true, GoogleId = _id, Email = Claim(claims, "email"),
+                FirstName = Claim(claims, "given_name"), LastName = Claim(claims, "family_name") }, EventArgs.Empty);
         }
 
         public void GoogleSignout()
@@ -40,6 +45,8 @@ namespace DorveNo.Phone.Services
         public string GetIDToken() => _idToken;
 
         public string GetAccessToken() => null;
+
+        static string Claim(IDictionary<string, object> claims, string name) => claims.TryGetValue(name, out var v) ? v?.ToString() : null;
     }
 
     public sealed class AppleSignIn : IAppleSignInService
