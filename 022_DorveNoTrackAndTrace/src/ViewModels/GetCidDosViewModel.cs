@@ -116,7 +116,7 @@ namespace DorveNo.TrackAndTrace.ViewModels
                         ShellViewModel.SetApplicationProperty("Token", _token);
                     }
                     CidDos = await AssistanceOperations.GetCiddosWith401Case(_token, PhoneNumber, ((ShellViewModel as IWhiteLabelSettings)).WhiteLabelSettings.global.application.origin);
-                    if (string.IsNullOrEmpty(CidDos))
+                    if (string.IsNullOrEmpty(CidDos) || CidDos == "401")
                     {
                         await ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Warning"), TranslatorManager.GetTranslation("InvalidPhone"), "Ok");
                         // Resets the field to the same placeholder the constructor uses after an
@@ -133,6 +133,7 @@ namespace DorveNo.TrackAndTrace.ViewModels
             if (string.IsNullOrEmpty(CidDos) || CidDos.Equals(DateTime.Now.Year + "BE"))
             {
                 ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Warning"), TranslatorManager.GetTranslation("InvalidCisDos"), "Ok");
+                return;
             }
             // The reference and the tester flag are stored before navigating so the case-tracking
             // view can read them from the application properties.

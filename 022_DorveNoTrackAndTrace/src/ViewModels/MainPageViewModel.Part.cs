@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using MobileFabric.Infrastructure.Classes;
@@ -75,9 +76,14 @@ namespace DorveNo.TrackAndTrace.ViewModels
                 _events = events.OrderByDescending(e => e.eventDate?.Date).ToList();
                 has005B = events.Any(e => e.eventType == "005B");
 
-                if (_firstEventDateTime == default(DateTime) && events.Any(e => e.eventDate != null && e.eventDate.year > 0))
+                // The stored first event date and first ETA belong to the case whose first event is at that date; another
+                // case starts both again.
+                var firstEvent = events.Where(e => e.eventDate != null && e.eventDate.year > 0).Select(e => e.eventDate.Date).DefaultIfEmpty().Min();
+                if (firstEvent != default(DateTime) && firstEvent != _firstEventDateTime)
                 {
-                    _firstEventDateTime = events.Where(e => e.eventDate != null && e.eventDate.year > 0).Min(e => e.eventDate.Date);
+                    _firstEventDateTime = firstEvent;
+                    _eta = 0;
+                    IsEscalationVisible = false;
                     ShellViewModel.SetApplicationProperty("FirstEventDate", _firstEventDateTime);
                     ShellViewModel.SavePersistentPropertyAsync("FirstEventDate", _firstEventDateTime);
                 }
@@ -276,6 +282,8 @@ namespace DorveNo.TrackAndTrace.ViewModels
             GetEventsForCidDos(false);
         }
 
+        public ICommand ShareCommand => new Command(() => ShellViewModel.NavigateToPage(typeof(Views.ShareBreakdown)));
+
         private void PracticalAdviceExecute()
         {
             var parameters = new NavigationParameters();
@@ -380,7 +388,7 @@ namespace DorveNo.TrackAndTrace.ViewModels
                             text = TranslatorManager.GetTranslationWhiteLabel(cancelMission.webserviceMessagePrefix) + FreeTextCancelMission
                         }
                     }
-                }, tokenMulesoft.access_token, "https://" + env + "api.roadhelp.example/web-claim/v1/web-claims/cancel-mission");
+                }, tokenMulesoft.access_token, "https://" + env + "api.roadhelp.example/web-claim/v1/web-claims/cases-notifications");
 
                 if (error != null && !string.IsNullOrEmpty(error.type ?? error.title))
                 {
