@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using DorveNo.Backend;
 using DorveNo.Common.Enums;
+using DorveNo.Onboarding.ViewModels;
 using DorveNo.Phone;
 using MobileFabric.Infrastructure.Classes;
 using MobileFabric.Infrastructure.Interfaces;
@@ -50,6 +51,16 @@ namespace DorveNo.Tests
         {
             DeviceSetup.RunOnUi(action).GetAwaiter().GetResult();
             Settle();
+        }
+
+        /// <summary>From the language page of a new phone: English, the carousel paged through, then the Login page.</summary>
+        public LoginViewModel ToLogin()
+        {
+            var language = ViewModel<LanguageViewModel>();
+            Do(() => language.ChooseLanguageCommand.Execute(language.Languages.First(l => l.Label == "English")));
+            while (ViewModel<CarouselPageViewModel>() is CarouselPageViewModel carousel)
+                Do(() => carousel.NextScreen.Execute(null));
+            return ViewModel<LoginViewModel>();
         }
 
         public bool WaitFor(Func<bool> condition, int seconds = 60) => DeviceSetup.WaitUntil(condition, TimeSpan.FromSeconds(seconds));

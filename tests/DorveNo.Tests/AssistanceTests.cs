@@ -71,11 +71,7 @@ namespace DorveNo.Tests
         LoginViewModel ToLogin()
         {
             _app.Start(0);
-            var language = _app.ViewModel<LanguageViewModel>();
-            _app.Do(() => language.ChooseLanguageCommand.Execute(language.Languages.First(l => l.Label == "English")));
-            while (_app.ViewModel<CarouselPageViewModel>() is CarouselPageViewModel carousel)
-                _app.Do(() => carousel.NextScreen.Execute(null));
-            return _app.ViewModel<LoginViewModel>();
+            return _app.ToLogin();
         }
 
         /// <summary>Logs in on the Login page and waits for home with its address.</summary>

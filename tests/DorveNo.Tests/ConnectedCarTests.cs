@@ -223,11 +223,7 @@ namespace DorveNo.Tests
             St.UserByEmail(email).Profile["IsTester"] = tester;
             beforeLogin?.Invoke(email);
 
-            var language = _app.ViewModel<LanguageViewModel>();
-            _app.Do(() => language.ChooseLanguageCommand.Execute(language.Languages.First(l => l.Label == "English")));
-            while (_app.ViewModel<CarouselPageViewModel>() is CarouselPageViewModel carousel)
-                _app.Do(() => carousel.NextScreen.Execute(null));
-            var login = _app.ViewModel<LoginViewModel>();
+            var login = _app.ToLogin();
             _app.Do(() => { login.Email = email; login.Password = "Driver123!"; login.Signin.Execute(null); });
             Assert.True(_app.WaitFor(() => _app.Page?.GetType().Namespace == "DorveNo.Map.Views"), "home: " + _app.Page);
             return email;

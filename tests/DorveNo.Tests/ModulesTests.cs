@@ -28,10 +28,7 @@ namespace DorveNo.Tests
         LoginViewModel ToLogin(int edition = 0)
         {
             _app.Start(edition);
-            _app.Do(() => _app.ViewModel<LanguageViewModel>().ChooseLanguageExecute(new LanguageItem { Label = "English", CultureInfo = "en" }));
-            for (int i = 0; i < 10 && !(_app.Page is Login); i++)
-                _app.Do(() => _app.ViewModel<CarouselPageViewModel>().NextScreen.Execute(null));
-            return _app.ViewModel<LoginViewModel>();
+            return _app.ToLogin();
         }
 
         /// <summary>

@@ -79,11 +79,7 @@ namespace DorveNo.Tests
         Home LogIn()
         {
             _app.Start(0);
-            var language = _app.ViewModel<LanguageViewModel>();
-            _app.Do(() => language.ChooseLanguageCommand.Execute(language.Languages.First(l => l.Label == "English")));
-            while (_app.ViewModel<CarouselPageViewModel>() is CarouselPageViewModel carousel)
-                _app.Do(() => carousel.NextScreen.Execute(null));
-            var login = _app.ViewModel<LoginViewModel>();
+            var login = _app.ToLogin();
             _app.Do(() => { login.SwitchLoginCommand.Execute(null); login.Email = "tester@example.com"; login.Password = "Tester123!"; });
             _app.Do(() => login.Signin.Execute(null));
             Assert.True(_app.WaitFor(() => _app.Page is BellelioWeb), "home: " + _app.Page);
