@@ -138,7 +138,7 @@ namespace DorveNo
 
             if (!_fromNotif)
             {
-                MobileFabricApplication.ShellViewModel.NavigateToHome();
+                NavigateToHomeWhenResourcesReady();
                 return;
             }
 
@@ -164,7 +164,7 @@ namespace DorveNo
                 }
                 catch (Exception)
                 {
-                    MobileFabricApplication.ShellViewModel.NavigateToHome();
+                    NavigateToHomeWhenResourcesReady();
                 }
             }
             else
@@ -176,8 +176,24 @@ namespace DorveNo
                     MobileFabricApplication.ShellViewModel.SetApplicationProperty("TripStartsSoon", _paramId);
                 }
 
-                MobileFabricApplication.ShellViewModel.NavigateToHome();
+                NavigateToHomeWhenResourcesReady();
             }
+        }
+
+        /// <summary>
+        /// The menu of home reads the branding: until it is loaded the loading page shows, as in LoadAssist.
+        /// </summary>
+        private void NavigateToHomeWhenResourcesReady()
+        {
+            var whiteLabelSettings = MobileFabricApplication.ShellViewModel as IWhiteLabelSettings;
+            if (whiteLabelSettings == null || whiteLabelSettings.AreResourcesReady)
+            {
+                MobileFabricApplication.ShellViewModel.NavigateToHome();
+                return;
+            }
+
+            MobileFabricApplication.ShellViewModel.SetRootPage(typeof(LoadingResources), true);
+            whiteLabelSettings.ResourcesReady += ShellViewModel_ResourcesReadyLoggedin;
         }
 
         /// <summary>

@@ -136,13 +136,37 @@ namespace DorveNo.Tests
         }
 
         [Fact]
-        public void TheTravelEditionStartsOnboardingWithTheSixCommonModulesOnly()
+        public void TheTravelEditionHasTheSixCommonModulesOnlyAndOpensHomeAfterALoginAndAtTheNextStart()
         {
+            lock (_st)
+                if (_st.UserByEmail("travel@example.com") == null)
+                    _st.CreateUser(new JsonObject { ["Email"] = "travel@example.com", ["FirstName"] = "Tia", ["LastName"] = "Travel", ["LanguageId"] = 0 }, "Travel123!");
             _app.Start(1);
-
             Assert.IsType<LanguagePage>(_app.Page);
             Assert.Equal(new[] { "Onboarding", "Profile", "TouringServicesMin", "TermsAndConditions", "Call", "MyApps" },
                 _app.Shell.ModulesManager.ModulesInfo.Select(m => ((MobileFabric.Infrastructure.Classes.AppModule)_app.Shell.ModulesManager.InstanciateAppModule(m)).Title));
+
+            var login = _app.ToLogin();
+            _app.Do(() => { login.Email = "travel@example.com"; login.Password = "Travel123!"; login.Signin.Execute(null); });
+            Assert.IsType<MasterDetail>(((NavigationPage)Application.Current.MainPage).RootPage);
+
+            // At the next start the menu waits for the branding, then the profile is refreshed in the background.
+            _app.Do(() => _app.Shell.SetUserToken(_app.Shell.GetUserToken(), true));
+            lock (_st) _st.UserByEmail("travel@example.com").Profile["FirstName"] = "Tiana";
+            Task start;
+            Monitor.Enter(_st);
+            try
+            {
+                start = Task.Run(() => _app.Start(1, newUser: false));
+                Assert.True(_app.WaitFor(() => ScreenReader.VisiblePage() is LoadingResources));
+            }
+            finally { Monitor.Exit(_st); }
+            start.Wait();
+            Assert.IsType<MasterDetail>(((NavigationPage)Application.Current.MainPage).RootPage);
+            Assert.True(_app.WaitFor(() => _app.Shell.GetUser<DorveNo.DataTransferObjects.DTO.LorreVikProfile>().FirstName == "Tiana"));
+            Menu();
+            Tap("Call");
+            Assert.IsType<DorveNo.Call.Views.MainPage>(_app.Shell.PagesManager.CurrentPage);
         }
 
         [Fact]

@@ -10,10 +10,12 @@ namespace MobileFabric.UI.CustomControls
     {
     }
 
+    // Starts with an empty Detail page, which a subclass replaces: Xamarin.Forms refuses a master/detail page without one.
     public class MasterDetailPageExtended : MasterDetailPage
     {
         public MasterDetailPageExtended()
         {
+            Detail = new ContentPage();
         }
     }
 
