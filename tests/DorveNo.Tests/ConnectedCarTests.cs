@@ -13,7 +13,6 @@ using DorveNo.DataTransferObjects.DTO;
 using DorveNo.DataTransferObjects.DTO.Synevel;
 using DorveNo.Onboarding.ViewModels;
 using DorveNo.Operations.Profile;
-using DorveNo.Operations.Synevel;
 using DorveNo.Phone;
 using DorveNo.ViewModels;
 using MobileFabric.Infrastructure.Classes;
@@ -235,14 +234,14 @@ namespace DorveNo.Tests
             _app.Do(() => menu.MenuSelected = menu.MenuList.First(m => m.Module?.Title == module));
         }
 
-        /// <summary>The dongle page as a vehicle's page would open it: the vehicle and the platform's car for its plate.</summary>
+        /// <summary>The dongle page as the app opens it: a new car saved in My vehicles.</summary>
         LinkDongleSynevelViewModel OpenLinkDongle(string plate)
         {
-            var car = SynevelOperations.GetCarDataFromPlate(_app.Shell.GetUserToken(), plate, 0).Result;
-            var parameters = new NavigationParameters();
-            parameters.Parameters.Add("CurentVehicule", new Vehicle { licencePlate = plate });
-            parameters.Parameters.Add("SynevelCarData", car);
-            _app.Do(() => _app.Shell.NavigateToPage(typeof(LinkDongleSynevel), false, parameters));
+            OpenMenu("MyVehiclesMin");
+            _app.Do(() => _app.ViewModel<DorveNo.Vehicles.ViewModels.MyVehiclesViewModel>().AddVehicleCommand.Execute(null));
+            var form = _app.ViewModel<DorveNo.Vehicles.ViewModels.AddVehiclePageViewModel>();
+            _app.Do(() => { form.LicencePlate = plate; form.SaveCommand.Execute(null); });
+            Assert.True(_app.WaitFor(() => _app.Page is LinkDongleSynevel), "link: " + _app.Page);
             return _app.ViewModel<LinkDongleSynevelViewModel>();
         }
 

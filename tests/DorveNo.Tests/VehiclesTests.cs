@@ -59,6 +59,11 @@ namespace DorveNo.Tests
             _app.Do(() => { login.SwitchLoginCommand.Execute(null); login.Email = "tester@example.com"; login.Password = "Tester123!"; });
             _app.Do(() => login.Signin.Execute(null));
             Assert.True(_app.WaitFor(() => _app.Page is BellelioWeb || _app.Page is MainPage), "home: " + _app.Page);
+            return MenuMyVehicles();
+        }
+
+        MyVehiclesViewModel MenuMyVehicles()
+        {
             var menu = (SlidingMenuViewModel)_app.Shell.PagesManager.MasterDetailPage.Master.BindingContext;
             _app.Do(() => menu.MenuSelected = menu.MenuList.First(i => i.Module?.Title == "MyVehiclesMin"));
             Assert.IsType<MyVehicles>(_app.Page);
@@ -118,6 +123,7 @@ namespace DorveNo.Tests
             var form = Form();
             _app.Do(() => form.Name = "Family car");
             Type("LicencePlateEntry", "1-abc-123");
+            Assert.True(_app.WaitFor(() => form.Coverages?.Count == 2));
             Assert.Equal(new[] { "Road assistance Belgium", "Road assistance Europe" }, form.Coverages.Select(c => c.description));
             Assert.Equal(new[] { true, false }, form.Coverages.Select(c => c.IsCoverageValid));
 
@@ -148,8 +154,13 @@ namespace DorveNo.Tests
             Assert.Equal(("1-abc-123", "WVWZZZ1KZ8W123456", "VW", "VW-GOLF", "CAR", "LEASE_ONE", 1),
                 ((string)stored["licencePlate"], (string)stored["vin"], (string)stored["brand"]["id"], (string)stored["model"]["id"],
                  (string)stored["vehicleTypeEntry"]["id"], (string)stored["TbsNumber"], (int)stored["TbsPartnerId"]));
-            Assert.IsType<MyVehicles>(_app.Page);
-            var shown = Assert.Single(_app.ViewModel<MyVehiclesViewModel>().MyVehicles);
+            // The brand has the connected car: the new car goes on to its dongle, which this member has not.
+            Assert.True(_app.WaitFor(() => _app.Page is DorveNo.ConnnectedCar.Views.LinkDongleSynevel));
+            var link = _app.ViewModel<DorveNo.ConnnectedCar.ViewModels.LinkDongleSynevelViewModel>();
+            Assert.Equal("1-abc-123", link.LicensePlate);
+            _app.Do(() => link.NoImeiCommand.Execute(null));
+            Assert.IsType<BellelioWeb>(_app.Page);
+            var shown = Assert.Single(MenuMyVehicles().MyVehicles);
             Assert.Equal(((int)stored["Id"], "Family car", "Volkswagen | Golf"), (shown.id, shown.Name, shown.ModelAndColorStr));
             Assert.Equal(typeof(VehicleCarTemplate), Template(_app.Page.FindByName<ListView>("VehiclesList"), shown));
         }

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using DorveNo.Common.Classes;
 using DorveNo.Common.Interfaces;
 using DorveNo.DataTransferObjects.DTO;
+using DorveNo.Operations.Synevel;
 using DorveNo.Operations.Vehicles;
 using DorveNo.Vehicles.Views;
 using Microsoft.Practices.Unity;
@@ -464,6 +465,7 @@ namespace DorveNo.Vehicles.ViewModels
             {
                 // An edited vehicle is saved as a new copy, so the lists set its type flags afresh.
                 var vehicle = _vehicle == null ? new Vehicle() : new Vehicle(new VehicleToStore(_vehicle));
+                var isNewCar = _vehicle == null && _vehicleTypeId == "CAR";
                 vehicle.Name = Name;
                 vehicle.licencePlate = LicencePlate;
                 vehicle.vin = VINCode;
@@ -510,6 +512,22 @@ namespace DorveNo.Vehicles.ViewModels
 
                 ShellViewModel.SetApplicationProperty("MustUpdateVehiclesList", true);
                 ClearPage();
+
+                // A new car of a brand with the connected car goes on to link its dongle when the platform has the car
+                // without one.
+                if (isNewCar && _wlsvm?.WhiteLabelSettings?.global?.options?.ConnectMyCar == true)
+                {
+                    var carData = await SynevelOperations.GetCarDataFromPlate(token, vehicle.licencePlate, (int)_wlsvm.WhiteLabelIdentifier);
+                    if (carData != null && string.IsNullOrEmpty(carData.imei))
+                    {
+                        var navParam = new NavigationParameters();
+                        navParam.Parameters.Add("CurentVehicule", vehicle);
+                        navParam.Parameters.Add("SynevelCarData", carData);
+                        navParam.Parameters.Add("FromRegister", _fromRegister);
+                        ShellViewModel.NavigateToModulePage("DorveNo.ConnnectedCar.Views.LinkDongleSynevel, DorveNo.ConnnectedCar", false, navParam);
+                        return;
+                    }
+                }
                 Leave();
             });
         }
