@@ -158,6 +158,27 @@ namespace DorveNo.Tests
         }
 
         [Fact]
+        public void ADriverWhoseProfileHoldsACarAccountLogsIntoItToLinkTheDongle()
+        {
+            CarAccount account = null;
+            var email = LogInNewDriver(false, e =>
+            {
+                lock (St)
+                {
+                    account = St.CreateCarAccount(new JsonObject { ["email"] = e }).Account;
+                    St.UserByEmail(e).Profile["SynevelUuid"] = account.Uuid;
+                    St.UserByEmail(e).Profile["SynevelPassEncrypted"] = account.PasswordEncrypted;
+                }
+            });
+            var imei = NewImei();
+            ConfirmAndAcceptOptIns(OpenLinkDongle(NewPlate()), imei);
+
+            Assert.True(_app.WaitFor(() => _app.Messages.Contains(Say("successDongle"))));
+            Assert.Equal(account.Uuid, St.LinkedCars.Single(c => c.Imei == imei).UserUuid);
+            Assert.Single(St.CarAccounts, a => a.Email == email);
+        }
+
+        [Fact]
         public void SetupStopsWithAMessageWhenTheAccountExistsElsewhereOrTheDongleIsRefused()
         {
             // The e-mail has a car account already, whose password the profile does not hold.
