@@ -7,6 +7,7 @@ using DorveNo.Backend;
 using DorveNo.Common.Enums;
 using DorveNo.Onboarding.ViewModels;
 using DorveNo.Phone;
+using DorveNo.ViewModels;
 using MobileFabric.Infrastructure.Classes;
 using MobileFabric.Infrastructure.Interfaces;
 using Xamarin.Forms;
@@ -62,6 +63,12 @@ namespace DorveNo.Tests
                 Do(() => carousel.NextScreen.Execute(null));
             return ViewModel<LoginViewModel>();
         }
+
+        /// <summary>The sliding menu of the home page shown now.</summary>
+        public SlidingMenuViewModel Menu => (SlidingMenuViewModel)Shell.PagesManager.MasterDetailPage.Master.BindingContext;
+
+        /// <summary>Picks a module's entry in the sliding menu, as a finger does.</summary>
+        public void OpenMenuEntry(string module) => Do(() => Menu.MenuSelected = Menu.MenuList.First(m => m.Module?.Title == module));
 
         public bool WaitFor(Func<bool> condition, int seconds = 60) => DeviceSetup.WaitUntil(condition, TimeSpan.FromSeconds(seconds));
 

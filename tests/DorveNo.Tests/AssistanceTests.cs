@@ -383,8 +383,7 @@ namespace DorveNo.Tests
 
             DeviceSetup.PressBack();
             LogIn(_app.ViewModel<LoginViewModel>());
-            var menu = (SlidingMenuViewModel)_app.Shell.PagesManager.MasterDetailPage.Master.BindingContext;
-            _app.Do(() => menu.MenuSelected = menu.MenuList.First(i => i.Module?.Title == "Call"));
+            _app.OpenMenuEntry("Call");
             Tap("Assistance");
             Assert.Equal("tel:+3220000000", DeviceSetup.OpenedUris.Last().ToString());
             Assert.Null(OpenCase);

@@ -14,7 +14,6 @@ using DorveNo.DataTransferObjects.DTO.Synevel;
 using DorveNo.Onboarding.ViewModels;
 using DorveNo.Operations.Profile;
 using DorveNo.Phone;
-using DorveNo.ViewModels;
 using MobileFabric.Infrastructure.Classes;
 using Xunit;
 
@@ -38,7 +37,7 @@ namespace DorveNo.Tests
         public void SettingUpTheCarCreatesTheAccountLinksTheDongleAndSavesTheOptIns()
         {
             var email = LogInNewDriver();
-            OpenMenu("SYNEVEL");
+            _app.OpenMenuEntry("SYNEVEL");
             Assert.Contains(Say("explainErrorDongle"), _app.Messages);
             Assert.Equal("DorveNo.Map.Views", _app.Page.GetType().Namespace);
 
@@ -68,7 +67,7 @@ namespace DorveNo.Tests
             Assert.Equal(2, St.CarOptIns.Count(o => (string)o["carUuid"] == car.Uuid));
             Assert.Contains(_app.Server.Log, l => l.StartsWith("Mail to " + email + ": your connected-car account"));
 
-            OpenMenu("SYNEVEL");
+            _app.OpenMenuEntry("SYNEVEL");
             var dashboard = _app.ViewModel<MainViewModel>();
             Assert.IsType<TabBarView>(dashboard.TabContent);
             Assert.True(_app.WaitFor(() => dashboard.HasLocation && dashboard.Locations?.Count == 2));
@@ -80,7 +79,7 @@ namespace DorveNo.Tests
             var imei = NewImei();
             LogInNewDriver(true, email => GiveCar(email, imei));
             Assert.Equal(imei, _app.Shell.GetApplicationProperty("DongleImei"));
-            OpenMenu("SYNEVEL");
+            _app.OpenMenuEntry("SYNEVEL");
             var vm = _app.ViewModel<MainViewModel>();
             Assert.IsType<TesterTabBarView>(vm.TabContent);
             Assert.True(_app.WaitFor(() => vm.Locations?.Count == 2));
@@ -132,7 +131,7 @@ namespace DorveNo.Tests
             {
                 settings["showTechnicalInfo"] = true;
             }
-            OpenMenu("SYNEVEL");
+            _app.OpenMenuEntry("SYNEVEL");
             var dashboard = _app.ViewModel<MainViewModel>();
             Assert.IsType<TabBarViewAG>(dashboard.TabContent);
 
@@ -249,16 +248,10 @@ namespace DorveNo.Tests
             return email;
         }
 
-        void OpenMenu(string module)
-        {
-            var menu = (SlidingMenuViewModel)_app.Shell.PagesManager.MasterDetailPage.Master.BindingContext;
-            _app.Do(() => menu.MenuSelected = menu.MenuList.First(m => m.Module?.Title == module));
-        }
-
         /// <summary>The dongle page as the app opens it: a new car saved in My vehicles.</summary>
         LinkDongleSynevelViewModel OpenLinkDongle(string plate)
         {
-            OpenMenu("MyVehiclesMin");
+            _app.OpenMenuEntry("MyVehiclesMin");
             _app.Do(() => _app.ViewModel<DorveNo.Vehicles.ViewModels.MyVehiclesViewModel>().AddVehicleCommand.Execute(null));
             var form = _app.ViewModel<DorveNo.Vehicles.ViewModels.AddVehiclePageViewModel>();
             _app.Do(() => { form.LicencePlate = plate; form.SaveCommand.Execute(null); });

@@ -6,7 +6,6 @@ using DorveNo.Phone.Services;
 using DorveNo.Onboarding.ViewModels;
 using DorveNo.Onboarding.Views;
 using DorveNo.Phone;
-using DorveNo.ViewModels;
 using Xamarin.Forms;
 using Xunit;
 
@@ -32,20 +31,16 @@ namespace DorveNo.Tests
         }
 
         /// <summary>
-        /// A tester who verified a phone earlier (the account is on the server) signs in on a new phone and lands on home;
-        /// returns the sliding menu.
+        /// A tester who verified a phone earlier (the account is on the server) signs in on a new phone and lands on home.
         /// </summary>
-        SlidingMenuViewModel LogIn()
+        void LogIn()
         {
             User();
             var login = ToLogin();
             _app.Do(() => { login.Email = Email; login.Password = Password; login.Signin.Execute(null); });
             Assert.True(_app.WaitFor(() => _app.Shell.PagesManager.MasterDetailPage != null), ScreenReader.Read());
             _app.Settle();
-            return Menu;
         }
-
-        SlidingMenuViewModel Menu => (SlidingMenuViewModel)_app.Shell.PagesManager.MasterDetailPage.Master.BindingContext;
 
         /// <summary>The tester's account on the server, with the phone verified earlier.</summary>
         Backend.User User()
@@ -61,14 +56,11 @@ namespace DorveNo.Tests
             }
         }
 
-        void Open(SlidingMenuViewModel menu, string module) =>
-            _app.Do(() => menu.MenuSelected = menu.MenuList.First(m => m.Module?.Title == module));
-
         [Fact]
         public void AdviceShowsSixCardsFromTheMenuAndFromHome()
         {
-            var menu = LogIn();
-            Open(menu, "practicalAdviceMin");
+            LogIn();
+            _app.OpenMenuEntry("practicalAdviceMin");
 
             var advice = _app.ViewModel<Advices.ViewModels.MainPageViewModel>();
             Assert.Equal(6, advice.AdviceList.Select(a => a.Title).Distinct().Count());
@@ -86,7 +78,7 @@ namespace DorveNo.Tests
         [Fact]
         public void NotificationsListTheUnreadFirstAndATapOpensItsScreenAndMarksItRead()
         {
-            var menu = LogIn();
+            LogIn();
             var st = _app.Server.State;
             Backend.PushNotification pushed;
             lock (st)
@@ -94,7 +86,7 @@ namespace DorveNo.Tests
                 st.Notify(st.UserByEmail(Email), 3, "Earlier case", "The patrol has left.", unread: false).CreationDate -= System.TimeSpan.FromDays(1);
                 pushed = st.Notify(st.UserByEmail(Email), 1, "Your profile", "Please check your phone number.");
             }
-            Open(menu, "NotificationsList");
+            _app.OpenMenuEntry("NotificationsList");
 
             var vm = _app.ViewModel<Notifications.ViewModels.MainPageViewModel>();
             Assert.True(_app.WaitFor(() => vm.NotificationHistories != null));
@@ -112,8 +104,8 @@ namespace DorveNo.Tests
         [Fact]
         public void FavoriteDealerIsFoundBySearchAndStoredOnTheServer()
         {
-            var menu = LogIn();
-            Open(menu, "favoriteDealer");
+            LogIn();
+            _app.OpenMenuEntry("favoriteDealer");
             var vm = _app.ViewModel<FavoriteDealer.ViewModels.MainPageViewModel>();
             Assert.True(_app.WaitFor(() => vm.ResultDealers?.Count == 3));
             Assert.Equal(new[] { "Auto Meir", "Garage Centrum", "Garage de la Meuse" }, vm.ResultDealers.Select(d => d.DealerName));
@@ -143,8 +135,8 @@ namespace DorveNo.Tests
         [Fact]
         public void ServicesOpenTheChosenServicePageInTheAppLanguage()
         {
-            var menu = LogIn();
-            Open(menu, "TouringServicesMin");
+            LogIn();
+            _app.OpenMenuEntry("TouringServicesMin");
             var vm = _app.ViewModel<Services.ViewModels.MainPageViewModel>();
             Assert.Equal(2, vm.Collection.Count);
 
@@ -174,8 +166,8 @@ namespace DorveNo.Tests
         [Fact]
         public void FlyZenShowsTheWhiteLabelsPageAndBackGoesHome()
         {
-            var menu = LogIn();
-            Open(menu, "FlyZen");
+            LogIn();
+            _app.OpenMenuEntry("FlyZen");
             var page = Assert.IsType<FlyZen.Views.MainPage>(_app.Page);
             Assert.EndsWith("flyzen.html?lang=en", ((UrlWebViewSource)page.FindByName<WebView>("browser").Source).Url);
 
@@ -187,9 +179,9 @@ namespace DorveNo.Tests
         [Fact]
         public void FeedbackFormIsPrefilledWithTheTestersProfileAndCase()
         {
-            var menu = LogIn();
+            LogIn();
             _app.Do(() => _app.Shell.SetApplicationProperty("cidDos", "2024BE000015"));
-            Open(menu, "userFeedback");
+            _app.OpenMenuEntry("userFeedback");
             var page = Assert.IsType<UserFeedback.Views.MainPage>(_app.Page);
             Assert.Equal("https://api-server.example/WhiteLabel/files/terms.html?FirstName=Mod&LastName=Tester&Email=" + Email + "&Gsm=+32470151515&DossierId=2024BE000015",
                 ((UrlWebViewSource)page.FindByName<WebView>("browser").Source).Url);
@@ -198,8 +190,8 @@ namespace DorveNo.Tests
         [Fact]
         public void SupportRequestIsKeptByTheServerAndAnEmptyOneIsRefused()
         {
-            var menu = LogIn();
-            Open(menu, "supportRequest");
+            LogIn();
+            _app.OpenMenuEntry("supportRequest");
             var vm = _app.ViewModel<Support.ViewModels.MainPageViewModel>();
             _app.Do(() => vm.SendCommand.Execute(null));
             Assert.Contains("Please write a message.", _app.Messages);
@@ -249,21 +241,21 @@ namespace DorveNo.Tests
         [Fact]
         public void WithoutConnectionTheDealersShowTheCachedFavouriteAndNoSupportRequestLeaves()
         {
-            var menu = LogIn();
+            LogIn();
             var st = _app.Server.State;
             lock (st)
                 st.FavoriteDealers[User().Id] = 101;
-            Open(menu, "favoriteDealer");
+            _app.OpenMenuEntry("favoriteDealer");
             Assert.True(_app.WaitFor(() => _app.ViewModel<FavoriteDealer.ViewModels.MainPageViewModel>().Dealers?.Count == 3));
             _app.Do(() => _app.ViewModel<FavoriteDealer.ViewModels.MainPageViewModel>().BackCommand.Execute(null));
 
             ((MobileFabric.Communication.Implementations.ConnectivityService)_app.Shell.ConnectivityService).Connected = false;
-            Open(menu, "favoriteDealer");
+            _app.OpenMenuEntry("favoriteDealer");
             Assert.Equal(101, _app.ViewModel<FavoriteDealer.ViewModels.MainPageViewModel>().Dealers.Single(d => d.isFavoriteDealer).DealerId);
             Assert.Contains("No internet connection: only your dealer is shown.", _app.Messages);
             _app.Do(() => _app.ViewModel<FavoriteDealer.ViewModels.MainPageViewModel>().BackCommand.Execute(null));
 
-            Open(menu, "supportRequest");
+            _app.OpenMenuEntry("supportRequest");
             var support = _app.ViewModel<Support.ViewModels.MainPageViewModel>();
             _app.Do(() => { support.Message = "Offline question"; support.SendCommand.Execute(null); });
             Assert.Contains("No internet connection. Please try again later.", _app.Messages);
@@ -279,12 +271,11 @@ namespace DorveNo.Tests
             var login = ToLogin();
             _app.Do(() => login.GoHomeCommand.Execute(null));
             Assert.True(_app.WaitFor(() => _app.Shell.PagesManager.MasterDetailPage != null), ScreenReader.Read());
-            var menu = Menu;
-            Assert.DoesNotContain(menu.MenuList, m => m.Module?.Title == "userFeedback");
+            Assert.DoesNotContain(_app.Menu.MenuList, m => m.Module?.Title == "userFeedback");
 
-            Open(menu, "favoriteDealer");
+            _app.OpenMenuEntry("favoriteDealer");
             Assert.IsType<Map.Views.BellelioWeb>(_app.Page);
-            Open(menu, "practicalAdviceMin");
+            _app.OpenMenuEntry("practicalAdviceMin");
             Assert.IsType<Advices.Views.MainPage>(_app.Page);
         }
     }

@@ -9,7 +9,6 @@ using DorveNo.Operations.Profile;
 using DorveNo.Phone;
 using DorveNo.Profile.ViewModels;
 using DorveNo.Profile.Views;
-using DorveNo.ViewModels;
 using Xamarin.Forms;
 using Xunit;
 using ProfileGdprViewModel = DorveNo.Profile.ViewModels.GDPRViewModel;
@@ -29,8 +28,6 @@ namespace DorveNo.Tests
         {
             _app = app;
         }
-
-        SlidingMenuViewModel Menu => (SlidingMenuViewModel)_app.Shell.PagesManager.MasterDetailPage.Master.BindingContext;
 
         bool AtHome => _app.Page.GetType() == _home;
 
@@ -80,12 +77,10 @@ namespace DorveNo.Tests
 
         MyProfileViewModel OpenProfile()
         {
-            _app.Do(() => Menu.ProfileCommand.Execute(null));
+            _app.Do(() => _app.Menu.ProfileCommand.Execute(null));
             Assert.IsType<MyProfile>(_app.Page);
             return _app.ViewModel<MyProfileViewModel>();
         }
-
-        void OpenMenuEntry(string module) => _app.Do(() => Menu.MenuSelected = Menu.MenuList.First(m => m.Module?.Title == module));
 
         [Fact]
         public void ProfileEditsAreCheckedByTheFormServiceThenSavedToTheServer()
@@ -204,7 +199,7 @@ namespace DorveNo.Tests
         public void TheMenuTermsEntryShowsTheWhiteLabelTerms()
         {
             LogInNewUser();
-            _app.Do(() => Menu.TermsClickCommand.Execute(null));
+            _app.Do(() => _app.Menu.TermsClickCommand.Execute(null));
             var page = Assert.IsType<DorveNo.Terms.Views.MainPage>(_app.Page);
             var file = (string)_app.Server.State.WhiteLabels[0].Settings["terms"]["file"]["en"];
             Assert.Equal(file, ((UrlWebViewSource)page.FindByName<WebView>("browser").Source).Url);
@@ -214,8 +209,8 @@ namespace DorveNo.Tests
         public void TheDeafMuteSwitchIsSavedToTheProfile()
         {
             var email = LogInNewUser();
-            Assert.DoesNotContain(Menu.MenuList, m => m.Module?.Title == "adminSettings");
-            OpenMenuEntry("AccessibilityInfoMin");
+            Assert.DoesNotContain(_app.Menu.MenuList, m => m.Module?.Title == "adminSettings");
+            _app.OpenMenuEntry("AccessibilityInfoMin");
             var vm = _app.ViewModel<DorveNo.Accessibility.ViewModels.MainPageViewModel>();
             Assert.False(vm.IsDeafMute);
 
@@ -236,7 +231,7 @@ namespace DorveNo.Tests
             _app.Do(() => _app.ViewModel<CheckPhoneNumberPageViewModel>().CancelVerificationCommand.Execute(null));
             _home = _app.Page.GetType();
 
-            OpenMenuEntry("adminSettings");
+            _app.OpenMenuEntry("adminSettings");
             var page = (DorveNo.AdminSettings.Views.MainPage)_app.Page;
             var vm = (DorveNo.AdminSettings.ViewModels.MainPageViewModel)page.ViewModel;
             Assert.Equal(new[] { "Touring", "Night" }, vm.Skins.Select(s => s.Name));

@@ -14,7 +14,6 @@ using DorveNo.Onboarding.ViewModels;
 using DorveNo.Phone;
 using DorveNo.TrackAndTrace.ViewModels;
 using DorveNo.TrackAndTrace.Views;
-using DorveNo.ViewModels;
 using Xamarin.Forms;
 using Xunit;
 using Home = DorveNo.Map.ViewModels.MainPageViewModel;
@@ -128,10 +127,6 @@ namespace DorveNo.Tests
             Assert.True(_app.WaitFor(() => tt.StatusMessage == "We received your request"), string.Join("|", Labels(tt)));
             return tt;
         }
-
-        SlidingMenuViewModel Menu => (SlidingMenuViewModel)_app.Shell.PagesManager.MasterDetailPage.Master.BindingContext;
-
-        void Open(string module) => _app.Do(() => Menu.MenuSelected = Menu.MenuList.First(i => i.Module?.Title == module));
 
         [Fact]
         public void AfterACallBackRequestTheCaseIsFollowedAsTheOperatorMovesIt()
@@ -267,7 +262,7 @@ namespace DorveNo.Tests
             var older = NewCase("2-DEF-456");
             lock (Server) older.Closed = true;
             var c = NewCase();
-            Open("enterIncidentID");
+            _app.OpenMenuEntry("enterIncidentID");
             Assert.IsType<GetCidDos>(_app.Page);
             var finder = _app.ViewModel<GetCidDosViewModel>();
             Assert.True(_app.WaitFor(() => finder.CidDosList?.Count >= 2));
@@ -295,7 +290,7 @@ namespace DorveNo.Tests
         {
             lock (Server) _tester.Profile["Vehicles"][0]["licencePlate"] = "1-IDS-045";
             LogIn();
-            Open("Interventions");
+            _app.OpenMenuEntry("Interventions");
             var list = _app.ViewModel<DorveNo.Vehicles.ViewModels.MainPageViewModel>();
             Assert.True(_app.WaitFor(() => list.IsListEmpty));
 
@@ -305,7 +300,7 @@ namespace DorveNo.Tests
             Operator(other.CidDos, "patrol", "{\"patrolId\":\"P-101\",\"lat\":50.85,\"lng\":4.36}");
             Operator(mine.CidDos, "events", "{\"eventType\":\"005B\"}");
             lock (Server) Server.Notify(_tester, 4, "Your intervention report", "The report of your assistance is ready.", mine.CidDos);
-            Open("NotificationsList");
+            _app.OpenMenuEntry("NotificationsList");
             var notifications = _app.ViewModel<DorveNo.Notifications.ViewModels.MainPageViewModel>();
             Assert.True(_app.WaitFor(() => notifications.NotificationHistories?.Count > 0));
             _app.Do(() => _app.Page.FindByName<ListView>("notifList").SelectedItem = notifications.NotificationHistories.SelectMany(g => g).First(n => n.Type == 4));
@@ -329,7 +324,7 @@ namespace DorveNo.Tests
             LogIn();
             lock (Server)
                 foreach (var t in Server.Tokens.Values.Where(t => t.Kind == "touring").ToList()) Server.Tokens.Remove(t.Value);
-            _app.Do(() => Menu.ProfileCommand.Execute(null));
+            _app.Do(() => _app.Menu.ProfileCommand.Execute(null));
             Dialogs.Answerer = d => d.Buttons[0];
             _app.Do(() => _app.ViewModel<DorveNo.Profile.ViewModels.MyProfileViewModel>().LogoutCommand.Execute(null));
             Assert.True(_app.WaitFor(() => _app.Page is DorveNo.Onboarding.Views.Login), "page: " + _app.Page);

@@ -8,7 +8,6 @@ using DorveNo.Map.Views;
 using DorveNo.Onboarding.ViewModels;
 using DorveNo.Operations.Vehicles;
 using DorveNo.Phone;
-using DorveNo.ViewModels;
 using DorveNo.Vehicles.DataTemplates;
 using DorveNo.Vehicles.ViewModels;
 using DorveNo.Vehicles.Views;
@@ -64,8 +63,7 @@ namespace DorveNo.Tests
 
         MyVehiclesViewModel MenuMyVehicles()
         {
-            var menu = (SlidingMenuViewModel)_app.Shell.PagesManager.MasterDetailPage.Master.BindingContext;
-            _app.Do(() => menu.MenuSelected = menu.MenuList.First(i => i.Module?.Title == "MyVehiclesMin"));
+            _app.OpenMenuEntry("MyVehiclesMin");
             Assert.IsType<MyVehicles>(_app.Page);
             return _app.ViewModel<MyVehiclesViewModel>();
         }
