@@ -182,8 +182,7 @@ namespace DorveNo.Tests
             Assert.True(_app.WaitFor(() => home.BackToTT), "gray button");
             Assert.Equal("Follow my assistance", home.GrayButtonText);
 
-            // A returning user: the token kept on the phone, as the phone check keeps it.
-            _app.Do(() => _app.Shell.SetUserToken(_app.Shell.GetUserToken(), true));
+            // A returning user: the login kept on the phone.
             _app.Start(0, newUser: false);
             Assert.True(_app.WaitFor(() => _app.Page is DorveNo.TrackAndTrace.Views.MainTabbedPage), "page: " + _app.Page);
             Assert.Equal(OpenCase.CidDos, _app.Shell.GetApplicationProperty("cidDos"));

@@ -151,7 +151,6 @@ namespace DorveNo.Tests
             Assert.IsType<MasterDetail>(((NavigationPage)Application.Current.MainPage).RootPage);
 
             // At the next start the menu waits for the branding, then the profile is refreshed in the background.
-            _app.Do(() => _app.Shell.SetUserToken(_app.Shell.GetUserToken(), true));
             lock (_st) _st.UserByEmail("travel@example.com").Profile["FirstName"] = "Tiana";
             Task start;
             Monitor.Enter(_st);

@@ -197,7 +197,6 @@ namespace DorveNo.Tests
             Assert.IsType<DorveNo.Advices.Views.MainPage>(_app.Page);
 
             // The next start opens the stored case again.
-            _app.Do(() => _app.Shell.SetUserToken(_app.Shell.GetUserToken(), true));
             _app.Start(0, newUser: false);
             Assert.True(_app.WaitFor(() => _app.Page is MainTabbedPage), "page: " + _app.Page);
             Assert.True(_app.WaitFor(() => _app.ViewModel<TT>().StatusMessage == "We received your request"));
@@ -230,7 +229,6 @@ namespace DorveNo.Tests
             Assert.Null(_app.Shell.LoadPersistentProperty<string>("cidDos"));
 
             // The next case, opened at the next start: its patrol is not late, no escalation is offered.
-            _app.Do(() => _app.Shell.SetUserToken(_app.Shell.GetUserToken(), true));
             Operator(NewCase().CidDos, "patrol", "{\"patrolId\":\"T-201\",\"lat\":50.95,\"lng\":4.40}");
             _app.Start(0, newUser: false);
             Assert.True(_app.WaitFor(() => _app.Page is MainTabbedPage), "page: " + _app.Page);

@@ -194,7 +194,8 @@ namespace MobileFabric.Infrastructure.Classes
             SetApplicationProperty(UserKey, user);
         }
 
-        // The token lives in the "IdentityTokenKey" property; fromStorage falls back to the persisted value.
+        // The token lives in the "IdentityTokenKey" property and is kept on the phone (persist only also stores a cleared
+        // token); fromStorage falls back to the kept value.
         public string GetUserToken(bool fromStorage = false)
         {
             var token = GetApplicationProperty(UserTokenKey) as string;
@@ -210,7 +211,7 @@ namespace MobileFabric.Infrastructure.Classes
         public void SetUserToken(string token, bool persist = false)
         {
             SetApplicationProperty(UserTokenKey, token);
-            if (persist)
+            if (persist || !string.IsNullOrEmpty(token))
                 SavePersistentProperty(UserTokenKey, token);
         }
 
