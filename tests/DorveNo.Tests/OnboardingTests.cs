@@ -156,6 +156,18 @@ namespace DorveNo.Tests
             _app.Do(() => { login.Email = noPhone; login.Password = "Secret123"; login.Signin.Execute(null); });
             Assert.True(_app.WaitFor(() => _app.Page is SubscribePhoneNumber), ScreenReader.Read());
             Assert.True(_app.ViewModel<SubscribePhoneNumberViewModel>().FromLogin);
+
+            // The number verified there is kept on the account: the next login goes home.
+            var subscribe = _app.ViewModel<SubscribePhoneNumberViewModel>();
+            _app.Do(() => { subscribe.PhoneNumber = "0470 33 35 55"; subscribe.NextStepCommand.Execute(null); });
+            Assert.True(_app.WaitFor(() => _app.Page is CheckPhoneNumberPage), ScreenReader.Read());
+            var check = _app.ViewModel<CheckPhoneNumberPageViewModel>();
+            Enter(check, _app.Server.LastSmsCode("0470 33 35 55"));
+            _app.Do(() => check.NextStepCommand.Execute(null));
+            Assert.True(_app.WaitFor(() => _app.Shell.PagesManager.MasterDetailPage != null), ScreenReader.Read());
+            login = ToLogin();
+            _app.Do(() => { login.Email = noPhone; login.Password = "Secret123"; login.Signin.Execute(null); });
+            Assert.True(_app.WaitFor(() => _app.Shell.PagesManager.MasterDetailPage != null), ScreenReader.Read());
         }
 
         [Fact]

@@ -220,9 +220,13 @@ namespace DorveNo.Backend.Hosts
                 var phone = State.Phone(Http.Str(b, "Phone"));
                 if (phone == null || !st.UseCode("verify:" + phone, Http.Str(b, "Code"))) return Http.Ok(false);
                 st.VerifiedPhones.Add(phone);
+                // The signed-in user's account gets the number, verified.
                 if (st.Caller(c) is User u)
-                    foreach (var p in u.Profile["Phones"].AsArray().Where(p => State.Phone(Http.Str(p, "number")) == phone))
-                        p["isVerified"] = 1;
+                {
+                    var phones = u.Profile["Phones"].DeepClone().AsArray();
+                    if (!phones.Any(p => State.Phone(Http.Str(p, "number")) == phone)) phones.Add(new JsonObject { ["number"] = phone });
+                    u.Profile["Phones"] = st.Phones(phones, u.Profile["Phones"]);
+                }
                 return Http.Ok(true);
             });
 
