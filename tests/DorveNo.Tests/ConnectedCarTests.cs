@@ -120,23 +120,22 @@ namespace DorveNo.Tests
         [Fact]
         public void LoggingInToTheCarAccountChecksTheFieldsAndKeepsThePasswordEncrypted()
         {
-            string email = null, password = null;
+            string email = null, password = null, imei = NewImei(), newImei = NewImei();
             var settings = St.WhiteLabels[0].Settings["synevel"];
             settings["showTechnicalInfo"] = false;
             try
             {
-                email = LogInNewDriver(false, e => password = GiveCar(e, NewImei()));
+                email = LogInNewDriver(false, e => password = GiveCar(e, imei));
             }
             finally
             {
                 settings["showTechnicalInfo"] = true;
             }
+            // The dongle was changed since: the platform refuses the IMEI the phone holds, and the dashboard sends the
+            // driver to the car account's login.
+            lock (St) { var car = St.LinkedCars.Single(c => c.Imei == imei); St.LinkDongle(car, car.UserUuid, newImei); }
             _app.OpenMenuEntry("SYNEVEL");
-            var dashboard = _app.ViewModel<MainViewModel>();
-            Assert.IsType<TabBarViewAG>(dashboard.TabContent);
-
-            // The dashboard sends the driver to the car account's login when the platform refuses its session.
-            _app.Do(dashboard.GoToSynevelLogin);
+            Assert.True(_app.WaitFor(() => _app.Page is SYNEVELLoginPage), "page: " + _app.Page);
             var login = _app.ViewModel<SYNEVELLoginViewModel>();
             Assert.Equal(email, login.Email);
             Assert.True(_app.WaitFor(() => !_app.Shell.PagesManager.Pages.OfType<MainPage>().Any()));
@@ -150,6 +149,7 @@ namespace DorveNo.Tests
 
             _app.Do(() => { login.Password = password; login.ValidateCommand.Execute(null); });
             Assert.IsType<MainPage>(_app.Page);
+            Assert.Equal(newImei, _app.Shell.GetApplicationProperty("DongleImei"));
             var encrypted = _app.Shell.LoadPersistentProperty<string>("SyneVelPassword");
             Assert.NotEqual(password, encrypted);
             Assert.Equal(password, CryptoHelper.DecryptAes(encrypted, _app.Shell.LoadPersistentProperty<byte[]>("SyneVelSalt")));

@@ -4,7 +4,6 @@ using DorveNo.Common.Interfaces;
 using DorveNo.DataTransferObjects.DTO;
 using DorveNo.Onboarding.Views;
 using DorveNo.Operations.Profile;
-using MobileFabric.Communication.Classes;
 using Xunit;
 
 namespace DorveNo.Tests
@@ -39,7 +38,7 @@ namespace DorveNo.Tests
 
             Assert.Equal("Ann", (await ProfileOperations.GetProfile(token)).FirstName);
             await Assert.ThrowsAsync<UnauthorizedAccessException>(() => ProfileOperations.Login("ann@example.com", "wrong", 0));
-            await Assert.ThrowsAsync<ServiceException>(() => ProfileOperations.GetProfile("not-issued"));
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => ProfileOperations.GetProfile("not-issued"));
         }
     }
 }

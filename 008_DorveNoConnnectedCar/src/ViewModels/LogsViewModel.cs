@@ -209,7 +209,7 @@ namespace DorveNo.ConnnectedCar.ViewModels
                     IsListRefreshing = false;
                 }
                 ShellViewModel.IsBusy = false;
-            }, true);
+            }, true, true, ManageSynevelError);
         }
 
         /// <summary>

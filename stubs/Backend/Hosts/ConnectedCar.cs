@@ -51,7 +51,7 @@ namespace DorveNo.Backend.Hosts
             g.PostUser(st, "LinkDongle", (b, u) =>
             {
                 string userUuid = Http.Str(b, "userUuid"), imei = Http.Str(b, "imei")?.Trim();
-                if (!Platform(st, Http.Str(b, "tokenSynevel"), userUuid)) return Http.Fail("Access denied", "AccessDenied");
+                if (!Platform(st, Http.Str(b, "tokenSynevel"), userUuid)) return Http.Unauthorized();
                 if (!State.IsImei(imei)) return Http.Fail("Invalid IMEI " + imei, "InvalidImei");
                 var car = st.CarByPlate(Http.Str(b, "licenseplate"), u);
                 if (car == null) return Http.Fail("License plate missing", "PlateMissing");
@@ -73,7 +73,7 @@ namespace DorveNo.Backend.Hosts
                 {
                     string carUuid = Http.Str(o, "carUuid"), appUuid = Http.Str(o, "applicationUuid");
                     var car = st.LinkedCars.FirstOrDefault(c => c.Uuid == carUuid);
-                    if (car == null || !Platform(st, Http.Str(b, "tokenSynevel"), car.UserUuid)) return Http.Fail("Access denied", "AccessDenied");
+                    if (car == null || !Platform(st, Http.Str(b, "tokenSynevel"), car.UserUuid)) return Http.Unauthorized();
                     if (!st.PartnerApps.Any(x => Http.Str(x, "uuid") == appUuid)) return Http.Fail("Unknown application " + appUuid, "UnknownApplication");
                     st.CarOptIns.RemoveAll(x => Http.Str(x, "carUuid") == carUuid && Http.Str(x, "applicationUuid") == appUuid);
                     var optIn = new JsonObject { ["uuid"] = Guid.NewGuid().ToString(), ["applicationUuid"] = appUuid, ["carUuid"] = carUuid, ["creationDate"] = DateTime.UtcNow };
@@ -112,7 +112,7 @@ namespace DorveNo.Backend.Hosts
             string Q(string k) => q.TryGetValue(k, out var v) ? v.ToString() : "";
             string imei = Q("deviceId"), type = Q("type");
             if (type == "" || !st.LinkedCars.Any(c => c.Imei != null && c.Imei == imei && c.UserUuid != null && c.UserUuid == Http.Str(u.Profile, "SynevelUuid")))
-                return Http.Fail("Access denied", "AccessDenied");
+                return Http.Unauthorized();
             long Num(string k) => long.TryParse(Q(k), out var n) ? n : 0;
             int size = (int)(Num("size") > 0 ? Num("size") : 20), page = (int)Num("page");
             var all = st.Telemetry(imei, type, Num("after"), Num("before"));

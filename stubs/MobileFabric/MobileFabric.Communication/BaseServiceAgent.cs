@@ -1,5 +1,6 @@
 // Stands in for the framework's service-agent base: runs a request and unwraps the backend's result envelope
-// {ServiceResultData, ServiceResultMessage, ServiceResultCode}; failures become ServiceException.
+// {ServiceResultData, ServiceResultMessage, ServiceResultCode}; a 401 becomes UnauthorizedAccessException, other
+// failures ServiceException.
 using System;
 using System.Dynamic;
 using System.Net;
@@ -71,13 +72,14 @@ namespace MobileFabric.Communication.Classes
                 }
             }
 
+            if (response.StatusCode == HttpStatusCode.Unauthorized)
+                throw new UnauthorizedAccessException((string)envelope?["ServiceResultMessage"] ?? "Unauthorized");
             if (!response.IsSuccessStatusCode)
             {
                 if (envelope != null)
                     throw new ServiceException((string)envelope["ServiceResultMessage"], (string)envelope["ServiceResultCode"], null);
                 string code = ((int)response.StatusCode).ToString();
-                string message = response.StatusCode == HttpStatusCode.Unauthorized ? "Unauthorized" : response.ReasonPhrase;
-                throw new ServiceException(message, code, null);
+                throw new ServiceException(response.ReasonPhrase, code, null);
             }
 
             return envelope != null ? envelope["ServiceResultData"] : parsed;
