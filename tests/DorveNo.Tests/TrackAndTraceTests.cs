@@ -162,6 +162,7 @@ namespace DorveNo.Tests
             Assert.True(tt.IsShowMap);
             Operator(cidDos, "patrol", "{\"lat\":50.8480,\"lng\":4.3570}");
             Assert.True(_app.WaitFor(() => tt.PatrolPosition.Latitude == 50.848, 20), "patrol: " + tt.PatrolPosition.Latitude);
+            _app.Do(() => tt.OpenTTStatusCommand.Execute(null));
             Assert.True(tt.ArrivalTime < eta, tt.ArrivalTime + " < " + eta);
             var map = _app.Page.FindByName<Grid>("_baseLayout").Children.OfType<TK.CustomMap.TKCustomMap>().Single();
             Assert.True(_app.WaitFor(() => map.CustomPins?.Any(p => p.Position.Latitude == 50.848) == true), "pins");
@@ -190,8 +191,14 @@ namespace DorveNo.Tests
             var share = _app.ViewModel<ShareBreakdownViewModel>();
             _app.Do(() => _app.Page.FindByName<ListView>("messagesList").SelectedItem = share.Messages[1]);
             Assert.Contains("share I will be late: my car broke down.", DorveNo.Phone.Services.Asked.All);
+            Operator(c.CidDos, "patrol", "{\"patrolId\":\"P-101\",\"lat\":50.86,\"lng\":4.35}");
             _app.Do(() => share.BackCommand.Execute(null));
             Assert.Same(tt, _app.ViewModel<TT>());
+            // Back on the follow-up, the patrol's position is refreshed again (every 15 s on the map).
+            _app.Do(() => tt.OpenTTMapCommand.Execute(null));
+            Operator(c.CidDos, "patrol", "{\"lat\":50.848,\"lng\":4.357}");
+            Assert.True(_app.WaitFor(() => tt.PatrolPosition.Latitude == 50.848, 20), "patrol: " + tt.PatrolPosition.Latitude);
+            _app.Do(() => tt.OpenTTStatusCommand.Execute(null));
 
             Tap("Advice");
             Assert.IsType<DorveNo.Advices.Views.MainPage>(_app.Page);

@@ -30,6 +30,7 @@ namespace DorveNo.TrackAndTrace.ViewModels
     public partial class MainPageViewModel
     {
         private bool _isEscalationTimerSet;
+        private int _timerPair;
 
         #region Events and patrol
 
@@ -114,8 +115,10 @@ namespace DorveNo.TrackAndTrace.ViewModels
                 IsListRefreshing = false;
             }, firstLoad, firstLoad, firstLoad ? null : (Action<Exception>)(e => { IsListRefreshing = false; }));
 
+            // Each arrival on the page starts the refresh again: leaving it (a page on top) stopped it.
             if (firstLoad)
             {
+                IsTimerRunning = true;
                 StartGetEventsTimer();
             }
         }

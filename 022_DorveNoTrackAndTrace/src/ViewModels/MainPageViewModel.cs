@@ -678,28 +678,30 @@ namespace DorveNo.TrackAndTrace.ViewModels
 
         private void StartGetEventsTimer()
         {
+            // A new pair of timers ends the pair started before it.
+            var pair = ++_timerPair;
             // Refreshes GetEvents every minute
             Device.StartTimer(new TimeSpan(0, 1, 0), () =>
             {
-                if ((_cidDos != null) && IsTimerRunning)
+                if ((_cidDos != null) && IsTimerRunning && pair == _timerPair)
                 {
                     Device.BeginInvokeOnMainThread(() => { GetEventsForCidDos(false); });
                 }
                 ievent++;
-                return IsTimerRunning;
+                return IsTimerRunning && pair == _timerPair;
             });
 
             // Refreshes the patrol location
             Device.StartTimer(new TimeSpan(0, 0, 15), () =>
             {
-                if (IsShowMap && !has005B && !string.IsNullOrEmpty(_patrolID) && IsTimerRunning)
+                if (IsShowMap && !has005B && !string.IsNullOrEmpty(_patrolID) && IsTimerRunning && pair == _timerPair)
                 {
                     Device.BeginInvokeOnMainThread(() => { GetPatrolLocation(); });
                 }
 
                 ipatrol = ipatrol + 1;
 
-                return IsTimerRunning;
+                return IsTimerRunning && pair == _timerPair;
             });
         }
         
