@@ -267,7 +267,8 @@ namespace DorveNo.Tests
             _app.Do(() => request.EditFieldCommand.Execute("0"));
             _app.Do(() => { request.PopupEntry = "0470112233"; request.ValidateEditFieldCommand.Execute(null); });
             Assert.True(_app.WaitFor(() => request.PhoneNumber == "+32470112233"));
-            var pictures = ToPictures(request, "Flat tyre");
+            var pictures = ToPictures(request, "Engine", "Yes, but it stops");
+            _app.Do(() => _app.Page.FindByName<Editor>("FreeEntryEditor").Text = "Behind the church");
             _app.Do(() => pictures.ChooseAssistanceTypeCommand.Execute(null));
 
             Assert.True(_app.WaitFor(() => _app.Page is DorveNo.Onboarding.Views.CheckPhoneNumberPage), "page: " + _app.Page);
@@ -276,6 +277,9 @@ namespace DorveNo.Tests
             _app.Do(() => { check.CodeNum1 = code.Substring(0, 1); check.CodeNum2 = code.Substring(1, 1); check.CodeNum3 = code.Substring(2, 1); check.CodeNum4 = code.Substring(3, 1); });
             _app.Do(() => check.NextStepCommand.Execute(null));
             Assert.True(_app.WaitFor(() => _app.Page is ChooseAssistType), "page: " + _app.Page + string.Join("|", _app.Messages));
+            _app.Do(() => _app.ViewModel<ChooseAssistTypeViewModel>().CallMeBackCommand.Execute(null));
+            Assert.True(_app.WaitFor(() => _app.Page is SmartCallConfirm), "page: " + _app.Page);
+            lock (Server) Assert.Equal("Behind the church", (string)Server.OpenCaseOf("+32470112233").Request["remark"]);
         }
 
         [Fact]

@@ -1439,6 +1439,8 @@ namespace DorveNo.Assistance.ViewModels
                     // Only the server Ids of the media are persisted. SendImages later reloads
                     // this list to attach the media to the smart call.
                     ShellViewModel.SavePersistentPropertyAsync("AssistanceMedias", (Pictures.Select(o => o.Id)).ToList(), false);
+                    var remark = AdditionalLocationInformation == _textFreeEntry ? string.Empty : AdditionalLocationInformation;
+                    _infoProspect.remark = remark;
 
                     // Only a verified number on a profile with phones continues to the deaf-mute
                     // or call flow. Everything else resets isVerified to 0 and goes through SMS
@@ -1510,9 +1512,6 @@ namespace DorveNo.Assistance.ViewModels
                                 }
                             }
                         }
-
-                        var remark = AdditionalLocationInformation == _textFreeEntry ? string.Empty : AdditionalLocationInformation;
-                        _infoProspect.remark = remark;
 
                         NavigationParameters chooseParameters = new NavigationParameters();
                         chooseParameters.Parameters.Add("isTTAvailable", isTTAvailable);
