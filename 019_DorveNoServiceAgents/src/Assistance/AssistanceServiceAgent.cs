@@ -144,7 +144,7 @@ namespace DorveNo.ServiceAgents.Assistance
                          causeDescription = info.causeDescription,
                          causeType = info.causeType,
                          origin = info.origin,
-                         licencePlate = info.vehicle.licencePlate,
+                         licencePlate = info.vehicle?.licencePlate,
                          phone = info.phoneNumber.number
                     });
                     Microsoft.AppCenter.Analytics.Analytics.TrackEvent(DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss") + " web-claims/cases-notifications BEFORE", new Dictionary<string, string>()
@@ -293,7 +293,7 @@ namespace DorveNo.ServiceAgents.Assistance
                     causeDescription = info.causeDescription,
                     causeType = info.causeType,
                     origin = info.origin,
-                    licencePlate = info.vehicle.licencePlate,
+                    licencePlate = info.vehicle?.licencePlate,
                     phone = info.phoneNumber.number
                 });
                 // The BEFORE event is sent first so a request that never returns still leaves a
