@@ -163,10 +163,14 @@ namespace DorveNo.Tests
             var pictures = ToPictures(request, "Flat tyre");
             Assert.False(pictures.IsDigitalIntake);
             var choose = Submit(pictures);
+            Dialogs.Answerer = d => d.Buttons[0];
             _app.Do(() => choose.CallCommand.Execute(null));
             Assert.True(_app.WaitFor(() => OpenCase != null));
             Assert.Equal("ABROAD", (string)OpenCase.Request["callContext"]);
             Assert.Equal("ASSIST_ABROAD", (string)OpenCase.Request["businessId"]);
+            // Tracking accepted: abroad the member is told the case number instead.
+            Assert.True(_app.WaitFor(() => _app.Messages.Any(m => m?.Contains(OpenCase.CidDos) == true)), string.Join("|", _app.Messages));
+            Assert.IsType<BellelioWeb>(_app.Page);
         }
 
         [Fact]
