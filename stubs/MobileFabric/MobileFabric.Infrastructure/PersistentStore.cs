@@ -1,15 +1,17 @@
 // Stands in for the framework's persistent properties: one JSON file (Newtonsoft, so [JsonIgnore] holds), at
-// $DORVENO_DATA_DIR/persistent.json, else <local application data>/DorveNo/persistent.json.
+// $DORVENO_DATA_DIR/persistent.json, else <local application data>/DorveNo/persistent.json. An image source is kept
+// as its address (a notification's icon), so that it reads back.
 using System;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
 
 namespace MobileFabric.Infrastructure.Classes
 {
     internal sealed class PersistentStore
     {
-        private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
+        private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, Converters = { new ImageSourceConverter() } });
         private readonly object _lock = new object();
         private JObject _data;
 
@@ -65,6 +67,25 @@ namespace MobileFabric.Infrastructure.Classes
                 string temp = FilePath + ".tmp";
                 File.WriteAllText(temp, Data.ToString(Formatting.Indented));
                 File.Move(temp, FilePath, true);
+            }
+        }
+
+        private sealed class ImageSourceConverter : JsonConverter<ImageSource>
+        {
+            public override void WriteJson(JsonWriter writer, ImageSource value, JsonSerializer serializer)
+            {
+                writer.WriteValue((value as UriImageSource)?.Uri?.ToString() ?? (value as FileImageSource)?.File);
+            }
+
+            public override ImageSource ReadJson(JsonReader reader, Type objectType, ImageSource existingValue, bool hasExistingValue, JsonSerializer serializer)
+            {
+                if (reader.TokenType != JsonToken.String)
+                {
+                    reader.Skip();
+                    return null;
+                }
+                string address = (string)reader.Value;
+                return address.Contains("://") ? ImageSource.FromUri(new Uri(address)) : ImageSource.FromFile(address);
             }
         }
     }
