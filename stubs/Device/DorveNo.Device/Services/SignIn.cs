@@ -1,7 +1,8 @@
 // Stands in for the phone's sign-in services (Google, Apple, fingerprint). Google: the account is the ID token a run
 // gives in DORVENO_GOOGLE_ID_TOKEN (a JWT; its "sub" is the id, its email and names fill the profile), none given: the
-// user cancelled. Apple hands on to the Xamarin.AppleSignIn stand-in. The fingerprint is accepted unless
-// DORVENO_BIOMETRIC is "fail"; the answer goes to the shell as the phone's handler does.
+// user cancelled; a sign-out forgets the account, while the ID token the sign-in gave stays readable. Apple hands on
+// to the Xamarin.AppleSignIn stand-in. The fingerprint is accepted unless DORVENO_BIOMETRIC is "fail"; the answer goes
+// to the shell as the phone's handler does.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -37,7 +38,7 @@ namespace DorveNo.Phone.Services
         public void GoogleSignout()
         {
             Asked.Record("google sign-out");
-            _id = _idToken = null;
+            _id = null;
         }
 
         public string GetGoogleId() => _id;
