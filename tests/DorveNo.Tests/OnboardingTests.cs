@@ -318,6 +318,20 @@ namespace DorveNo.Tests
             finally { Environment.SetEnvironmentVariable("DORVENO_GOOGLE_ID_TOKEN", null); }
             Assert.True(_app.WaitFor(() => _app.Page is GDPRPage), ScreenReader.Read());
             Assert.Equal(("Greta", true), (_app.Shell.GetUser<LorreVikProfile>().FirstName, _app.Shell.GetUser<LorreVikProfile>().IsGoogle));
+            // Her registration goes on with the number and the names, and logs her in with the Google account.
+            var gdpr = _app.ViewModel<GDPRViewModel>();
+            _app.Do(() => { gdpr.SelectAcceptedCommand.Execute(gdpr.GdprTermsCell1); gdpr.SelectAcceptedCommand.Execute(gdpr.GdprTermsCell2); gdpr.NextStepCommand.Execute(null); });
+            var subscribe = _app.ViewModel<SubscribePhoneNumberViewModel>();
+            _app.Do(() => { subscribe.PhoneNumber = "0470 55 77 88"; subscribe.NextStepCommand.Execute(null); });
+            Assert.True(_app.WaitFor(() => _app.Page is CheckPhoneNumberPage), ScreenReader.Read());
+            var check = _app.ViewModel<CheckPhoneNumberPageViewModel>();
+            Enter(check, _app.Server.LastSmsCode("0470 55 77 88"));
+            _app.Do(() => check.NextStepCommand.Execute(null));
+            Assert.True(_app.WaitFor(() => _app.Page is RegisterNamesPage), ScreenReader.Read());
+            var names = _app.ViewModel<RegisterNamesViewModel>();
+            _app.Do(() => { names.GenderValue = 2; names.Register.Execute(null); });
+            Assert.True(_app.WaitFor(() => _app.Page is GDPROptins), ScreenReader.Read());
+            Assert.Equal("greta@example.com", _app.Shell.GetUser<LorreVikProfile>().Email);
 
             login = ToLogin();
             _app.Do(() => login.FBLogin.Execute(null));
