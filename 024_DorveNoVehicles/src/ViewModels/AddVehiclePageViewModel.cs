@@ -399,7 +399,7 @@ namespace DorveNo.Vehicles.ViewModels
         private void ChoosePartnerExecute()
         {
             var partners = _wlsvm?.WhiteLabelSettings?.b2b?.partners ?? new List<DorveNo.Common.Classes.Partner>();
-            Partners = new ObservableCollection<PartnerCell>(partners.Select(p => new PartnerCell(p.partnerId, p.partnerId == PartnerSelectedId, p.mapIcon)));
+            Partners = new ObservableCollection<PartnerCell>(partners.Select(p => new PartnerCell(p.partnerId, p.partnerId == PartnerSelectedId, p.mapIcon) { Name = TranslatorManager.GetTranslationWhiteLabel(p.appLabel) }));
             ShellViewModel.NavigateToPage(new ChoosePartner(this));
         }
 

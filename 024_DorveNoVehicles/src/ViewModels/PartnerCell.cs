@@ -34,5 +34,7 @@ namespace DorveNo.Vehicles.ViewModels
             get => _mapIcon;
             set => SetField(ref _mapIcon, value);
         }
+
+        public string Name { get; set; }
     }
 }
