@@ -19,13 +19,14 @@ namespace DorveNo.MyApps
             StartPage = typeof(Views.MainPage);
 
             IconSource = "modules_icon.png";
-            // The settings keys are created here with default values. Order -1 and the empty image
-            // names are left for the shell to interpret.
+            // The settings keys are created here with default values; the empty image names are left
+            // for the shell to interpret. Order 5 lists it after Home: the menu marks its first entry
+            // as the page shown, and a tap on the marked entry opens nothing.
             Settings.Add("ToLoad", false);
             Settings.Add("ImageNotSelected", "");
             Settings.Add("ImageSelected", "");
 
-            Settings.Add("Order", -1);
+            Settings.Add("Order", 5);
         }
 
         #endregion
