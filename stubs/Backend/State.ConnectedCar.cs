@@ -1,10 +1,11 @@
 // Stands in for the connected-car platform's store (behind api.connectmy.car and app-backend.example's ConnectMyCar
 // API): car accounts, cars with their dongle (IMEI), the partner applications (Seed/connectedcar.json) and the opt-ins
-// given to them, and the telemetry frames each dongle sends. Trips are not stored: they are computed from the
-// ignition, GPS and driving-behaviour frames of the IMEI. When a dongle is linked and nothing was received from it yet,
-// the frames a dongle plugged into the car would have sent are stored (SeedFrames): two trips in the hours before, with
-// GPS fixes, engine data flows, a sudden acceleration, a sharp turn and a sudden deceleration. So a linked IMEI always
-// has at least one engine-data record (the app asks for older engine data until it gets one).
+// given to them, and the telemetry frames each dongle sends: what the operator posts for an IMEI (PostFrames). Trips are
+// not stored: they are computed from the ignition, GPS and driving-behaviour frames of the IMEI. A tester's dongle
+// (profile IsTester, as the seeded tester) that sent nothing yet gets, when linked, the frames a dongle plugged into the
+// car would have sent (SeedFrames): two trips in the hours before, with GPS fixes, engine data flows, a sudden
+// acceleration, a sharp turn and a sudden deceleration. The app asks for older engine data until it gets one record,
+// so the engine tab waits until a vehicledata.VehicleDataFlow frame was posted.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -109,11 +110,37 @@ namespace DorveNo.Backend
             return sum % 10 == 0;
         }
 
-        public void LinkDongle(LinkedCar car, string userUuid, string imei)
+        public void LinkDongle(LinkedCar car, string userUuid, string imei, bool tester)
         {
             car.UserUuid = userUuid;
             car.Imei = imei;
-            if (!DongleFrames.Any(f => f.Imei == imei)) SeedFrames(imei, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+            if (tester && !DongleFrames.Any(f => f.Imei == imei)) SeedFrames(imei, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+        }
+
+        /// <summary>
+        /// Frames a dongle sent: each {type ("gpsdata.GpsData", "tripdata.IgnitionOn", "vehicledata.VehicleDataFlow",
+        /// "drivingbehavior.SharpTurn"...), time (Unix seconds, default now), lat, lng, speed (km/h), and the frame's
+        /// own values}. Ignition, GPS and driving-behaviour frames need lat and lng. Returns what is wrong, or null.
+        /// </summary>
+        public string PostFrames(string imei, JsonArray frames)
+        {
+            if (!IsImei(imei)) return "Invalid IMEI " + imei;
+            foreach (var f in frames)
+            {
+                var type = Http.Str(f, "type") ?? "";
+                if (!Regex.IsMatch(type, @"^[a-z]+\.[A-Za-z]+$") || type.EndsWith("TripSummaryData")) return "Unknown frame type " + type;
+                if (Regex.IsMatch(type, "^(tripdata|gpsdata|drivingbehavior)") && (Http.Get(f, "lat") == null || Http.Get(f, "lng") == null))
+                    return type + " needs lat and lng";
+            }
+            foreach (var f in frames)
+            {
+                var time = Http.Get(f, "time") == null ? DateTimeOffset.UtcNow.ToUnixTimeSeconds() : (long)f["time"];
+                var values = new JsonObject(f.AsObject().Where(p => !new[] { "type", "time", "lat", "lng", "speed" }.Contains(p.Key))
+                    .Select(p => KeyValuePair.Create(p.Key, p.Value?.DeepClone())));
+                var gps = Http.Get(f, "lat") == null ? null : GpsFix(new[] { (double)f["lat"], (double)f["lng"], Http.Get(f, "speed") == null ? 0 : (double)f["speed"] }, time);
+                AddFrame(imei, Http.Str(f, "type"), time, gps, values);
+            }
+            return null;
         }
 
         /// <summary>Records of a type for an IMEI with after &lt;= time &lt; before (0: no bound), oldest first; trip summaries computed.</summary>

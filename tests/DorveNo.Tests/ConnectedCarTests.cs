@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using DorveNo.Backend;
 using DorveNo.Common.Classes;
@@ -70,7 +73,9 @@ namespace DorveNo.Tests
             _app.OpenMenuEntry("SYNEVEL");
             var dashboard = _app.ViewModel<MainViewModel>();
             Assert.IsType<TabBarView>(dashboard.TabContent);
-            Assert.True(_app.WaitFor(() => dashboard.HasLocation && dashboard.Locations?.Count == 2));
+            // The new dongle has sent nothing yet: no position, no trips.
+            Assert.True(_app.WaitFor(() => dashboard.Locations?.Count == 0));
+            Assert.False(dashboard.HasLocation);
         }
 
         [Fact]
@@ -79,11 +84,23 @@ namespace DorveNo.Tests
             var imei = NewImei();
             LogInNewDriver(true, email => GiveCar(email, imei));
             Assert.Equal(imei, _app.Shell.GetApplicationProperty("DongleImei"));
+            // What the dongle sent: a trip Brussels - Leuven 5 h ago (a sharp turn and a sudden acceleration at 130 km/h),
+            // then Leuven - Antwerp ending 20 min ago (a sudden braking), and the engine data at the end.
+            long t0 = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 5 * 3600, t1 = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 40 * 60;
+            SendFrames(imei, new { type = "tripdata.IgnitionOn", time = t0, lat = 50.8467, lng = 4.3525 },
+                new { type = "gpsdata.GpsData", time = t0 + 900, lat = 50.87, lng = 4.62, speed = 130 },
+                new { type = "drivingbehavior.SharpTurn", time = t0 + 900, lat = 50.87, lng = 4.62, speed = 130, turn = 0.5 },
+                new { type = "drivingbehavior.SuddenAcceleration", time = t0 + 900, lat = 50.87, lng = 4.62, speed = 130, accelerationValue = 0.4 },
+                new { type = "tripdata.IgnitionOff", time = t0 + 1800, lat = 50.8796, lng = 4.7009 },
+                new { type = "tripdata.IgnitionOn", time = t1, lat = 50.8796, lng = 4.7009 },
+                new { type = "drivingbehavior.SuddenDeceleration", time = t1 + 600, lat = 51.05, lng = 4.55, speed = 90, decelerationValue = -0.7 },
+                new { type = "tripdata.IgnitionOff", time = t1 + 1200, lat = 51.2194, lng = 4.4025 });
+            SendFrames(imei, new { type = "vehicledata.VehicleDataFlow", time = t1 + 1200, rpm = 800, fuelLevelInput = 55, batteryVoltage = 12.4, engineCoolantTemperature = 88 });
             _app.OpenMenuEntry("SYNEVEL");
             var vm = _app.ViewModel<MainViewModel>();
             Assert.IsType<TesterTabBarView>(vm.TabContent);
             Assert.True(_app.WaitFor(() => vm.Locations?.Count == 2));
-            Assert.Equal(51.0259, vm.SynevelCarDataShared.location.latitude);
+            Assert.Equal(51.2194, vm.SynevelCarDataShared.location.latitude);
             object shown = null;
             vm.LoadLocation += (sender, e) => shown = sender;
             _app.Do(() => vm.LastHourLocationCommand.Execute(null));
@@ -94,7 +111,7 @@ namespace DorveNo.Tests
             _app.Do(() => vm.OpenTripsCommand.Execute(null));
             Assert.True(_app.WaitFor(() => vm.MyTrips?.Count == 2));
             var older = vm.MyTrips[1];
-            Assert.Equal(("Distance : 24 km", "Top speed : 120 km/h"), (older.drivingDistanceLabel, older.maxSpeedLabel));
+            Assert.Equal(("Distance : 24 km", "Top speed : 130 km/h"), (older.drivingDistanceLabel, older.maxSpeedLabel));
             _app.Do(() => vm.OpenDetailTripCommand.Execute(older));
             var trip = _app.ViewModel<TripDetailViewModel>().TripData;
             Assert.True(_app.WaitFor(() => trip.NumberOfRapidSharpTurnLabel == "Sharp turns : 1"));
@@ -107,14 +124,14 @@ namespace DorveNo.Tests
             _app.Do(() => vm.OpenEngineCommand.Execute(null));
             Assert.True(_app.WaitFor(() => vm.EngineProperties?.Any(p => p.Property == "Engine speed") == true));
             var engine = vm.EngineProperties.ToDictionary(p => p.Property, p => p.Value);
-            Assert.Equal(("64 %", "13.2 V", "82°C"), (engine["Fuel level"], engine["Battery"], engine["Coolant temperature"]));
+            Assert.Equal(("55 %", "12.4 V", "88°C"), (engine["Fuel level"], engine["Battery"], engine["Coolant temperature"]));
 
             _app.Do(() => vm.OpenLogsCommand.Execute(null));
             Assert.IsType<LogsView>(vm.MainContent);
             _app.Do(() => vm.OpenLogTypeCommand.Execute(vm.LogTypes.First(t => t.Text == "Sudden Deceleration")));
             var logs = _app.ViewModel<LogsViewModel>();
             Assert.True(_app.WaitFor(() => logs.EventsCollection.Count == 1));
-            Assert.Contains("\"decelerationValue\": -0.55", logs.EventsCollection[0].Text);
+            Assert.Contains("\"decelerationValue\": -0.7", logs.EventsCollection[0].Text);
         }
 
         [Fact]
@@ -224,11 +241,19 @@ namespace DorveNo.Tests
             {
                 var (account, password) = St.CreateCarAccount(new JsonObject { ["email"] = email });
                 var user = St.UserByEmail(email);
-                St.LinkDongle(St.CarByPlate(NewPlate(), user), account.Uuid, imei);
+                St.LinkDongle(St.CarByPlate(NewPlate(), user), account.Uuid, imei, false);
                 user.Profile["SynevelUuid"] = account.Uuid;
                 user.Profile["SynevelPassEncrypted"] = account.PasswordEncrypted;
                 return password;
             }
+        }
+
+        /// <summary>What the dongle sends, as the operator posts it: POST /__operator/dongles/{imei}/frames.</summary>
+        void SendFrames(string imei, params object[] frames)
+        {
+            using var http = new HttpClient(new HttpClientHandler { UseProxy = false });
+            var r = http.PostAsync(_app.Server.ProxyUrl + "/__operator/dongles/" + imei + "/frames", new StringContent(JsonSerializer.Serialize(frames), Encoding.UTF8, "application/json")).Result;
+            Assert.True(r.IsSuccessStatusCode, r.Content.ReadAsStringAsync().Result);
         }
 
         /// <summary>Starts the app, registers a new driver (verified mobile number) and logs in as a user does.</summary>

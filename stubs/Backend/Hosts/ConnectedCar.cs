@@ -56,7 +56,7 @@ namespace DorveNo.Backend.Hosts
                 var car = st.CarByPlate(Http.Str(b, "licenseplate"), u);
                 if (car == null) return Http.Fail("License plate missing", "PlateMissing");
                 if (st.LinkedCars.Any(c => c.Imei == imei && c != car)) return Http.Fail("IMEI already linked to another car", "ImeiInUse");
-                st.LinkDongle(car, userUuid, imei);
+                st.LinkDongle(car, userUuid, imei, Http.Bool(u.Profile, "IsTester"));
                 return Http.Ok(true);
             });
 
@@ -86,6 +86,15 @@ namespace DorveNo.Backend.Hosts
             // The query of the platform's data API travels in "url": deviceId, type, after, before, page, size.
             foreach (var path in new[] { "GetTelemetricsWithTreatment", "GetSharpTurnsDetails", "GetRapidAccelerationDetails", "GetRapidDecelerationDetails", "GetTelemetrics" })
                 g.PostUser(st, path, (b, u) => Telemetry(st, path, b, u));
+
+            // What a dongle sends comes from the operator, on any host: POST /__operator/dongles/{imei}/frames with one frame
+            // or an array of them (see State.PostFrames).
+            app.Post(st, "/__operator/dongles/{imei}/frames", (c, b) =>
+            {
+                var imei = (string)c.Request.RouteValues["imei"];
+                var error = b is JsonObject || b is JsonArray ? st.PostFrames(imei, b as JsonArray ?? new JsonArray(b.DeepClone())) : "No frames";
+                return error != null ? Results.BadRequest(error) : Results.Json(new { imei, frames = st.DongleFrames.Count(f => f.Imei == imei) });
+            });
 
             var auth = app.MapGroup("/auth").RequireHost("api.connectmy.car");
 
