@@ -1,4 +1,5 @@
-// Stands in for the phone's ILocalize: the phone's language is the setting DORVENO_LANGUAGE (default "en").
+// Stands in for the phone's ILocalize: the phone's language is the setting DORVENO_LANGUAGE (default "en"). As on a
+// Belgian phone, nl and fr are the Belgian cultures (nl-BE, fr-BE) and en is en-GB: the cultures the app reads.
 using System.Globalization;
 using DorveNo.Common.Services;
 
@@ -6,6 +7,10 @@ namespace DorveNo.Phone.Services
 {
     public sealed class Localize : ILocalize
     {
-        public CultureInfo GetCurrentCultureInfo() => new CultureInfo(Asked.Setting("DORVENO_LANGUAGE", "en"));
+        public CultureInfo GetCurrentCultureInfo()
+        {
+            var language = Asked.Setting("DORVENO_LANGUAGE", "en");
+            return new CultureInfo(language == "nl" || language == "fr" ? language + "-BE" : language == "en" ? "en-GB" : language);
+        }
     }
 }
