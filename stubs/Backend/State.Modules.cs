@@ -41,13 +41,18 @@ namespace DorveNo.Backend
             }
         }
 
-        /// <summary>Adds a notification to the user's history and pushes it to the user's phone (the log).</summary>
+        /// <summary>Adds a notification to the user's history and pushes it to the user and each device the user registered (the log).</summary>
         public PushNotification Notify(User u, int type, string title, string message, string cidDos = null, bool unread = true)
         {
             var n = new PushNotification { Id = Notifications.Count + 1, UserId = u.Id, Type = type, Title = title, Message = message,
                 CidDos = cidDos, UnRead = unread, CreationDate = DateTime.UtcNow };
             Notifications.Add(n);
-            if (unread) Send("Push to " + Http.Str(u.Profile, "Email") + ": " + title);
+            if (unread)
+            {
+                Send("Push to " + Http.Str(u.Profile, "Email") + ": " + title);
+                foreach (var d in u.Devices)
+                    Send($"Push to {Http.Str(d, "OS")} device {Http.Str(d, "NotificationToken")}: {title} [Notification {n.Id}]");
+            }
             return n;
         }
     }
