@@ -101,6 +101,9 @@ namespace DorveNo.Phone
 
         public static bool IsUiThread => Ui != null && Ui.IsCurrent;
 
+        // The UI queue is empty, no async void work started on it is running and no animation runs.
+        public static bool IsIdle => Ui != null && Ui.IsIdle && !PlatformServices.UiTicker.Running;
+
         public static bool QuitRequested { get; internal set; }
 
         public static IReadOnlyList<Uri> OpenedUris { get { lock (OpenedUriList) return OpenedUriList.ToArray(); } }

@@ -97,19 +97,27 @@ namespace DorveNo.Phone
             return new SizeRequest(new Size(width, 40));
         }
 
-        sealed class UiTicker : Ticker
+        internal sealed class UiTicker : Ticker
         {
             readonly UiThread _ui;
             Timer _timer;
 
             public UiTicker(UiThread ui) { _ui = ui; }
 
-            protected override void EnableTimer() => _timer = new Timer(_ => _ui.PostTick(() => SendSignals()), null, 16, 16);
+            // True while an animation runs.
+            public static bool Running { get; private set; }
+
+            protected override void EnableTimer()
+            {
+                Running = true;
+                _timer = new Timer(_ => _ui.PostTick(() => SendSignals()), null, 16, 16);
+            }
 
             protected override void DisableTimer()
             {
                 _timer?.Dispose();
                 _timer = null;
+                Running = false;
             }
         }
     }

@@ -2,8 +2,11 @@
 // MasterDetailPage/FlyoutPage and TabbedPage), its title, and the texts of its visible labels, entries, buttons and list rows.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using TK.CustomMap;
 using Xamarin.Forms;
+using Xamarin.Forms.Maps;
 
 namespace DorveNo.Phone
 {
@@ -57,15 +60,51 @@ namespace DorveNo.Phone
 
         public static void Print(Page page = null) => Console.WriteLine(Read(page));
 
+        // Shown: visible and not moved off the screen (a popup waiting below the screen to slide in).
+        public static bool Shows(VisualElement visual) =>
+            visual.IsVisible && visual.TranslationY < Device.Info.ScaledScreenSize.Height && visual.TranslationX < Device.Info.ScaledScreenSize.Width;
+
+        // A list's cells as the phone lays them out: each group's header followed by its rows.
+        public static IEnumerable<Cell> Cells(ListView list)
+        {
+            if (!list.IsGroupingEnabled)
+                return list.TemplatedItems.ToArray();
+            return Enumerable.Range(0, list.TemplatedItems.Count).SelectMany(i =>
+            {
+                var group = ((ITemplatedItemsList<Cell>)list.TemplatedItems).GetGroup(i);
+                return new[] { group.HeaderContent }.Where(h => h != null).Concat(group);
+            }).ToArray();
+        }
+
+        // What a finger or a reader knows a control by: its text, else (buttons and images) its AutomationId or image file.
+        public static string Name(Element element)
+        {
+            switch (element)
+            {
+                case Label label: return label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+                case Button button: return !string.IsNullOrEmpty(button.Text) ? button.Text : button.AutomationId ?? ImageName(button.ImageSource) ?? "";
+                case Image image: return image.AutomationId ?? ImageName(image.Source);
+                case TextCell cell: return cell.Text;
+                case RadioButton radio: return radio.Content?.ToString();
+                case Switch _: return "switch";
+                case CheckBox _: return "checkbox";
+                default: return null;
+            }
+        }
+
+        static string ImageName(ImageSource source) => (source as FileImageSource)?.File ?? (source as UriImageSource)?.Uri?.Segments.LastOrDefault();
+
+        static string Place(Position p) => string.Format(CultureInfo.InvariantCulture, "({0:0.#####}, {1:0.#####})", p.Latitude, p.Longitude);
+
         static void Walk(Element element, List<string> lines, int depth)
         {
-            if (element is VisualElement visual && !visual.IsVisible)
+            if (element is VisualElement visual && !Shows(visual))
                 return;
             var indent = new string(' ', depth * 2);
             switch (element)
             {
                 case Label label:
-                    var text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+                    var text = Name(label);
                     if (!string.IsNullOrEmpty(text)) lines.Add($"{indent}Label: {text}");
                     return;
                 case Entry entry:
@@ -75,10 +114,30 @@ namespace DorveNo.Phone
                     lines.Add($"{indent}Editor: [{editor.Placeholder}] {editor.Text}");
                     return;
                 case Button button:
-                    lines.Add($"{indent}Button: {button.Text}");
+                    lines.Add($"{indent}Button: {Name(button)}");
+                    return;
+                case RadioButton radio:
+                    lines.Add($"{indent}RadioButton: {(radio.IsChecked ? "(x)" : "( )")} {Name(radio)}");
+                    return;
+                case Switch toggle:
+                    lines.Add($"{indent}Switch: {(toggle.IsToggled ? "on" : "off")}");
+                    return;
+                case CheckBox check:
+                    lines.Add($"{indent}CheckBox: {(check.IsChecked ? "[x]" : "[ ]")}");
+                    return;
+                case Picker picker:
+                    lines.Add($"{indent}Picker: [{picker.Title}] {(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "")}");
+                    return;
+                case WebView web:
+                    lines.Add($"{indent}WebView: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? "html " + html.BaseUrl : ""));
+                    return;
+                case TKCustomMap map:
+                    lines.Add($"{indent}Map: centre {Place(map.MapCenter)}");
+                    foreach (var pin in (map.CustomPins ?? Enumerable.Empty<TKCustomMapPin>()).Where(p => p.IsVisible).ToArray())
+                        lines.Add($"{indent}  Pin: {new[] { pin.Title, pin.ID, ImageName(pin.Image) }.FirstOrDefault(l => !string.IsNullOrEmpty(l))} {Place(pin.Position)}");
                     return;
                 case ListView list:
-                    foreach (var cell in list.TemplatedItems)
+                    foreach (var cell in Cells(list))
                     {
                         if (cell is TextCell textCell)
                             lines.Add($"{indent}Row: {textCell.Text}" + (string.IsNullOrEmpty(textCell.Detail) ? "" : $" / {textCell.Detail}"));

@@ -1,5 +1,6 @@
 // Stands in for the phone's IPlatformSpecificUtils: the installed version is the setting DORVENO_APP_VERSION
-// (default "1.0.0"); the device id is made once and kept in the phone's data folder; local notifications are recorded.
+// (default "1.0.0"); the device id and the push token (the platform's answer to a push subscription) are made once and
+// kept in the phone's data folder; local notifications are recorded.
 using System;
 using System.IO;
 using DorveNo.Common.Services;
@@ -12,9 +13,13 @@ namespace DorveNo.Phone.Services
 
         public string GetVersionNumber() => Asked.Setting("DORVENO_APP_VERSION", "1.0.0");
 
-        public string GetDeviceId()
+        public string GetDeviceId() => Kept("device-id");
+
+        public static string GetPushToken() => Kept("push-token");
+
+        static string Kept(string name)
         {
-            var file = Path.Combine(DeviceSetup.DataDirectory, "device-id");
+            var file = Path.Combine(DeviceSetup.DataDirectory, name);
             lock (typeof(PlatformUtils))
             {
                 if (!File.Exists(file))
