@@ -150,7 +150,7 @@ namespace DorveNo.Tests
             }
             // The dongle was changed since: the platform refuses the IMEI the phone holds, and the dashboard sends the
             // driver to the car account's login.
-            lock (St) { var car = St.LinkedCars.Single(c => c.Imei == imei); St.LinkDongle(car, car.UserUuid, newImei); }
+            lock (St) { var car = St.LinkedCars.Single(c => c.Imei == imei); St.LinkDongle(car, car.UserUuid, newImei, false); }
             _app.OpenMenuEntry("SYNEVEL");
             Assert.True(_app.WaitFor(() => _app.Page is SYNEVELLoginPage), "page: " + _app.Page);
             var login = _app.ViewModel<SYNEVELLoginViewModel>();
