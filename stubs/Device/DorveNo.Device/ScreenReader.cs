@@ -1,5 +1,6 @@
 // What the phone's screen shows, as text: the visible page (through modal stack, NavigationPage,
-// MasterDetailPage/FlyoutPage and TabbedPage), its title, and the texts of its visible labels, entries, buttons and list rows.
+// MasterDetailPage/FlyoutPage and TabbedPage), its title, and what it shows: labels, text inputs, buttons, radio buttons,
+// switches, check boxes, pickers, web pages' URLs, maps with their pins, and list rows (a grouped list's headers and rows).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
