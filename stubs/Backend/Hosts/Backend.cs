@@ -126,8 +126,11 @@ namespace DorveNo.Backend.Hosts
                 var pre = Http.Str(b, "PreUserId");
                 if (string.IsNullOrEmpty(pre) || b is not JsonObject o) return Http.Ok(false);
                 var userId = st.Registering.TryGetValue(pre, out var old) ? Http.Str(old, "UserId") : null;
+                var steps = old?["Steps"]?.DeepClone() as JsonArray ?? new JsonArray();
+                steps.Add(Http.Int(o, "Status"));
                 st.Registering[pre] = o.DeepClone().AsObject();
                 st.Registering[pre]["UserId"] ??= userId;
+                st.Registering[pre]["Steps"] = steps;
                 return Http.Ok(true);
             });
 
@@ -136,9 +139,21 @@ namespace DorveNo.Backend.Hosts
                 var pre = Http.Str(b, "PreUserId");
                 if (pre == null || !st.Registering.TryGetValue(pre, out var r)) return Http.Ok(false);
                 r["UserId"] = u.Id;
-                if (Http.Get(b, "Status") != null) r["Status"] = Http.Int(b, "Status");
+                if (Http.Get(b, "Status") != null)
+                {
+                    r["Status"] = Http.Int(b, "Status");
+                    (r["Steps"] as JsonArray)?.Add(Http.Int(b, "Status"));
+                }
                 return Http.Ok(true);
             });
+
+            // The operator reads the pre-user records: GET /__admin/registering (steps in order, the account linked).
+            app.Get(st, "/__admin/registering", c => Results.Json(st.Registering.Values.Select(r =>
+            {
+                var x = r.DeepClone().AsObject();
+                x["Email"] = Http.Str(r, "UserId") is string id && st.Users.TryGetValue(id, out var u) ? Http.Str(u.Profile, "Email") : null;
+                return x;
+            }).ToArray()));
 
             g.PostUser(st, "ChangePassword", (b, u) =>
             {
