@@ -236,7 +236,8 @@ namespace DorveNo.Tests
                 Assert.Equal(("+32470998877", 1), ((string)user.Profile["Phones"][0]["number"], (int)user.Profile["Phones"][0]["isVerified"]));
                 Assert.Equal(new[] { "NEWS:true:SMS", "PRIVACY:true:", "TERMS:true:" },
                     user.Profile["GDPROptions"].AsArray().Select(o => o["Code"] + ":" + o["IsAccepted"] + ":" + o["PreferedChannel"]).OrderBy(x => x));
-                Assert.Equal((user.Id, 4), ((string)_app.Server.State.Registering[guid]["UserId"], (int)_app.Server.State.Registering[guid]["Status"]));
+                Assert.Equal((user.Id, 4, "[0,1,2,3,4]"), ((string)_app.Server.State.Registering[guid]["UserId"], (int)_app.Server.State.Registering[guid]["Status"],
+                    _app.Server.State.Registering[guid]["Steps"]?.ToJsonString()));
             }
         }
 
@@ -345,9 +346,7 @@ namespace DorveNo.Tests
         [Fact]
         public void MemberOfARunningPromotionGetsTheGiftAndIsRegisteredAsMember()
         {
-            var settings = _app.Server.State.WhiteLabels[0].Settings;
-            lock (_app.Server.State)
-                settings["promoAction"] = new JsonObject { ["promoId"] = "WELCOME", ["startDate"] = DateTime.Now.AddDays(-1).ToString("s"), ["endDate"] = DateTime.Now.AddDays(1).ToString("s") };
+            Promotion("{\"promoId\": \"WELCOME\"}");
             try
             {
                 RegisterNumber(ToLogin(), "0470 99 88 77");
@@ -381,8 +380,16 @@ namespace DorveNo.Tests
             }
             finally
             {
-                lock (_app.Server.State) settings["promoAction"] = null;
+                Promotion("{}");
             }
+        }
+
+        /// <summary>What the operator does: POST /__operator/whitelabels/0/promotion.</summary>
+        void Promotion(string json)
+        {
+            using var http = new HttpClient(new HttpClientHandler { UseProxy = false });
+            var r = http.PostAsync(_app.Server.ProxyUrl + "/__operator/whitelabels/0/promotion", new StringContent(json, System.Text.Encoding.UTF8, "application/json")).Result;
+            Assert.True(r.IsSuccessStatusCode, r.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]

@@ -2,6 +2,7 @@
 // the authentication URL, the identity provider's own page, which stands in for the itsme app and sends the browser
 // back with ?code=, and the code exchange); on https://api.roadclub.example/ and https://api.roadhelp.example/ the
 // members' promotion contracts (web-claim/v1/promo/{promoId}?BPNumber=, read and saved). These answer without envelope.
+// The operator runs a white label's promotion (promoAction of its settings).
 using System;
 using System.Linq;
 using System.Net;
@@ -79,6 +80,29 @@ namespace DorveNo.Backend.Hosts
                             k["sentPostalCode"] + " " + k["sentCity"] + ": gift of promotion " + c.Request.RouteValues["promo"]);
                     return Raw(k);
                 }
+            });
+
+            // The operator switches a white label's promotion on ({promoId, startDate, endDate, and any other promoAction
+            // field}; dates default to today and 30 days on) or off (no promoId): POST /__operator/whitelabels/{id}/promotion.
+            // Its texts stay in the white label's promoAction.
+            app.Post(st, "/__operator/whitelabels/{id:int}/promotion", (c, b) =>
+            {
+                var id = int.Parse((string)c.Request.RouteValues["id"]);
+                if (!st.WhiteLabels.Any(w => w.Id == id)) return Results.NotFound();
+                JsonObject promo = null;
+                st.EditWhiteLabel(id, s =>
+                {
+                    promo = s["promoAction"] as JsonObject ?? (JsonObject)(s["promoAction"] = new JsonObject());
+                    if (string.IsNullOrEmpty(Http.Str(b, "promoId")))
+                    {
+                        foreach (var k in new[] { "promoId", "startDate", "endDate" }) promo.Remove(k);
+                        return;
+                    }
+                    foreach (var p in (b as JsonObject).ToList()) promo[p.Key] = p.Value?.DeepClone();
+                    promo["startDate"] ??= DateTime.Today.ToString("s");
+                    promo["endDate"] ??= DateTime.Today.AddDays(30).ToString("s");
+                });
+                return Results.Json(promo);
             });
         }
 
