@@ -99,6 +99,10 @@ namespace DorveNo.Tests
             _app.Do(() => ((Page)_app.Page).FindByName<ListView>("notifList").SelectedItem = unread.First());
             Assert.IsType<Profile.Views.MyProfile>(_app.Page);
             Assert.True(_app.WaitFor(() => { lock (st) return !pushed.UnRead; }));
+
+            // A notification of a type the white label has no icon for: the list kept from the last reading is given.
+            lock (st) st.Notify(st.UserByEmail(Email), 9, "Odd", "No icon for this type.");
+            Assert.Contains(((INotificationHistory)_app.Shell).GetNotificationHistory().Result, n => n.Title == "Your profile");
         }
 
         [Fact]
