@@ -388,6 +388,8 @@ namespace DorveNo.Tests
             Assert.Equal("tel:+3220000001", DeviceSetup.OpenedUris.Last().ToString());
             Assert.Null(OpenCase);
 
+            // Signed in, a member with no car.
+            lock (Server) _tester.Profile["Vehicles"] = new JsonArray();
             DeviceSetup.PressBack();
             LogIn(_app.ViewModel<LoginViewModel>());
             _app.OpenMenuEntry("Call");
@@ -398,7 +400,7 @@ namespace DorveNo.Tests
             Assert.True(_app.WaitFor(() => OpenCase != null));
             Assert.Equal("tel:+3220000001", DeviceSetup.OpenedUris.Last().ToString());
             Assert.Equal("", (string)OpenCase.Request["callContext"]);
-            Assert.Equal("ASSIST_BE", (string)OpenCase.Request["businessId"]);
+            Assert.Equal("", (string)OpenCase.Request["businessId"]);
             Assert.Equal(OpenCase.SmartCallId, _app.Shell.GetApplicationProperty("SmartCallId"));
         }
     }
