@@ -194,8 +194,8 @@ namespace MobileFabric.Infrastructure.Classes
             SetApplicationProperty(UserKey, user);
         }
 
-        // The token lives in the "IdentityTokenKey" property and is kept on the phone (persist only also stores a cleared
-        // token); fromStorage falls back to the kept value.
+        // The token lives in the "IdentityTokenKey" property; a token given is kept on the phone, a cleared one only with
+        // persist. fromStorage falls back to the kept value.
         public string GetUserToken(bool fromStorage = false)
         {
             var token = GetApplicationProperty(UserTokenKey) as string;
