@@ -171,6 +171,16 @@ namespace DorveNo.Tests
             Assert.NotEqual(password, encrypted);
             Assert.Equal(password, CryptoHelper.DecryptAes(encrypted, _app.Shell.LoadPersistentProperty<byte[]>("SyneVelSalt")));
             Assert.True(St.Tokens.TryGetValue(_app.Shell.LoadPersistentProperty<string>("SynevelToken"), out var token) && token.Kind == "synevel");
+
+            // Refused again on a log page: the login opened there stays, in the place of the logs and of the dashboard.
+            lock (St) { var car = St.LinkedCars.Single(c => c.Imei == newImei); St.LinkDongle(car, car.UserUuid, NewImei(), false); }
+            var dashboard = _app.ViewModel<MainViewModel>();
+            DeviceSetup.RunOnUi(() => dashboard.OpenLogTypeCommand.Execute(dashboard.LogTypes.First())).GetAwaiter().GetResult();
+            Assert.True(_app.WaitFor(() => _app.Page is SYNEVELLoginPage));
+            var shown = _app.Page;
+            Assert.True(_app.WaitFor(() => !_app.Shell.PagesManager.Pages.Any(p => p is MainPage || p is LogsPage)));
+            _app.Settle();
+            Assert.Same(shown, _app.Page);
         }
 
         [Fact]

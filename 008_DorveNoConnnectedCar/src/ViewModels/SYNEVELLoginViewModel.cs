@@ -83,15 +83,15 @@ namespace DorveNo.ConnnectedCar.ViewModels
                 bool? fromSynevelLogs = navigationParameters.Parameters["FromSynevelLogs"] as bool?;
                 if (fromSynevelLogs.HasValue && fromSynevelLogs.Value)
                 {
-                    // Removes the two pages just below the top; the second removal reuses the same
-                    // index because the first one shifted the stack down.
+                    // Removes the two pages just below the top, the logs page and then the
+                    // dashboard, which the first removal leaves one index lower.
                     await Task.Delay(2000);
                     List<Page> auxPages = ShellViewModel.PagesManager.Pages;
                     int realPageIndex = ShellViewModel.PagesManager.Pages.Count;
                     ShellViewModel.PagesManager.NavigationPage.Navigation.RemovePage(ShellViewModel.PagesManager.Pages[realPageIndex - 2]);
                     auxPages.RemoveAt(realPageIndex - 2);
-                    ShellViewModel.PagesManager.NavigationPage.Navigation.RemovePage(ShellViewModel.PagesManager.Pages[realPageIndex - 2]);
-                    auxPages.RemoveAt(realPageIndex - 2);
+                    ShellViewModel.PagesManager.NavigationPage.Navigation.RemovePage(ShellViewModel.PagesManager.Pages[realPageIndex - 3]);
+                    auxPages.RemoveAt(realPageIndex - 3);
                 }
             }
             // With neither flag present, the page was opened from the navigation bar, so Back
