@@ -23,7 +23,8 @@ namespace DorveNo.Phone
 
         public bool IsInvokeRequired => !_ui.IsCurrent;
 
-        public string RuntimePlatform => Device.Android;
+        // The phone is an Android one unless DORVENO_PLATFORM names another (iOS).
+        public string RuntimePlatform => Services.Asked.Setting("DORVENO_PLATFORM", Device.Android);
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
