@@ -25,13 +25,14 @@ namespace DorveNo.Host
     public static class Program
     {
         const string Help = "Commands: tap <text> [#n], type <input index> <text>, pick <picker index> <item>, back, menu, "
-                            + "push <type> <id>, resume, link <uri>, show, quit";
+                            + "push <type> <id>, resume, restart, link <uri>, show, quit";
         static readonly object Out = new object();
         static readonly BlockingCollection<string> Answers = new BlockingCollection<string>();
         static volatile ShownDialog _waiting;
         static int _dialogsShown, _errorsShown, _calls;
         static App _app;
         static Task _command;
+        static Action _start;
 
         public static int Main(string[] args)
         {
@@ -48,7 +49,8 @@ namespace DorveNo.Host
             CountServiceCalls();
             if (interactive) Dialogs.Answerer = Ask;
             Console.WriteLine($"Starting edition {edition}, white label {whiteLabel}");
-            _command = Task.Run(() => Start(edition, whiteLabel));
+            _start = () => Start(edition, whiteLabel);
+            _command = Task.Run(_start);
             Settle(wait);
             Show();
             while (interactive && !DeviceSetup.QuitRequested)
@@ -100,6 +102,7 @@ namespace DorveNo.Host
                 case "menu": _command = DeviceSetup.RunOnUi(Menu); break;
                 case "push": _command = DeviceSetup.RunOnUi(() => Push(Notification(rest))); break;
                 case "resume": _command = Task.Run(() => { DeviceSetup.Sleep(); DeviceSetup.Resume(); }); break;
+                case "restart": _command = Task.Run(() => { DeviceSetup.Sleep(); _start(); }); break;
                 case "link": _command = DeviceSetup.RunOnUi(() => _app.SendOnAppLinkRequestReceived(new Uri(rest))); break;
                 case "show": case "": break;
                 default: return false;
