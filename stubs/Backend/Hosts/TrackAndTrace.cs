@@ -3,7 +3,7 @@
 // https://appbackend.example/ the events of a case for the signed-in user (api/trackntrace/GetAllEventsForCidDos); on
 // https://{env}api.roadhelp.example/ the intervention reports of plates (web-claims/reports) and the mission cancelled by
 // the member (a case notification with messages, posted to web-claims/cases-notifications, whose other requests are
-// Assistance.cs's). The operator moves a case, on any host: GET /__operator/cases,
+// Assistance.cs's). The operator moves a case, on any host: GET /__operator/cases (with each request),
 // POST /__operator/cases/{cidDos}/events {eventType} ("005B" ends the mission), POST /__operator/cases/{cidDos}/patrol
 // {patrolId (a patrol of Seed/trackandtrace.json, once), lat, lng}.
 using System.Linq;
@@ -92,7 +92,7 @@ namespace DorveNo.Backend.Hosts
             });
 
             var op = app.MapGroup("/__operator/cases");
-            op.Get(st, "", c => Results.Json(st.Cases.Values.Where(k => k.IsOpen).OrderBy(k => k.Created).Select(State.Action).ToArray()));
+            op.Get(st, "", c => Results.Json(st.Cases.Values.Where(k => k.IsOpen).OrderBy(k => k.Created).Select(k => { var a = State.Action(k); a["request"] = k.Request.DeepClone(); return a; }).ToArray()));
             op.Post(st, "{cidDos}/events", (c, b) =>
             {
                 var k = st.CaseById((string)c.Request.RouteValues["cidDos"]);
