@@ -158,12 +158,7 @@ namespace DorveNo.Tests
             Assert.True(_app.ViewModel<SubscribePhoneNumberViewModel>().FromLogin);
 
             // The number verified there is kept on the account: the next login goes home.
-            var subscribe = _app.ViewModel<SubscribePhoneNumberViewModel>();
-            _app.Do(() => { subscribe.PhoneNumber = "0470 33 35 55"; subscribe.NextStepCommand.Execute(null); });
-            Assert.True(_app.WaitFor(() => _app.Page is CheckPhoneNumberPage), ScreenReader.Read());
-            var check = _app.ViewModel<CheckPhoneNumberPageViewModel>();
-            Enter(check, _app.Server.LastSmsCode("0470 33 35 55"));
-            _app.Do(() => check.NextStepCommand.Execute(null));
+            VerifyNumber("0470 33 35 55");
             Assert.True(_app.WaitFor(() => _app.Shell.PagesManager.MasterDetailPage != null), ScreenReader.Read());
             login = ToLogin();
             _app.Do(() => { login.Email = noPhone; login.Password = "Secret123"; login.Signin.Execute(null); });
@@ -211,6 +206,12 @@ namespace DorveNo.Tests
             _app.Do(() => login.Register.Execute(null));
             var gdpr = _app.ViewModel<GDPRViewModel>();
             _app.Do(() => { gdpr.SelectAcceptedCommand.Execute(gdpr.GdprTermsCell1); gdpr.SelectAcceptedCommand.Execute(gdpr.GdprTermsCell2); gdpr.NextStepCommand.Execute(null); });
+            return VerifyNumber(number);
+        }
+
+        /// <summary>On SubscribePhoneNumber: the number entered, the SMS code it gets typed in and sent.</summary>
+        CheckPhoneNumberPageViewModel VerifyNumber(string number)
+        {
             var subscribe = _app.ViewModel<SubscribePhoneNumberViewModel>();
             _app.Do(() => { subscribe.PhoneNumber = number; subscribe.NextStepCommand.Execute(null); });
             Assert.True(_app.WaitFor(() => _app.Page is CheckPhoneNumberPage), ScreenReader.Read());
@@ -322,12 +323,7 @@ namespace DorveNo.Tests
             // Her registration goes on with the number and the names, and logs her in with the Google account.
             var gdpr = _app.ViewModel<GDPRViewModel>();
             _app.Do(() => { gdpr.SelectAcceptedCommand.Execute(gdpr.GdprTermsCell1); gdpr.SelectAcceptedCommand.Execute(gdpr.GdprTermsCell2); gdpr.NextStepCommand.Execute(null); });
-            var subscribe = _app.ViewModel<SubscribePhoneNumberViewModel>();
-            _app.Do(() => { subscribe.PhoneNumber = "0470 55 77 88"; subscribe.NextStepCommand.Execute(null); });
-            Assert.True(_app.WaitFor(() => _app.Page is CheckPhoneNumberPage), ScreenReader.Read());
-            var check = _app.ViewModel<CheckPhoneNumberPageViewModel>();
-            Enter(check, _app.Server.LastSmsCode("0470 55 77 88"));
-            _app.Do(() => check.NextStepCommand.Execute(null));
+            VerifyNumber("0470 55 77 88");
             Assert.True(_app.WaitFor(() => _app.Page is RegisterNamesPage), ScreenReader.Read());
             var names = _app.ViewModel<RegisterNamesViewModel>();
             _app.Do(() => { names.GenderValue = 2; names.Register.Execute(null); });
