@@ -7,6 +7,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using DorveNo.Common.Classes;
@@ -25,7 +26,7 @@ namespace DorveNo.Host
     public static class Program
     {
         const string Help = "Commands: tap <text> [#n], type <input index> <text>, pick <picker index> <item>, back, menu, "
-                            + "push <type> <id>, resume, restart, link <uri>, show, quit";
+                            + "push <type> <id>, resume, restart, link <uri>, web <url>, show, quit";
         static readonly object Out = new object();
         static readonly BlockingCollection<string> Answers = new BlockingCollection<string>();
         static volatile ShownDialog _waiting;
@@ -104,6 +105,7 @@ namespace DorveNo.Host
                 case "resume": _command = Task.Run(() => { DeviceSetup.Sleep(); DeviceSetup.Resume(); }); break;
                 case "restart": _command = Task.Run(() => { DeviceSetup.Sleep(); _start(); }); break;
                 case "link": _command = DeviceSetup.RunOnUi(() => _app.SendOnAppLinkRequestReceived(new Uri(rest))); break;
+                case "web": _command = Task.Run(() => Web(rest)); break;
                 case "show": case "": break;
                 default: return false;
             }
@@ -282,6 +284,31 @@ namespace DorveNo.Host
             if (index < 0)
                 throw new InvalidOperationException(item + " is not one of " + string.Join(", ", picker.Items));
             picker.SelectedIndex = index;
+        }
+
+        // `web <url>`: the web view shown follows a link (relative to its page's address), as a finger on a link or on a
+        // form's button does: Navigating fires for it and again for each redirect, then Navigated.
+        static void Web(string url)
+        {
+            var web = DeviceSetup.RunOnUi(() => Visible(ScreenReader.VisiblePage(), false).OfType<WebView>().FirstOrDefault()).GetAwaiter().GetResult()
+                      ?? throw new InvalidOperationException("no web page is shown");
+            var uri = new Uri(new Uri((web.Source as UrlWebViewSource)?.Url ?? "about:blank"), url);
+            using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+                while (true)
+                {
+                    var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, uri.AbsoluteUri);
+                    DeviceSetup.RunOnUi(() => ((IWebViewController)web).SendNavigating(navigating)).GetAwaiter().GetResult();
+                    if (navigating.Cancel)
+                        return;
+                    var response = http.GetAsync(uri).GetAwaiter().GetResult();
+                    if ((int)response.StatusCode / 100 != 3 || response.Headers.Location == null)
+                    {
+                        var result = response.IsSuccessStatusCode ? WebNavigationResult.Success : WebNavigationResult.Failure;
+                        DeviceSetup.RunOnUi(() => ((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, uri.AbsoluteUri, result))).GetAwaiter().GetResult();
+                        return;
+                    }
+                    uri = new Uri(uri, response.Headers.Location);
+                }
         }
 
         static void Menu()

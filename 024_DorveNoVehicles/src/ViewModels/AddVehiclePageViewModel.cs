@@ -33,6 +33,7 @@ namespace DorveNo.Vehicles.ViewModels
         private bool _isLoaded;
         private bool _fieldsLoaded;
         private bool _fromRegister;
+        private bool _fromAssistance;
         private bool _carButtonEnabled = true;
         private bool _motoButtonEnabled = true;
         private bool _cycleButtonEnabled = true;
@@ -44,6 +45,7 @@ namespace DorveNo.Vehicles.ViewModels
         private Brand _selectedBrand;
         private Model _selectedModel;
         private string _bikeType;
+        private MultiLangualText _bikeTypeText;
         private List<Brand> _brands;
         private List<Model> _models;
         private ObservableCollection<PartnerCell> _partners = new ObservableCollection<PartnerCell>();
@@ -81,7 +83,19 @@ namespace DorveNo.Vehicles.ViewModels
         public string Color { get => _color; set => SetField(ref _color, value); }
         public Brand SelectedBrand { get => _selectedBrand; set => SetField(ref _selectedBrand, value); }
         public Model SelectedModel { get => _selectedModel; set => SetField(ref _selectedModel, value); }
-        public string BikeType { get => _bikeType; set => SetField(ref _bikeType, value); }
+        public string BikeType
+        {
+            get => _bikeType;
+            set
+            {
+                SetField(ref _bikeType, value);
+                var vehicle = _wlsvm?.WhiteLabelSettings?.vehicle;
+                BikeTypeText = new[] { vehicle?.bikeType1, vehicle?.bikeType2, vehicle?.bikeType3, vehicle?.bikeType4 }
+                    .ElementAtOrDefault(Array.IndexOf(new[] { "BIKE", "E-BIKE", "SCOOTER", "E-SCOOTER" }, value));
+            }
+        }
+        // The chosen type's text, as on its button.
+        public MultiLangualText BikeTypeText { get => _bikeTypeText; set => SetField(ref _bikeTypeText, value); }
         public List<Brand> Brands { get => _brands; set => SetField(ref _brands, value); }
         public List<Model> Models { get => _models; set => SetField(ref _models, value); }
         public ObservableCollection<PartnerCell> Partners { get => _partners; set => SetField(ref _partners, value); }
@@ -162,6 +176,7 @@ namespace DorveNo.Vehicles.ViewModels
             _isLoaded = true;
             var parameters = navigationParameters?.Parameters ?? new Dictionary<string, object>();
             _fromRegister = parameters.ContainsKey("FromRegister");
+            _fromAssistance = parameters.ContainsKey("FromAssistance");
             _vehicle = parameters.ContainsKey("Vehicle") ? parameters["Vehicle"] as Vehicle : null;
             IsEditMode = _vehicle != null;
 
@@ -514,8 +529,8 @@ namespace DorveNo.Vehicles.ViewModels
                 ClearPage();
 
                 // A new car of a brand with the connected car goes on to link its dongle when the platform has the car
-                // without one.
-                if (isNewCar && _wlsvm?.WhiteLabelSettings?.global?.options?.ConnectMyCar == true)
+                // without one; a car added from the request goes back to it.
+                if (isNewCar && !_fromAssistance && _wlsvm?.WhiteLabelSettings?.global?.options?.ConnectMyCar == true)
                 {
                     var carData = await SynevelOperations.GetCarDataFromPlate(token, vehicle.licencePlate, (int)_wlsvm.WhiteLabelIdentifier);
                     if (carData != null && string.IsNullOrEmpty(carData.imei))
@@ -528,7 +543,7 @@ namespace DorveNo.Vehicles.ViewModels
                         return;
                     }
                 }
-                Leave();
+                Leave(vehicle);
             });
         }
 
@@ -569,13 +584,20 @@ namespace DorveNo.Vehicles.ViewModels
 
         /// <summary>
         /// After the registration the member goes on to the favourite dealer when the brand has
-        /// dealers, else home; from anywhere else back to the page that opened this one.
+        /// dealers, else home; from anywhere else back to the page that opened this one, and the
+        /// request page gets the vehicle saved.
         /// </summary>
-        private void Leave()
+        private void Leave(Vehicle saved = null)
         {
             if (!_fromRegister)
             {
-                ShellViewModel.NavigateToPrevious(false);
+                NavigationParameters navParam = null;
+                if (_fromAssistance && saved != null)
+                {
+                    navParam = new NavigationParameters();
+                    navParam.Parameters.Add("Vehicle", saved);
+                }
+                ShellViewModel.NavigateToPrevious(false, navParam);
             }
             else if (_wlsvm?.WhiteLabelSettings?.global?.options?.dealerShip == true)
             {

@@ -96,6 +96,16 @@ namespace DorveNo.Backend.Hosts
                 return error != null ? Results.BadRequest(error) : Results.Json(new { imei, frames = st.DongleFrames.Count(f => f.Imei == imei) });
             });
 
+            // The platform's operator moves a linked car to another dongle: POST /__operator/dongles/{imei}/move {"imei": new}.
+            app.Post(st, "/__operator/dongles/{imei}/move", (c, b) =>
+            {
+                var car = st.LinkedCars.FirstOrDefault(l => l.Imei == (string)c.Request.RouteValues["imei"]);
+                var imei = Http.Str(b, "imei");
+                if (car == null || !State.IsImei(imei)) return Results.BadRequest(car == null ? "No car on this dongle" : "Invalid IMEI " + imei);
+                st.LinkDongle(car, car.UserUuid, imei, false);
+                return Results.Json(new { plate = car.Plate, imei });
+            });
+
             var auth = app.MapGroup("/auth").RequireHost("api.connectmy.car");
 
             auth.Post(st, "auth", (c, b) =>

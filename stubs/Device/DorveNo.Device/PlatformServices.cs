@@ -123,13 +123,16 @@ namespace DorveNo.Phone
         }
     }
 
+    // An Android phone's screen, or an iPhone's (375 units wide) when DORVENO_PLATFORM is iOS.
     sealed class PhoneInfo : DeviceInfo
     {
-        public override Size PixelScreenSize => new Size(1080, 1920);
+        static bool IPhone => Services.Asked.Setting("DORVENO_PLATFORM", Device.Android) == Device.iOS;
 
-        public override Size ScaledScreenSize => new Size(360, 640);
+        public override Size PixelScreenSize => IPhone ? new Size(750, 1334) : new Size(1080, 1920);
 
-        public override double ScalingFactor => 3;
+        public override Size ScaledScreenSize => IPhone ? new Size(375, 667) : new Size(360, 640);
+
+        public override double ScalingFactor => IPhone ? 2 : 3;
     }
 
     // The app's own file store (IsolatedStorage on a phone), kept in a folder.

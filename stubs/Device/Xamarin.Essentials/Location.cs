@@ -1,5 +1,5 @@
 // Stands in for Xamarin.Essentials Location, Geolocation and its exceptions: the phone's position comes from
-// the settings DORVENO_LATITUDE / DORVENO_LONGITUDE (default: Brussels).
+// the settings DORVENO_LATITUDE / DORVENO_LONGITUDE (default: Brussels), a moment later as a phone's fix.
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
@@ -32,9 +32,10 @@ namespace Xamarin.Essentials
 
     public static class Geolocation
     {
-        public static Task<Location> GetLocationAsync(GeolocationRequest request)
+        public static async Task<Location> GetLocationAsync(GeolocationRequest request)
         {
-            return Task.FromResult(new Location(Setting("DORVENO_LATITUDE", 50.8466), Setting("DORVENO_LONGITUDE", 4.3517)));
+            await Task.Delay(100);
+            return new Location(Setting("DORVENO_LATITUDE", 50.8466), Setting("DORVENO_LONGITUDE", 4.3517));
         }
 
         static double Setting(string name, double fallback)
