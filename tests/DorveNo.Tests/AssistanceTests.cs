@@ -13,6 +13,8 @@ using DorveNo.Onboarding.ViewModels;
 using DorveNo.Operations.Assistance;
 using DorveNo.Phone;
 using DorveNo.ViewModels;
+using DorveNo.Vehicles.ViewModels;
+using DorveNo.Vehicles.Views;
 using Xamarin.Forms;
 using Xunit;
 using Home = DorveNo.Map.ViewModels.MainPageViewModel;
@@ -82,7 +84,8 @@ namespace DorveNo.Tests
             _app.Do(() => login.Signin.Execute(null));
             Assert.True(_app.WaitFor(() => _app.Page is BellelioWeb), "home: " + _app.Page + string.Join("|", _app.Messages));
             var home = _app.ViewModel<Home>();
-            Assert.True(_app.WaitFor(() => home.SearchText != null), "no address");
+            // The phone's fix comes later: the address of the position found, which sets the map's centre.
+            Assert.True(_app.WaitFor(() => home.SearchText != null && _app.Shell.GetApplicationProperty("MapCenter") != null), "no address");
             return home;
         }
 
@@ -135,6 +138,7 @@ namespace DorveNo.Tests
             var home = LogIn();
             Assert.Equal("Rue de la Loi 16, 1000 Brussels, Belgium", home.SearchText);
             Assert.Equal("Family car", home.SelectedVehicleItem.Name);
+            Assert.Contains("map_50.8466,4.3517,", home.UrlBellelioWeb);
 
             _app.Do(() => home.GoToAssistanceCommand.Execute(null));
 
@@ -322,6 +326,24 @@ namespace DorveNo.Tests
             Assert.Equal("1-ABC-123", (string)OpenCase.Request["vehicle"]["licencePlate"]);
             Assert.Equal(new[] { pictures.Pictures[0].Id }, OpenCase.Media);
             Assert.Equal(true, _app.Shell.GetApplicationProperty("IsTTActive"));
+        }
+
+        [Fact]
+        public void AVehicleAddedFromTheRequestIsTheOneAskedFor()
+        {
+            var request = Compose();
+            _app.Do(() => request.AddVehicle.Execute(null));
+            Assert.True(_app.WaitFor(() => _app.Page is AddVehiclePage page && page.FindByName<StackLayout>("VehicleFields").Children.Count == 1), "page: " + _app.Page);
+            var form = _app.ViewModel<AddVehiclePageViewModel>();
+            _app.Do(() => { form.Name = "Polo"; form.LicencePlate = "1-NEW-321"; form.SaveCommand.Execute(null); });
+            Assert.True(_app.WaitFor(() => _app.Page is DorveNo.Assistance.Views.MainPage), "page: " + _app.Page);
+            Assert.Equal("Polo / 1-NEW-321", request.SelectedCarName);
+
+            var choose = Submit(ToPictures(request, "Flat tyre"));
+            Dialogs.Answerer = d => d.Buttons[1];
+            _app.Do(() => choose.CallCommand.Execute(null));
+            Assert.True(_app.WaitFor(() => OpenCase != null));
+            Assert.Equal("1-NEW-321", (string)OpenCase.Request["vehicle"]["licencePlate"]);
         }
 
         [Fact]

@@ -83,7 +83,8 @@ namespace DorveNo.Tests
             _app.Do(() => login.Signin.Execute(null));
             Assert.True(_app.WaitFor(() => _app.Page is BellelioWeb), "home: " + _app.Page);
             var home = _app.ViewModel<Home>();
-            Assert.True(_app.WaitFor(() => home.SearchText != null), "no address");
+            // The phone's fix comes later: the address of the position found, which sets the map's centre.
+            Assert.True(_app.WaitFor(() => home.SearchText != null && _app.Shell.GetApplicationProperty("MapCenter") != null), "no address");
             return home;
         }
 

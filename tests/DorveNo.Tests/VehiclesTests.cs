@@ -164,6 +164,20 @@ namespace DorveNo.Tests
         }
 
         [Fact]
+        public void ABicycleIsSavedAsTheTypeChosenWhoseTextTheFormShows()
+        {
+            var list = OpenMyVehicles();
+            _app.Do(() => list.AddVehicleCommand.Execute(null));
+            var form = Form();
+            _app.Do(() => form.SelectBicycleCommand.Execute(null));
+            _app.Do(() => { form.SelectBikeTypeCommand.Execute("E-BIKE"); form.Name = "Commute"; });
+            var fields = (StackLayout)((ContentView)((AddVehiclePage)_app.Page).FindByName<StackLayout>("VehicleFields").Children[0]).Content;
+            Assert.Equal("E-bike", fields.Children.OfType<Label>().First().Text);
+            _app.Do(() => form.SaveCommand.Execute(null));
+            Assert.Equal(("Commute", "E-BIKE"), ((string)Stored.Single()["Name"], (string)Stored.Single()["vehicleTypeEntry"]["id"]));
+        }
+
+        [Fact]
         public void EditThenDeleteAVehicle()
         {
             lock (_app.Server.State)
