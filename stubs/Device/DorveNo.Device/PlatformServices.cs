@@ -126,7 +126,7 @@ namespace DorveNo.Phone
     // An Android phone's screen, or an iPhone's (375 units wide) when DORVENO_PLATFORM is iOS.
     sealed class PhoneInfo : DeviceInfo
     {
-        static bool IPhone => Services.Asked.Setting("DORVENO_PLATFORM", Device.Android) == Device.iOS;
+        static bool IPhone => Device.RuntimePlatform == Device.iOS;
 
         public override Size PixelScreenSize => IPhone ? new Size(750, 1334) : new Size(1080, 1920);
 
