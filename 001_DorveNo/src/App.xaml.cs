@@ -416,13 +416,13 @@ namespace DorveNo
             if (uri != null)
             {
                 DeepLinkingDTO dlDTO = new DeepLinkingDTO();
-                // Everything after the first "code=" becomes the code, including later query
-                // parameters and without URL decoding: "?code=ab12&state=x" yields "ab12&state=x".
+                // The text after the first "code=", up to the next "&", becomes the code after URL
+                // decoding: "?code=ab12&state=x" yields "ab12".
                 var queryParts = uri.Query.Split(new[] { "code=" }, StringSplitOptions.None);
                 // A link without "code=" is ignored and no event is raised.
                 if (queryParts.Length < 2)
                     return;
-                var code = queryParts[1];
+                var code = Uri.UnescapeDataString(queryParts[1].Split('&')[0]);
                 dlDTO.code = code;
 
                 // Stored before the event is raised so that handlers can read the code from

@@ -360,7 +360,7 @@ namespace DorveNo.Tests
             {
                 _app.Do(() => Application.Current.SendOnAppLinkRequestReceived(new Uri("dorveno://itsme?code=ab12&state=x")));
                 Assert.Equal(new object[] { true }, raised);
-                Assert.Equal("ab12&state=x", ContextHelper.deepLinking.code);
+                Assert.Equal("ab12", ContextHelper.deepLinking.code);
 
                 _app.Do(() => Application.Current.SendOnAppLinkRequestReceived(new Uri("dorveno://itsme?error=denied")));
                 Assert.Single(raised);
