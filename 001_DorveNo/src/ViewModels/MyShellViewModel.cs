@@ -241,10 +241,11 @@ namespace DorveNo.ViewModels
 					}
 					else
 					{
-						// With no cached settings, the load is retried with a forced update. Each
-						// failed attempt that still finds nothing calls this again, so offline
-						// without cache it keeps retrying.
-						LoadWhiteLabelResources(false, true);
+						// With no cached settings, the load is retried once with a forced update.
+						// If that attempt still finds nothing, no further retry happens until the
+						// next resume.
+						if (!forceMustUpdate)
+							LoadWhiteLabelResources(false, true);
 					}
 				}
 			}
@@ -500,7 +501,8 @@ namespace DorveNo.ViewModels
 					// Each message type is matched to its icon in the white-label settings by its
 					// string name.
 					var icon = WhiteLabelSettings.notification.iconType.FirstOrDefault(x => x.messageType == push.Type.ToString());
-					push.PushTypeImage = imageConverter.Convert(icon.messageIcon, null, null, null) as ImageSource;
+					if (icon != null)
+						push.PushTypeImage = imageConverter.Convert(icon.messageIcon, null, null, null) as ImageSource;
 				}
 
 				await SavePersistentPropertyAsync("NotificationHistoryKey", notifs);
