@@ -42,9 +42,8 @@ namespace DorveNo.ViewModels
                 // started below uses this value, including the report fetch in UpdateReportsExec.
                 _token = ShellViewModel.GetUserToken(true);
 
-                // When callWebServices is false, nothing is loaded at all, not even the cached
-                // JSON from the file system.
-                if (callWebServices)
+                // Cached JSON from the file system is always loaded; when callWebServices is false,
+                // no background refresh is started.
                 {
                     //Load reports
                     if (loadReports)
@@ -59,13 +58,13 @@ namespace DorveNo.ViewModels
                     LoadCategories();
 
                     //Load countries
-                    LoadCountries(true);
+                    LoadCountries(callWebServices);
 
                     //Load infos pages
-                    LoadInfosCoutry(true);
+                    LoadInfosCoutry(callWebServices);
 
                     //Load Survival Guide
-                    LoadGuides(true);
+                    LoadGuides(callWebServices);
                 }
             }
             catch (Exception)
