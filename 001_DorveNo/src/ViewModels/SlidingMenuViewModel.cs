@@ -288,6 +288,8 @@ namespace DorveNo.ViewModels
             }
             catch(Exception)
             {
+                if (MenuList == null)
+                    MenuList = new ObservableCollection<MenuItem>();
             }
         }
 
