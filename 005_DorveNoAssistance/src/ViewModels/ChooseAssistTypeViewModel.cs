@@ -215,8 +215,8 @@ namespace DorveNo.Assistance.ViewModels
             _wlsvm = ShellViewModel as IWhiteLabelSettings;
 
             // When scheduled appointments are disabled, no slots are fetched and _slots stays
-            // null. AddSlots and SetAppointmentDisplayDate read _slots.agenda, so they rely on
-            // this screen never reaching them in that state.
+            // null. AddSlots reads _slots.agenda, so it runs only when slots and a chosen
+            // appointment exist; otherwise the request goes out as immediate assistance.
             if (!_wlsvm.WhiteLabelSettings.global.options.scheduleAppointment)
             {
                 IsShowingAppointment = false;
@@ -360,7 +360,7 @@ namespace DorveNo.Assistance.ViewModels
                         return;
                     }
 
-                    if (IsScheduleAppointment)
+                    if (IsScheduleAppointment && SelectedAppointment != null && _slots != null)
                     {
                         _infoProspect.appointmentSlots = AddSlots();
                     }
@@ -402,7 +402,7 @@ namespace DorveNo.Assistance.ViewModels
 
             try
             {
-                if (IsScheduleAppointment)
+                if (IsScheduleAppointment && SelectedAppointment != null && _slots != null)
                 {
                     _infoProspect.appointmentSlots = AddSlots();
 
