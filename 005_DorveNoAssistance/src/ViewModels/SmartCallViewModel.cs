@@ -193,6 +193,8 @@ namespace DorveNo.Assistance.ViewModels
                     // Picks the message with the smallest timeLimit above the waiting time; with
                     // limits 60, 300 and 900, a wait of 135 seconds selects 300.
                     var oh = _cbMessages.OrderBy(o => o.timeLimit).FirstOrDefault(o => o.timeLimit > secondsCallBack);
+                    if (oh == null)
+                        return;
                     if (oh.title != null)
                     {
                         MessageTitle = TranslatorManager.GetTranslationWhiteLabel(oh.title);
