@@ -43,6 +43,7 @@ namespace DorveNo.Assistance.Views
                 // inverser l'image et le texte de l'assistance immédiate
                 // création de la liste des éléments que l'on va forcer dans une liste pour ne pas modifier celle que l'on va parcourir
                 var childrenList = MainGrid.Children.ToList();
+                var preventiveChildren = childrenList.Where(child => Grid.GetRow(child) == 5).ToList();
 
                 // image
                 int row = 4;
@@ -73,7 +74,7 @@ namespace DorveNo.Assistance.Views
 
                 // texte "Assistance préventive"
                 row = 5;
-                children = childrenList.Where(child => Grid.GetRow(child) == row);
+                children = preventiveChildren;
                 foreach (var child in children)
                 {
                     // Lowers row 5 by three, so its children move to row 2.
