@@ -1104,9 +1104,8 @@ namespace DorveNo.Assistance.ViewModels
 
 
                     asstMedia.Data = resized;
-                    // isRemoveLast is false because nothing was added to Pictures for this photo
-                    // before the upload. Passing true would drop whichever media happened to be
-                    // last in the list.
+                    // isRemovePlaceholder is false because nothing was added to Pictures for this
+                    // photo before the upload.
                     UploadPicture(asstMedia, false);
                     return;
                 }
@@ -1122,16 +1121,17 @@ namespace DorveNo.Assistance.ViewModels
         }
         /// <summary>
         /// Posts the media and then appends the server's copy, which carries the Id later saved
-        /// under "AssistanceMedias". With isRemoveLast set, the last list entry is removed first,
-        /// on the assumption that it is a local placeholder for this same media.
+        /// under "AssistanceMedias". With isRemovePlaceholder set, the media's local placeholder is
+        /// removed first; one already replaced by an earlier upload adds nothing again.
         /// </summary>
-        public void UploadPicture(AssistanceMedia aM, bool isRemoveLast = true)
+        public void UploadPicture(AssistanceMedia aM, bool isRemovePlaceholder = true)
         {
+            var placeholder = aM;
             CallAuthorizedService(async () =>
             {
                 aM = await AssistanceOperations.PostImage(aM, _token);
-                if (isRemoveLast)
-                    Pictures.Remove(Pictures.LastOrDefault());
+                if (isRemovePlaceholder && !Pictures.Remove(placeholder))
+                    return;
                 aM.IsPicture = true;
 
                 AddPictureToList(aM);

@@ -29,13 +29,6 @@ namespace DorveNo.Assistance.Views
             set => this.BindingContext = value;
         }
 
-        public ICommand ImageLoadingSuccess
-        {
-            // A new Command is built on every read; each loaded image gets its own instance, all
-            // calling UploadImage on the current _aM and _imageToCreate.
-            get => new Command(() => UploadImage());
-        }
-
         public IncidentPicturePage(MainPageViewModel viewModel)
         {
             InitializeComponent();
@@ -87,8 +80,8 @@ namespace DorveNo.Assistance.Views
 
         /// <summary>
         /// Rebuilds the whole grid from Pictures. Cells run four per row: item 5 (cpt 5) lands in
-        /// column 1, row 1. Only the last picture flagged MustCreateImage is kept in _aM and
-        /// _imageToCreate.
+        /// column 1, row 1. Each picture flagged MustCreateImage uploads itself once its image has
+        /// loaded.
         /// </summary>
         private void LoadPictureDisplay()
         {
@@ -127,7 +120,14 @@ namespace DorveNo.Assistance.Views
                         };
                         // Upload starts only once this image has loaded, since its pixels are what
                         // gets encoded.
-                        _imageToCreate.SuccessCommand = ImageLoadingSuccess;
+                        var image = _imageToCreate;
+                        _imageToCreate.SuccessCommand = new Command(() =>
+                        {
+                            if (!PictureDisplay.Children.Contains(image)) return;
+                            _aM = picture;
+                            _imageToCreate = image;
+                            UploadImage();
+                        });
                         PictureDisplay.Children.Add(_imageToCreate, cpt % 4, cpt / 4);
                         // Skips the preview button and the cpt increment, so the next item shares
                         // this cell.
@@ -195,12 +195,13 @@ namespace DorveNo.Assistance.Views
         private async void UploadImage()
         {
             // Quality 92 at 1080x1920, the same bounds the image was downsampled to.
+            var media = _aM;
             var data = await _imageToCreate.GetImageAsJpgAsync(92, 1080, 1920);
-            _aM.Data = data;
+            media.Data = data;
             // The await may resume off the UI thread, so the view-model call is marshalled back.
             Device.BeginInvokeOnMainThread(() =>
             {
-                (ViewModel as MainPageViewModel).UploadPicture(_aM, true);
+                (ViewModel as MainPageViewModel).UploadPicture(media, true);
             });
         }
 
