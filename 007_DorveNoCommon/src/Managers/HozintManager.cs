@@ -133,6 +133,7 @@ namespace DorveNo.Common.Managers
                 }
                 catch (Exception)
                 {
+                    _isSavingElements = false;
                 }
             });
         }
