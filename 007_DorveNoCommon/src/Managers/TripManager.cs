@@ -57,6 +57,7 @@ namespace DorveNo.Common.Managers
                 }
                 catch (Exception)
                 {
+                    _isSavingElements = false;
                 }
             });
         }
