@@ -41,9 +41,15 @@ namespace DorveNo.Common.Managers
                 if (elements != null && !_isSavingElements)
                 {
                     _isSavingElements = true;
-                    _elements = elements;
-                    _shellViewModel.SavePersistentPropertyAsync(appGuid, _elements, false).Wait();
-                    _isSavingElements = false;
+                    try
+                    {
+                        _elements = elements;
+                        _shellViewModel.SavePersistentPropertyAsync(appGuid, _elements, false).Wait();
+                    }
+                    finally
+                    {
+                        _isSavingElements = false;
+                    }
                 }
             });
         }
