@@ -87,14 +87,17 @@ namespace DorveNo.ConnnectedCar.ViewModels
 
         public void RefreshLogsExecute()
         {
-            // A null page restarts paging from a new SynevelPage. The loaded rows and _lastId are not
-            // cleared, so a refresh appends to what is shown.
+            // A null page restarts paging from a new SynevelPage. The loaded rows and _lastId are
+            // cleared, so a refresh replaces what is shown.
             _actualSynevelPage = null;
+            _eventsList.Clear();
+            _lastId = 0;
             UpdateList();
         }
 
         public void UpdateList()
         {
+            bool isFirstPage = _actualSynevelPage == null;
             if(_actualSynevelPage == null)
             {
                 _actualSynevelPage = new SynevelPage();
@@ -113,19 +116,21 @@ namespace DorveNo.ConnnectedCar.ViewModels
             {
                 IsListRefreshing = true;
 
-                // The page number sent is that of the last page received, or the default of a new
-                // SynevelPage.
-                var response = await SynevelOperations.GetDatas(_imei, _token, _type, _actualSynevelPage.number);
+                // The page number sent is the one after the last page received, or the default of a
+                // new SynevelPage.
+                var response = await SynevelOperations.GetDatas(_imei, _token, _type, isFirstPage ? _actualSynevelPage.number : _actualSynevelPage.number + 1);
                 SynevelLogs result = null;
                 try
                 {
                     // A body that is not a logs object is read as a provider error instead. That
-                    // parse can throw too, and this return skips clearing IsBusy and
-                    // IsListRefreshing.
+                    // parse can throw too, so IsBusy and IsListRefreshing are cleared before
+                    // it.
                     result = JsonConvert.DeserializeObject<SynevelLogs>(response);
                 }
                 catch(Exception e0)
                 {
+                    IsListRefreshing = false;
+                    ShellViewModel.IsBusy = false;
                     var resultError = JsonConvert.DeserializeObject<SynevelError>(response);
                     var warningMessageSyneVel = TranslatorManager.GetTranslationWhiteLabel(((IWhiteLabelSettings)ShellViewModel).WhiteLabelSettings.synevel.ErrorRetrievingData);
                     ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Information"), warningMessageSyneVel, "Ok");
