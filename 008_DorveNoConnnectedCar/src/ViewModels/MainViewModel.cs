@@ -193,7 +193,15 @@ namespace DorveNo.ConnnectedCar.ViewModels
 
         public ICommand RefreshTripsCommand
         {
-            get { return new Command(() => RefreshTrips()); }
+            get
+            {
+                return new Command(() => CallAuthorizedService<Task>(async () =>
+                {
+                    await RefreshTrips();
+                    IsListRefreshing = false;
+                },
+                true, true, ManageSynevelError));
+            }
         }
 
         public ICommand RefreshLocationsCommand
@@ -405,6 +413,7 @@ namespace DorveNo.ConnnectedCar.ViewModels
                 if (!string.IsNullOrEmpty(cachedImei))
                 {
                     ShellViewModel.SetApplicationProperty("DongleImei", cachedImei);
+                    _imei = cachedImei;
                     OpenLocationExecute(letTripOpen: letTripOpen);
                     return;
                 }
@@ -674,9 +683,10 @@ namespace DorveNo.ConnnectedCar.ViewModels
                     }
                     else if (IslastHourLocation)
                     {
-                        // This uses the 24-hour timestamp computed above, so in the last-hour mode
-                        // it is not restricted to one hour here.
-                        LoadLocation?.Invoke(Locations.Where(o => o.ignitionOffTime >= timestampAfter).ToList(), null);
+                        // The last-hour mode keeps only trips whose ignition-off time is within
+                        // the last hour.
+                        var hourTimestampAfter = (int)DateTime.UtcNow.AddHours(-1).Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+                        LoadLocation?.Invoke(Locations.Where(o => o.ignitionOffTime >= hourTimestampAfter).ToList(), null);
                     }
                     else if (IslastDayLocation)
                     {
@@ -810,9 +820,13 @@ namespace DorveNo.ConnnectedCar.ViewModels
                     // readings before the slower data-flow and GPS calls finish.
                     EngineProperties = new ObservableCollection<EngineProperty>(properties);
 
-                    // This call does not return until a non-empty data flow is found, so the
-                    // readings below always wait on it.
+                    // This call searches for a non-empty data flow; when none is found, the
+                    // readings below are skipped.
                     var dataFlow = await GetLastDataFlow();
+                    if (dataFlow == null)
+                    {
+                        return;
+                    }
 
                     if (dataFlow.rpm > 0)
                     {
@@ -952,13 +966,16 @@ namespace DorveNo.ConnnectedCar.ViewModels
         {
             var dateAfter = DateTime.UtcNow;
             SynevelObject dataFlows = null;
-            // Each pass widens the window by one more day back from now (1, 2, 3... days), and a
-            // response that fails to parse is ignored so the next, wider window is tried.
+            var i = 0;
+            // Each pass widens the window by one more day back from now (1, 2, 3... days), for at
+            // most 30 passes, and a response that fails to parse is ignored so the next, wider
+            // window is tried.
             do
             {
                 dateAfter = dateAfter.AddDays(-1);
                 var timestampAfter = (int)dateAfter.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
                 var dataFlowsResult = await SynevelOperations.GetVehicleDataFlow(_identityToken, _imei, timestampAfter);
+                i++;
 
                 if (!string.IsNullOrEmpty(dataFlowsResult))
                 {
@@ -970,12 +987,11 @@ namespace DorveNo.ConnnectedCar.ViewModels
 	                {
 	                }
                 }
-            } while ((dataFlows == null || dataFlows._embedded == null || dataFlows._embedded.VehicleDataFlows == null || dataFlows._embedded.VehicleDataFlows.Count <= 0));
+            } while (i < 30 && (dataFlows == null || dataFlows._embedded == null || dataFlows._embedded.VehicleDataFlows == null || dataFlows._embedded.VehicleDataFlows.Count <= 0));
 
-            // The loop has no attempt limit, unlike the others: it keeps stepping the start of the
-            // window back one day until a non-empty flow list parses, so this line is only reached
-            // with at least one entry.
-            return dataFlows._embedded.VehicleDataFlows.LastOrDefault();
+            // Like the others, the loop stops after 30 attempts; when no non-empty flow list was
+            // parsed, null is returned.
+            return dataFlows?._embedded?.VehicleDataFlows?.LastOrDefault();
         }
         #endregion
 
