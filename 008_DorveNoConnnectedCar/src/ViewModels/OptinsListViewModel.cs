@@ -200,8 +200,8 @@ namespace DorveNo.ConnnectedCar.ViewModels
                     SynevelOptinInputs.Add(new SynevelOptinInput(_synevelCarData.uuid, synevelOptin.uuid));
                 }
             }
-            // The translation result is discarded, so TermSentence is not set by this call.
-            TranslatorManager.GetTranslationWhiteLabel(_wlsvm.WhiteLabelSettings.synevel.appQuestion);
+            // The translated question is shown as TermSentence.
+            TermSentence = TranslatorManager.GetTranslationWhiteLabel(_wlsvm.WhiteLabelSettings.synevel.appQuestion);
 
         }
 
