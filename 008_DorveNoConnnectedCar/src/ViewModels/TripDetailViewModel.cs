@@ -74,9 +74,9 @@ namespace DorveNo.ConnnectedCar.ViewModels
         {
             if (TripData!=null)
             {
-                // Set without checking the locations, unlike the branch below.
-                HasLocation = true;
-                if (LoadLocation!=null)
+                // Set only when both positions are known, as in the branch below.
+                HasLocation = TripData.ignitionOffLocation != null && TripData.ignitionOffLocation.position != null && TripData.ignitionOnLocation != null && TripData.ignitionOnLocation.position != null;
+                if (HasLocation && LoadLocation!=null)
                 {
                     LoadLocation.Invoke(TripData, null);
                 }
