@@ -20,8 +20,9 @@ namespace DorveNo.DataTransferObjects.DTO.Travel
         public AccomodationDTO Accomodation { get; set; }
         public Weather Weather { get; set; }
         /// <summary>
-        /// This one has no JsonIgnore, so it is serialized, unlike the same member on Reportable.
+        /// Parent view model set for display and not serialized, like the same member on Reportable.
         /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
         public MobileFabric.Infrastructure.Classes.BaseViewModel parentViewModel { get; set; }
 
         [Newtonsoft.Json.JsonIgnore]
