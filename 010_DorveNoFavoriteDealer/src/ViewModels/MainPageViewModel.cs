@@ -422,11 +422,11 @@ namespace DorveNo.FavoriteDealer.ViewModels
         {
             if (string.IsNullOrEmpty(text))
             {
-                ResultDealers=new ObservableCollection<Dealer>(Dealers);
+                ResultDealers=new ObservableCollection<Dealer>(Dealers ?? new List<Dealer>());
                 return;
             }
 
-            List<Dealer> result = Dealers
+            List<Dealer> result = (Dealers ?? new List<Dealer>())
                 .Where(o => o.DealerName.ToLower().Contains(text.ToLower())
                             || o.City.ToLower().Contains(text.ToLower())
                             || o.PostalCode.ToLower().Contains(text.ToLower()))
