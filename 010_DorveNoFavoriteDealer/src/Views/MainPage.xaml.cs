@@ -236,20 +236,27 @@ namespace DorveNo.FavoriteDealer.Views
 
             // Pin images are downloaded once and cached for the life of the page; later rebuilds
             // reuse the bytes.
-            if (_pinArray == null)
+            try
             {
-                using (var client = new HttpClient())
+                if (_pinArray == null)
                 {
-                    _pinArray = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.dealership.pinIcon));
+                    using (var client = new HttpClient())
+                    {
+                        _pinArray = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.dealership.pinIcon));
+                    }
+                }
+
+                if (_favPinArray == null)
+                {
+                    using (var client = new HttpClient())
+                    {
+                        _favPinArray = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.dealership.favoriteDealerPinIcon));
+                    }
                 }
             }
-
-            if (_favPinArray == null)
+            catch (Exception)
             {
-                using (var client = new HttpClient())
-                {
-                    _favPinArray = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.dealership.favoriteDealerPinIcon));
-                }
+                return;
             }
             
 
@@ -311,6 +318,8 @@ namespace DorveNo.FavoriteDealer.Views
                 // Looks up the dealer by ID; a pin with no matching dealer leaves SelectedDealer
                 // null.
                 vm.SelectedDealer = vm.Dealers.FirstOrDefault(x => x.DealerId.ToString() == pinSelected.ID);
+                if (vm.SelectedDealer == null)
+                    return;
                 vm.SelectedAddressDealer = vm.SelectedDealer.PostalCode + " " + vm.SelectedDealer.City;
                 OpenDealerResume();
             }
