@@ -1409,10 +1409,10 @@ namespace DorveNo.Map.ViewModels
             var status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
             
             // Permission is requested on the main thread because the platform dialog needs it;
-            // that lambda is not awaited, so the code below runs before the user answers.
+            // the request is awaited, so the code below runs after the user answers.
             if (status != PermissionStatus.Granted)
             {
-                Device.BeginInvokeOnMainThread(async () =>
+                await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     status = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
 
@@ -1422,14 +1422,14 @@ namespace DorveNo.Map.ViewModels
                         var message = TranslatorManager.GetTranslation("GeolocNotActivated");
                         await System.Threading.Tasks.Task.Delay(2000);
                         await ShellViewModel.ShowMessage(title, message, "Ok");
-                    }
 
-                    // When permission is asked for, the fallback coordinates are stored even if
-                    // the user grants it, so the real position is only read on a later call.
-                    _currentPosition = new Location(ModuleConstants.TouringLat, ModuleConstants.TouringLon);
+                        // When permission is refused, the fallback coordinates are stored.
+                        _currentPosition = new Location(ModuleConstants.TouringLat, ModuleConstants.TouringLon);
+                    }
                 });
             }
-            else
+
+            if (status == PermissionStatus.Granted)
             {
                 try
                 {
@@ -1613,6 +1613,7 @@ namespace DorveNo.Map.ViewModels
                 {
                     string title = TranslatorManager.GetTranslation("Information");
                     string message = TranslatorManager.GetTranslationWhiteLabel(wls.WhiteLabelSettings.global.noInternetError);
+                    await ShellViewModel.ShowMessage(title, message, "Ok");
                     return;
                 }
             }
@@ -1861,11 +1862,10 @@ namespace DorveNo.Map.ViewModels
 
                 var addresses = await _geocoder.GetPositionsForAddressAsync(SearchText);
 
-                if (addresses == null)
+                if (addresses == null || !addresses.Any())
                     return;
 
-                // An address that cannot be found gives null here, and reading Latitude then
-                // throws inside the service call.
+                // An address that cannot be found gives an empty result, which returns above.
                 var position = addresses.FirstOrDefault();
                 var pos = new Location(position.Latitude, position.Longitude);
 
