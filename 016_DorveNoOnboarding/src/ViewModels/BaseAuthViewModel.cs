@@ -190,6 +190,12 @@ namespace DorveNo.Onboarding.ViewModels
                         return;
                     }
 
+                    if (usr == null)
+                    {
+                        ManagenotHandledExceptionAction(null);
+                        return;
+                    }
+
                     //Si hi ha algun numero de telefon aixi que està verificat es fa la crida a recuperar el nº de DOS 
                     //Si existeix i a la pagina tallem a la pàgina d'home 401 sinó si ha tingut algun error
                     if (usr.Phones != null && usr.Phones.Count > 0 && usr.Phones.FirstOrDefault().isVerified == 1)
