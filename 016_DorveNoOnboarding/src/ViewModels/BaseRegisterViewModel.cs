@@ -218,15 +218,16 @@ namespace DorveNo.Onboarding.ViewModels
                             }
                             else
                             {
-                                // If the Google check returns an empty key, _identityToken keeps
-                                // its previous value and that value is still set as the user token
-                                // below.
+                                // If the Google check returns an empty key, the generic retry
+                                // message is shown and the user is not signed in.
                                 string googleKey = await ProfileOperations.CheckGoogleToken(DependencyService.Get<DorveNo.Common.Interfaces.IGoogleSigninService>().GetIDToken());
 
-                                if (!string.IsNullOrEmpty(googleKey))
+                                if (string.IsNullOrEmpty(googleKey))
                                 {
-                                    _identityToken = googleKey;
+                                    await ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Information"), TranslatorManager.GetTranslation("ErrorTryAgain"), "Ok");
+                                    return;
                                 }
+                                _identityToken = googleKey;
 
                             }
                         }
