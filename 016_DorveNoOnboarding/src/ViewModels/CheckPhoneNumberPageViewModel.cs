@@ -641,9 +641,13 @@ namespace DorveNo.Onboarding.ViewModels
                     var titleInformation = TranslatorManager.GetTranslation("Information");
                     var messageSuccess = TranslatorManager.GetTranslation("CodeSuccess");
                     var np = new NavigationParameters();
-                    // On this path _touringToken is used as it is. When verification ran from
-                    // sign-up, no token was fetched above, so it may still be the value read in
-                    // the constructor.
+                    // As in the verification flow, an anonymous touring token is fetched only
+                    // when none is stored, and it is kept for later calls on this page.
+                    if (_touringToken == null)
+                    {
+                        var token = await VehiclesOperations.GetToken("_p_", "");
+                        _touringToken = token;
+                    }
                     var cidDos = await AssistanceOperations.GetCiddosWith401Case(_touringToken, Phone.number, ((IWhiteLabelSettings)ShellViewModel).WhiteLabelSettings.global.application.origin);
                     if (!string.IsNullOrEmpty(cidDos) && cidDos != "401")
                     {                        
