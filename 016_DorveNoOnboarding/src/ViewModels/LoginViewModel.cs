@@ -144,11 +144,12 @@ namespace DorveNo.Onboarding.ViewModels
             // All incoming parameters are cleared after reading, so a later navigation back does
             // not refill Email.
             navigationParameters.Parameters.Clear();
-            // The stored itsme result is not cleared after handling, so every later NavigatedTo
-            // handles it again.
+            // The stored itsme result is cleared before handling, so it is handled only once.
             if (_itsmeVerificationResponse != null)
             {
-                HandleItsme(_itsmeVerificationResponse);
+                var itsmeResponse = _itsmeVerificationResponse;
+                _itsmeVerificationResponse = null;
+                HandleItsme(itsmeResponse);
             }
         }
 
@@ -495,12 +496,12 @@ namespace DorveNo.Onboarding.ViewModels
                 };
 
                 // Names are expected as "first;last". A name that is only separators is skipped,
-                // so "Ann;Lee" gives Ann and Lee. A name with no separator makes index 1 throw,
-                // which the generic catch then reports.
-                if (!string.IsNullOrWhiteSpace(account.Name.Replace(";", "")))
+                // so "Ann;Lee" gives Ann and Lee. A name with no separator gives only a first name.
+                if (!string.IsNullOrWhiteSpace(account.Name?.Replace(";", "")))
                 {
-                    appleUser.FirstName = account.Name.Split(';')[0];
-                    appleUser.LastName = account.Name.Split(';')[1];
+                    var nameParts = account.Name.Split(';');
+                    appleUser.FirstName = nameParts[0];
+                    appleUser.LastName = nameParts.Length > 1 ? nameParts[1] : null;
                 }
 
                 var result = await ProfileOperations.GetAppleLogin(appleUser);
@@ -688,6 +689,7 @@ namespace DorveNo.Onboarding.ViewModels
             // it is added across repeated taps.
             if (DependencyService.Get<IGoogleSigninService>().GetGoogleId() == null)
             {
+                DependencyService.Get<IGoogleSigninService>().UserIsLoaded -= GoogleUserLoaded;
                 DependencyService.Get<IGoogleSigninService>().UserIsLoaded += GoogleUserLoaded;
             }
             DependencyService.Get<IGoogleSigninService>().GoogleSignin();
