@@ -261,7 +261,9 @@ namespace DorveNo.Onboarding.ViewModels
                     }
                 } catch(Exception exception)
                 {
-
+                    Device.BeginInvokeOnMainThread(() => {
+                        ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Warning"), exception.Message, "Ok");
+                    });
                 } finally
                 {
                     // The flag is cleared on every path, including thrown errors and shown
