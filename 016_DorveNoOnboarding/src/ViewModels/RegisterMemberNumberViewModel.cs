@@ -121,17 +121,16 @@ namespace DorveNo.Onboarding.ViewModels
                              ShellViewModel.SetApplicationProperty("MustValidateMemberNumber", MemberNumber);
                              if (!string.IsNullOrEmpty(value.LastName))
                              {
-                                 // Parameters.Add is used without a key check, so the key must not
-                                 // already be present.
-                                 np.Parameters.Add("LastNameInfoKey", value.LastName);
+                                 // The indexer replaces any value left from an earlier lookup.
+                                 np.Parameters["LastNameInfoKey"] = value.LastName;
                              }
                              if (!string.IsNullOrEmpty(value.FirstName))
                              {
-                                 np.Parameters.Add("FirstNameInfoKey", value.FirstName);
+                                 np.Parameters["FirstNameInfoKey"] = value.FirstName;
                              }
                              if (!string.IsNullOrEmpty(value.EmailAddress))
                              {
-                                 np.Parameters.Add("EmailInfoKey", value.EmailAddress);
+                                 np.Parameters["EmailInfoKey"] = value.EmailAddress;
                              }
 
                              // Only the exact string "True" matches here, so an installed member
