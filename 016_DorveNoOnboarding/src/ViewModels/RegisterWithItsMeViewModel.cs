@@ -205,6 +205,8 @@ namespace DorveNo.Onboarding.ViewModels
 			
 	        if (_wlsvm.WhiteLabelSettings.gdpr.gdprTerms.checkBox2 == null)
 	        	IsCheckBox2Visible = false;
+
+	        UpdateValidationButton();
 			
         }
 
@@ -284,13 +286,14 @@ namespace DorveNo.Onboarding.ViewModels
         /// <summary>
         /// Enables the next-step button only when every visible mandatory checkbox is accepted. A
         /// hidden checkbox counts as satisfied, so with checkbox 2 hidden, accepting checkbox 1
-        /// alone is enough. If both are hidden, no branch can pass and the button stays disabled.
+        /// alone is enough. If both are hidden, the button is enabled without any tap.
         /// </summary>
         private void UpdateValidationButton()
         {
 	        if ((GdprTermsCell1.IsAccepted && GdprTermsCell2.IsAccepted) ||
 	            (GdprTermsCell1.IsAccepted && !IsCheckBox2Visible) ||
-	            (GdprTermsCell2.IsAccepted && !IsCheckBox1Visible))
+	            (GdprTermsCell2.IsAccepted && !IsCheckBox1Visible) ||
+	            (!IsCheckBox1Visible && !IsCheckBox2Visible))
 	        {
 				ButtonColor = _wlsvm.WhiteLabelSettings.global.primaryButton.backgroundColor;
 				ButtonTextColor = _wlsvm.WhiteLabelSettings.global.primaryButton.textColor;
