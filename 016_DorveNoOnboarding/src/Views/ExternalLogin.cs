@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorveNo.Common.Services;
+using DorveNo.Common.Classes;
 
 namespace DorveNo.Onboarding.Views
 {
@@ -86,6 +87,7 @@ namespace DorveNo.Onboarding.Views
                     }
                     catch (Exception)
                     {
+                        await ViewModel.ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Warning"), TranslatorManager.GetTranslation("ErrorTryAgain"), "Ok");
                     }
                 }
             }
@@ -149,6 +151,7 @@ namespace DorveNo.Onboarding.Views
             }
             catch (Exception)
             {
+                await ViewModel.ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Warning"), TranslatorManager.GetTranslation("ErrorTryAgain"), "Ok");
             }
         }
     }
