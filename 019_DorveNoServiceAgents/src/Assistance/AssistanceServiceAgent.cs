@@ -548,7 +548,7 @@ namespace DorveNo.ServiceAgents.Assistance
         {
             using (var httpClient = new HttpClient())
             {
-                string url = _url + "rest/taa/dossier/get" + "?phoneNumber=" + phoneNumber+ "&smartCallId="+ smartCallId;
+                string url = _url + "rest/taa/dossier/get" + "?phoneNumber=" + WebUtility.UrlEncode(phoneNumber)+ "&smartCallId="+ smartCallId;
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                 var responseMessage = httpClient.GetAsync(url).Result;
                 // Any non-OK status returns an empty string.
@@ -569,7 +569,7 @@ namespace DorveNo.ServiceAgents.Assistance
         {
             using (var httpClient = new HttpClient())
             {
-                string url = _url + "rest/taa/dossier/get" + "?phoneNumber=" + phoneNumber+ "&origin=" + origin;
+                string url = _url + "rest/taa/dossier/get" + "?phoneNumber=" + WebUtility.UrlEncode(phoneNumber)+ "&origin=" + origin;
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                 var responseMessage = httpClient.GetAsync(url).Result;
                 if(responseMessage.StatusCode == HttpStatusCode.Unauthorized)
