@@ -38,7 +38,7 @@ namespace DorveNo.ServiceAgents.Hozint
                 using (var httpClient = new HttpClient())
                 {
                     // locality is appended without escaping.
-                    var url = _url + "reports" + "locality/" + locality;
+                    var url = _url + "reports/" + "locality/" + locality;
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                     return httpClient.GetAsync(url).Result;
                 }
