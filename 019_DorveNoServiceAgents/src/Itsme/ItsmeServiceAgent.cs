@@ -1,5 +1,6 @@
 using MobileFabric.Communication.Classes;
 using Newtonsoft.Json;
+using System;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -20,9 +21,9 @@ namespace DorveNo.ServiceAgents.Itsme
         {
             using (var client = new HttpClient())
             {
-                // urlRedirect is appended unescaped. Characters such as & or ? in it would split
-                // the query string.
-                string url = _urlBackEnd + "api/Itsme/Authentification?urlRedirect=" + urlRedirect;
+                // urlRedirect is escaped so that characters such as & or ? in it stay part of
+                // its value.
+                string url = _urlBackEnd + "api/Itsme/Authentification?urlRedirect=" + Uri.EscapeDataString(urlRedirect ?? string.Empty);
                 HttpResponseMessage response = await client.GetAsync(url);
                 // No status check is made here. An error body is deserialized the same way and may
                 // yield null or empty fields.
