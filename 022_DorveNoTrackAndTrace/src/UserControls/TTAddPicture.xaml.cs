@@ -16,13 +16,6 @@ namespace DorveNo.TrackAndTrace.UserControls
         private bool _animationStarted;
         private string _textFreeEntry;
 
-        /// <summary>
-        /// Runs once the new image has loaded; it hands that image to UploadImage.
-        /// </summary>
-        public ICommand ImageLoadingSuccess
-        {
-            get { return new Command(UploadImage); }
-        }
         public TTAddPicture()
         {
             //Init
@@ -57,7 +50,7 @@ namespace DorveNo.TrackAndTrace.UserControls
                 {
                     if (media.MustCreateImage)
                     {
-                        // If several media need creating, only the last one is kept for upload.
+                        // Each media that needs creating uploads itself once its image has loaded.
                         _aM = media;
                         _imageToCreate = new CachedImage()
                         {
@@ -70,7 +63,14 @@ namespace DorveNo.TrackAndTrace.UserControls
                             Source = media.Source,
                             Aspect = Aspect.AspectFill,
                         };
-                        _imageToCreate.SuccessCommand = ImageLoadingSuccess;
+                        var image = _imageToCreate;
+                        _imageToCreate.SuccessCommand = new Command(() =>
+                        {
+                            if (!PictureDisplay.Children.Contains(image)) return;
+                            _aM = media;
+                            _imageToCreate = image;
+                            UploadImage();
+                        });
                         
                         PictureDisplay.Children.Add(_imageToCreate,
                             i % 4,
@@ -155,10 +155,13 @@ namespace DorveNo.TrackAndTrace.UserControls
         async void UploadImage()
         {
             // Encodes as JPEG at quality 92, at the same 1080 by 1920 used for downsampling.
-            byte[] b = await _imageToCreate.GetImageAsJpgAsync(92, 1080, 1920);
-            _aM.Data = b;
+            var image = _imageToCreate;
+            var aM = _aM;
+            if (image == null || aM == null) return;
+            byte[] b = await image.GetImageAsJpgAsync(92, 1080, 1920);
+            aM.Data = b;
 
-            Device.BeginInvokeOnMainThread(() => (BindingContext as MainPageViewModel).UploadPicture(_aM, true));
+            Device.BeginInvokeOnMainThread(() => (BindingContext as MainPageViewModel).UploadPicture(aM, true));
         }
 
         protected override void OnBindingContextChanged()

@@ -558,17 +558,18 @@ namespace DorveNo.TrackAndTrace.ViewModels
         }
 
         /// <summary>
-        /// Uploads the media and lists the server's copy (with its Id); removeLast drops the local
-        /// placeholder of this media first.
+        /// Uploads the media and lists the server's copy (with its Id); removePlaceholder drops the
+        /// local placeholder of this media first, and one already replaced lists nothing again.
         /// </summary>
-        public void UploadPicture(AssistanceMedia aM, bool removeLast)
+        public void UploadPicture(AssistanceMedia aM, bool removePlaceholder)
         {
+            var placeholder = aM;
             CallAuthorizedService(async () =>
             {
                 aM = await AssistanceOperations.PostImage(aM, _token);
-                if (removeLast)
+                if (removePlaceholder && !Pictures.Remove(placeholder))
                 {
-                    Pictures.Remove(Pictures.LastOrDefault());
+                    return;
                 }
                 aM.IsPicture = true;
                 AddPictureToList(aM);
