@@ -660,19 +660,19 @@ namespace DorveNo.TrackAndTrace.ViewModels
             {
                 // Only a cancelled request (a timeout) is handled here. It offers a retry dialog
                 // and then rethrows the inner exception so the caller's error path still runs. Any
-                // other exception is swallowed, and _cidDos keeps its previous value.
+                // other exception is rethrown as well, and _cidDos keeps its previous value.
                 if (ex.InnerException is TaskCanceledException)
                 {
                     string title = TranslatorManager.GetTranslation("Information");
                     string body = TranslatorManager.GetTranslation("RetryTT");
                     string yes = TranslatorManager.GetTranslation("Ok");
                     string no = TranslatorManager.GetTranslation("Cancel");
-                    // The retry calls GetCiddos directly rather than through CheckIfCidDosExist. A
-                    // successful retry therefore sets _cidDos but does not run GetEvents or start
-                    // the timers.
-                    ShellViewModel.ShowOkCancelDialog(title, body,yes, no, () => { GetCiddos(phoneNumber, smartCallId); });
+                    // The retry goes through CheckIfCidDosExist, so a successful retry also runs
+                    // GetEvents and starts the timers.
+                    ShellViewModel.ShowOkCancelDialog(title, body,yes, no, () => { CheckIfCidDosExist(phoneNumber, smartCallId); });
                     throw ex.InnerException;
                 }
+                throw;
             }
         }
 
