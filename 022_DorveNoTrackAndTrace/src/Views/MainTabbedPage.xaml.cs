@@ -216,16 +216,23 @@ namespace DorveNo.TrackAndTrace.Views
             else
             {
                 // On other platforms the icon bytes are downloaded up front; a failed download
-                // throws out of this async void handler before any pins are set.
+                // leaves the icon unset, so it is fetched again on the next request.
                 if (_pinPatrol == null)
                 {
                     using (HttpClient client = new HttpClient())
                     {
-                        byte[] p = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.trackAndTrace.patrolIcon));
-						byte[] fileArray = p;
-						// The stream factory returns a new MemoryStream each time over the same
-						// bytes, so the image can be read more than once.
-						_pinPatrol = ImageSource.FromStream(() => new System.IO.MemoryStream(fileArray));
+                        try
+                        {
+                            byte[] p = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.trackAndTrace.patrolIcon));
+                            byte[] fileArray = p;
+                            // The stream factory returns a new MemoryStream each time over the same
+                            // bytes, so the image can be read more than once.
+                            _pinPatrol = ImageSource.FromStream(() => new System.IO.MemoryStream(fileArray));
+                        }
+                        catch (Exception)
+                        {
+                            // The pin is shown without its custom icon this time.
+                        }
                     }                 
                 }
                 pinTouring = new TKCustomMapPin
@@ -242,9 +249,16 @@ namespace DorveNo.TrackAndTrace.Views
                 {
                     using (HttpClient client = new HttpClient())
                     {
-                        byte[] p = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.trackAndTrace.pinIcon));
-                        byte[] fileArray = p;
-                        _pinUser = ImageSource.FromStream(() => new System.IO.MemoryStream(fileArray));
+                        try
+                        {
+                            byte[] p = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.trackAndTrace.pinIcon));
+                            byte[] fileArray = p;
+                            _pinUser = ImageSource.FromStream(() => new System.IO.MemoryStream(fileArray));
+                        }
+                        catch (Exception)
+                        {
+                            // The pin is shown without its custom icon this time.
+                        }
                     }
                 }
                 pin = new TKCustomMapPin
