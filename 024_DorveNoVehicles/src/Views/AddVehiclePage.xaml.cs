@@ -40,7 +40,9 @@ namespace DorveNo.Vehicles.Views
             ViewModel = viewModel;
             if (Device.OS == TargetPlatform.iOS && DependencyService.Get<IDisplay>().isIPhoneX)
             {
-                this.BackgroundColor = Color.FromHex((viewModel.ShellViewModel as Common.Interfaces.IWhiteLabelSettings).WhiteLabelSettings.@global.backgroundColor);
+                var whiteLabelGlobal = (viewModel.ShellViewModel as Common.Interfaces.IWhiteLabelSettings)?.WhiteLabelSettings?.@global;
+                if (whiteLabelGlobal != null)
+                    this.BackgroundColor = Color.FromHex(whiteLabelGlobal.backgroundColor);
                 this.Padding = new Thickness(0, 32, 0, 20);
             }
         }
