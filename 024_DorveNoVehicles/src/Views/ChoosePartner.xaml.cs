@@ -44,8 +44,8 @@ namespace DorveNo.Vehicles.Views
         }
 
         /// <summary>
-        /// A tap toggles IsSelected on the cell, but the rest always applies the tapped partner. A
-        /// second tap deselects the cell yet still sets it as the chosen partner.
+        /// A tap marks the tapped cell as the only selected one and applies the tapped partner as
+        /// the chosen partner.
         /// </summary>
         private void ListBrands_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
@@ -57,7 +57,8 @@ namespace DorveNo.Vehicles.Views
             var VM = this.ViewModel as AddVehiclePageViewModel;
             if (((ListView)sender).SelectedItem != null)
             {
-                (((ListView)sender).SelectedItem as PartnerCell).IsSelected = !(((ListView)sender).SelectedItem as PartnerCell).IsSelected;
+                foreach (var cell in ((ListView)sender).ItemsSource.OfType<PartnerCell>())
+                    cell.IsSelected = ReferenceEquals(cell, ((ListView)sender).SelectedItem);
                 var partnerId = (((ListView)sender).SelectedItem as PartnerCell).PartnerId;
                 ((ListView)sender).SelectedItem = null;
                 // Choosing a listed partner turns off the "other contract" option.
