@@ -16,6 +16,8 @@ namespace DorveNo.Vehicles.Views
         /// </summary>
         public bool _isAutofocus;
 
+        private bool _resultHandled;
+
         public CustomScan(CustomScanViewModel viewModel)
         {
             NavigationPage.SetHasNavigationBar(this, false);
@@ -55,6 +57,9 @@ namespace DorveNo.Vehicles.Views
             zxing.OnScanResult += (result) =>
                 Device.BeginInvokeOnMainThread(async () =>                
                 {
+                    if (_resultHandled)
+                        return;
+                    _resultHandled = true;
                     viewModel.BackToPrevious(result.Text);
                 });
 
@@ -79,6 +84,7 @@ namespace DorveNo.Vehicles.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            _resultHandled = false;
             zxing.IsScanning = true;
         }
 
