@@ -226,6 +226,8 @@ namespace DorveNo.Onboarding.ViewModels
                 {
                     IsCheckBox2Visible = false;
                 }
+
+                UpdateValidationButton();
             }
             else
             {
@@ -293,13 +295,14 @@ namespace DorveNo.Onboarding.ViewModels
 
         /// <summary>
         /// The button turns active when every visible checkbox is accepted. If both checkboxes are
-        /// hidden it stays disabled, so the user cannot continue.
+        /// hidden it is active without any tap.
         /// </summary>
         private void UpdateValidationButton()
         {
             if ((GdprTermsCell1.IsAccepted && GdprTermsCell2.IsAccepted)
             || (GdprTermsCell1.IsAccepted && !IsCheckBox2Visible)
-            || (GdprTermsCell2.IsAccepted && !IsCheckBox1Visible))
+            || (GdprTermsCell2.IsAccepted && !IsCheckBox1Visible)
+            || (!IsCheckBox1Visible && !IsCheckBox2Visible))
             {
                 // Swaps the button between primary colours (active) and tertiary colours
                 // (inactive), the same tertiary colours the constructor starts with.
