@@ -132,6 +132,8 @@ namespace DorveNo.Tests
             var logs = _app.ViewModel<LogsViewModel>();
             Assert.True(_app.WaitFor(() => logs.EventsCollection.Count == 1));
             Assert.Contains("\"decelerationValue\": -0.7", logs.EventsCollection[0].Text);
+            _app.Do(() => logs.RefreshLogsCommand.Execute(null));
+            Assert.Single(logs.EventsCollection);
         }
 
         [Fact]

@@ -309,8 +309,10 @@ namespace DorveNo.Tests
             var known = Account("+32470555666");
             var login = ToLogin();
             Environment.SetEnvironmentVariable("DORVENO_APPLE_ID_TOKEN", Jwt("{\"sub\":\"apple-1\",\"email\":\"" + known + "\"}"));
+            // A name given as one word, with no "first;last" separator.
+            Environment.SetEnvironmentVariable("DORVENO_APPLE_NAME", "Cher");
             try { _app.Do(() => login.LoginWithAppleCommand.Execute(null)); }
-            finally { Environment.SetEnvironmentVariable("DORVENO_APPLE_ID_TOKEN", null); }
+            finally { Environment.SetEnvironmentVariable("DORVENO_APPLE_ID_TOKEN", null); Environment.SetEnvironmentVariable("DORVENO_APPLE_NAME", null); }
             Assert.True(_app.WaitFor(() => _app.Shell.PagesManager.MasterDetailPage != null), ScreenReader.Read());
             Assert.Equal(known, _app.Shell.GetUser<LorreVikProfile>().Email);
 
