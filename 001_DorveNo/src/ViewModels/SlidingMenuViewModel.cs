@@ -238,7 +238,7 @@ namespace DorveNo.ViewModels
                 // pageTitle "RateApp" and placed by its fixed order of 17.
                 if (rateApp != null && rateApp.isToLoadInMenu)
                 {
-                    var MenuItem2 = new MenuItem()
+                    var rateAppMenuItem = new MenuItem()
                     {
                         image = converter.Convert(WLSVM.WhiteLabelSettings.menuItems.FirstOrDefault(x => x.moduleId == "RateApp").icon, null, null, null) as ImageSource,
                         image_selected = converter.Convert(WLSVM.WhiteLabelSettings.menuItems.FirstOrDefault(x => x.moduleId == "RateApp").iconSelected, null, null, null) as ImageSource,
@@ -247,7 +247,7 @@ namespace DorveNo.ViewModels
                         order = 17,
                     };
 
-                    menuList.Add(MenuItem2);
+                    menuList.Add(rateAppMenuItem);
                 }
 
                 foreach(MenuItem item in menuList)

@@ -1526,8 +1526,8 @@ namespace DorveNo.Assistance.ViewModels
 
                     _infoProspect.phoneNumber.isVerified = 0;
 
-                    var typeSpecifique = (int)(ShellViewModel as IWhiteLabelSettings).WhiteLabelIdentifier;
-                    await ProfileOperations.SendVerificationCode(_infoProspect.phoneNumber.number, TranslatorManager.GetLanguage(), typeSpecifique);
+                    var whiteLabelId = (int)(ShellViewModel as IWhiteLabelSettings).WhiteLabelIdentifier;
+                    await ProfileOperations.SendVerificationCode(_infoProspect.phoneNumber.number, TranslatorManager.GetLanguage(), whiteLabelId);
 
                     NavigationParameters np = new NavigationParameters();
                     np.Parameters.Add("FromAssistance", true);

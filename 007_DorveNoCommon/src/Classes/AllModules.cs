@@ -753,7 +753,7 @@ namespace DorveNo.Common.Classes
 	/// <summary>
 	/// Single label wrapper, used for both the title and the partner title of AppsPage.
 	/// </summary>
-	public class Title4
+	public class AppsPageTitle
 	{
 		public string _lastUpdate { get; set; }
 		public MultiLangualText label { get; set; }
@@ -784,8 +784,8 @@ namespace DorveNo.Common.Classes
 	{
 		public bool isVisible { get; set; }
 		public SuccessText successText { get; set; }
-		public Title4 title { get; set; }
-		public Title4 titlePartner { get; set; }
+		public AppsPageTitle title { get; set; }
+		public AppsPageTitle titlePartner { get; set; }
 		public Icon appInstalled { get; set; }
 		public List<App> apps { get; set; }
 	}

@@ -26,7 +26,7 @@ namespace DorveNo.ConnnectedCar.ViewModels
         public string Password { get { return _password; } set { SetField<string>(ref _password, value); } }
 
         private bool _fromNavBar;
-        private string _lvlpToken;
+        private string _userToken;
         private IWhiteLabelSettings _wlsvm;
 
         private string _email;
@@ -46,7 +46,7 @@ namespace DorveNo.ConnnectedCar.ViewModels
             : base(container, shellViewModel)
         {
             // The app user token is read once here and later used to save the dongle-service UUID.
-            _lvlpToken = this.ShellViewModel.GetUserToken();
+            _userToken = this.ShellViewModel.GetUserToken();
             // Pre-fills the email saved by the last successful sign-in, if any.
             Email = this.ShellViewModel.GetApplicationProperty("SyneVelEmail") as string;
         }
@@ -162,7 +162,7 @@ namespace DorveNo.ConnnectedCar.ViewModels
 
                     // Stores the service UUID before fetching the car, so it is saved even if no
                     // car data comes back.
-                    await SynevelOperations.SaveSynevelUuid((string)currentSynevelUser.uuid, _lvlpToken);
+                    await SynevelOperations.SaveSynevelUuid((string)currentSynevelUser.uuid, _userToken);
 
                     SynevelCarData currentCar = await SynevelOperations.GetCarDataFromUserUUID((string)identityToken, (string)currentSynevelUser.uuid, (int)_wlsvm.WhiteLabelIdentifier);
                     if (currentCar == null)

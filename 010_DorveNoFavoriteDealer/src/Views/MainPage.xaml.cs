@@ -231,7 +231,7 @@ namespace DorveNo.FavoriteDealer.Views
             var viewModel = ViewModel as MainPageViewModel;
             
             var customPins = new List<TKCustomMapPin>();
-            var svmwl = ViewModel.ShellViewModel as IWhiteLabelSettings;
+            var wlsvm = ViewModel.ShellViewModel as IWhiteLabelSettings;
             var converter = new WhiteLabelImageToImageSourceConverter();
 
             // Pin images are downloaded once and cached for the life of the page; later rebuilds
@@ -242,7 +242,7 @@ namespace DorveNo.FavoriteDealer.Views
                 {
                     using (var client = new HttpClient())
                     {
-                        _pinArray = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.dealership.pinIcon));
+                        _pinArray = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(wlsvm.WhiteLabelSettings.dealership.pinIcon));
                     }
                 }
 
@@ -250,7 +250,7 @@ namespace DorveNo.FavoriteDealer.Views
                 {
                     using (var client = new HttpClient())
                     {
-                        _favPinArray = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.dealership.favoriteDealerPinIcon));
+                        _favPinArray = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(wlsvm.WhiteLabelSettings.dealership.favoriteDealerPinIcon));
                     }
                 }
             }

@@ -947,8 +947,8 @@ namespace DorveNo.Onboarding.ViewModels
                         return;
                     }
 
-                    var idSm = await AssistanceOperations.PostAssistance(_infoProspect, _identityToken);
-                    await SendImages(idSm);
+                    var smartCallId = await AssistanceOperations.PostAssistance(_infoProspect, _identityToken);
+                    await SendImages(smartCallId);
 
                 }
                 catch (Exception)
@@ -1067,9 +1067,9 @@ namespace DorveNo.Onboarding.ViewModels
                 // The case is posted as a call-back, and its id is kept for the CallMeBack page
                 // and for later tracking.
                 _infoProspect.callback = true;
-                var idSm = await AssistanceOperations.PostAssistance(_infoProspect, _identityToken);
-                await SendImages(idSm);
-                ShellViewModel.SetApplicationProperty("SmartCallId", idSm);
+                var smartCallId = await AssistanceOperations.PostAssistance(_infoProspect, _identityToken);
+                await SendImages(smartCallId);
+                ShellViewModel.SetApplicationProperty("SmartCallId", smartCallId);
                 NavigationParameters navigationParameters = new NavigationParameters();
                 navigationParameters.Parameters.Add("PhoneNumber", _infoProspect.phoneNumber.number);
                 ShellViewModel.NavigateToModulePage("DorveNo.Assistance.Views.CallMeBack, DorveNo.Assistance", false, navigationParameters);

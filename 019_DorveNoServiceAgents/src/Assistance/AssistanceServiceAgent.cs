@@ -84,7 +84,7 @@ namespace DorveNo.ServiceAgents.Assistance
         /// The caller supplies the full endpoint URL and the bearer token. The body is the
         /// serialized DTO.
         /// </summary>
-        public ErrorMulseSoft CancelMission(CancelMissionDTO cancelMissionstring, string token, string url)
+        public ErrorMulseSoft CancelMission(CancelMissionDTO cancelMission, string token, string url)
         {
             return ExecuteWithoutServiceResult<ErrorMulseSoft>(() =>
             {
@@ -95,7 +95,7 @@ namespace DorveNo.ServiceAgents.Assistance
 
                     // The serialized body has every typographic apostrophe (’) replaced by a plain
                     // apostrophe (').
-                    var body = JsonConvert.SerializeObject(cancelMissionstring).Replace("’", "'");
+                    var body = JsonConvert.SerializeObject(cancelMission).Replace("’", "'");
 
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
@@ -138,7 +138,7 @@ namespace DorveNo.ServiceAgents.Assistance
                     // Only these fields of the request go to analytics. Building this copy reads
                     // info.vehicle and info.phoneNumber directly, so a null in either throws
                     // before any request is sent.
-                    var moderateerInfoLight = JsonConvert.SerializeObject(new CallProspectGeoLocalizedLight()
+                    var infoProspectLight = JsonConvert.SerializeObject(new CallProspectGeoLocalizedLight()
                     {
                          cause = info.cause,
                          causeDescription = info.causeDescription,
@@ -149,7 +149,7 @@ namespace DorveNo.ServiceAgents.Assistance
                     });
                     Microsoft.AppCenter.Analytics.Analytics.TrackEvent(DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss") + " web-claims/cases-notifications BEFORE", new Dictionary<string, string>()
                         {
-                        { "_infoProspect", moderateerInfoLight }
+                        { "_infoProspect", infoProspectLight }
                         });
                     var responseMessage = httpClient.PostAsync(requestUrl, requestMessage).Result;
                     var contents = responseMessage.Content.ReadAsStringAsync().Result;
@@ -169,7 +169,7 @@ namespace DorveNo.ServiceAgents.Assistance
                         // with the light request copy.
                         Microsoft.AppCenter.Analytics.Analytics.TrackEvent(DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss") + " web-claims/cases-notifications EXCEPTION", new Dictionary<string, string>()
 						{
-						{ "_infoProspect", moderateerInfoLight },
+						{ "_infoProspect", infoProspectLight },
 						{  "Res", contents },
 						{ "HttpStatusCode", "" + responseMessage.StatusCode.ToString()  }
                         });
@@ -183,7 +183,7 @@ namespace DorveNo.ServiceAgents.Assistance
                     }
                     Microsoft.AppCenter.Analytics.Analytics.TrackEvent(DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss") + " web-claims/cases-notifications SUCCESS", new Dictionary<string, string>()
 						{
-						 { "_infoProspect", moderateerInfoLight },
+						 { "_infoProspect", infoProspectLight },
 						 {  "Res", contents }
                         });
 
@@ -287,7 +287,7 @@ namespace DorveNo.ServiceAgents.Assistance
                 var requestMessage = new StringContent(body);
                 requestMessage.Headers.ContentType = new MediaTypeWithQualityHeaderValue("application/json");
 
-                var moderateerInfoLight = JsonConvert.SerializeObject(new CallProspectGeoLocalizedLight()
+                var infoProspectLight = JsonConvert.SerializeObject(new CallProspectGeoLocalizedLight()
                 {
                     cause = info.cause,
                     causeDescription = info.causeDescription,
@@ -300,7 +300,7 @@ namespace DorveNo.ServiceAgents.Assistance
                 // trace. The SUCCESS event below follows a completed read, whatever the status.
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent(DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss") + " prospect/geolocalized BEFORE", new Dictionary<string, string>()
                 {
-                { "_infoProspect", moderateerInfoLight }
+                { "_infoProspect", infoProspectLight }
                 });
                 var responseMessage = httpClient.PostAsync(url, requestMessage).Result;
                 var contents = responseMessage.Content.ReadAsStringAsync().Result;
@@ -309,7 +309,7 @@ namespace DorveNo.ServiceAgents.Assistance
                 var result = JsonConvert.DeserializeObject<CallProspectGeoLocalized>(contents);
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent(DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss") + " prospect/geolocalized SUCCESS", new Dictionary<string, string>()
                 {
-                { "_infoProspect", moderateerInfoLight }
+                { "_infoProspect", infoProspectLight }
                 , { "call.id", result.id }
                 });
                 return result.id;

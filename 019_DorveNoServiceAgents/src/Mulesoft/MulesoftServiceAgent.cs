@@ -93,7 +93,7 @@ namespace DorveNo.ServiceAgents.Mulesoft
         /// Returns the raw response body. ExecuteWithoutServiceResult then maps that string to
         /// ErrorMulseSoft.
         /// </summary>
-        public ErrorMulseSoft CancelMission(CancelMissionDTO cancelMissionstring, string token, string url)
+        public ErrorMulseSoft CancelMission(CancelMissionDTO cancelMission, string token, string url)
         {
             return ExecuteWithoutServiceResult<ErrorMulseSoft>(() =>
             {
@@ -102,7 +102,7 @@ namespace DorveNo.ServiceAgents.Mulesoft
                     var geturl = url; 
                     // The typographic apostrophe is swapped for a plain one in the serialized JSON
                     // before sending.
-                    var data = JsonConvert.SerializeObject(cancelMissionstring).Replace("’", "'");
+                    var data = JsonConvert.SerializeObject(cancelMission).Replace("’", "'");
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                     var content = new StringContent(data, Encoding.UTF8, "application/json");
                     var encoding = content.Headers.ContentEncoding;

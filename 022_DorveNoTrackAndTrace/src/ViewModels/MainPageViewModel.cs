@@ -321,11 +321,11 @@ namespace DorveNo.TrackAndTrace.ViewModels
             // to decide whether they keep running.
             IsTimerRunning = true;
             // If ShellViewModel does not implement IWhiteLabelSettings, _wlsvm is null, and
-            // SetTabContentt and SetFirstEvents dereference it.
+            // SetTabContent and SetFirstEvents dereference it.
             _wlsvm = ShellViewModel as IWhiteLabelSettings; // white label settings 
             // This runs before IsTester is read from the application properties below, so a tester
             // flag does not affect which tab set is chosen here.
-            SetTabContentt();
+            SetTabContent();
 
             IsEscalationVisible = false;
             // This is async void, so _firstEventDateTime and _eta may still be unset when the rest
@@ -541,7 +541,7 @@ namespace DorveNo.TrackAndTrace.ViewModels
         /// tester, then the tab set with cancel, then map and status only. With no white-label
         /// settings, TabContent stays unset.
         /// </summary>
-        private void SetTabContentt()
+        private void SetTabContent()
         {
             if (_wlsvm.WhiteLabelSettings != null)
             {

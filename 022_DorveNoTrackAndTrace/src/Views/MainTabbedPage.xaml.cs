@@ -179,7 +179,7 @@ namespace DorveNo.TrackAndTrace.Views
                 CreateView();
                 _isInit = true;
             }
-            var svmwl = ViewModel.ShellViewModel as IWhiteLabelSettings;
+            var wlsvm = ViewModel.ShellViewModel as IWhiteLabelSettings;
             var imgConverter = new WhiteLabelImageToImageSourceConverter();
 
             if (Device.OS == TargetPlatform.iOS)
@@ -188,7 +188,7 @@ namespace DorveNo.TrackAndTrace.Views
                 // refreshes reuse them.
                 if (_pinPatrol == null)
                 {
-                    _pinPatrol = ImageSource.FromUri(new Uri(svmwl.WhiteLabelSettings.trackAndTrace.patrolIcon.x1));
+                    _pinPatrol = ImageSource.FromUri(new Uri(wlsvm.WhiteLabelSettings.trackAndTrace.patrolIcon.x1));
                 }
                 pinTouring = new TKCustomMapPin
                 {
@@ -201,7 +201,7 @@ namespace DorveNo.TrackAndTrace.Views
                 };
                 if (_pinUser == null)
                 {
-                    _pinUser = ImageSource.FromUri(new Uri(svmwl.WhiteLabelSettings.trackAndTrace.pinIcon.x1));
+                    _pinUser = ImageSource.FromUri(new Uri(wlsvm.WhiteLabelSettings.trackAndTrace.pinIcon.x1));
                 }
                 pin = new TKCustomMapPin
                 {
@@ -223,7 +223,7 @@ namespace DorveNo.TrackAndTrace.Views
                     {
                         try
                         {
-                            byte[] p = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.trackAndTrace.patrolIcon));
+                            byte[] p = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(wlsvm.WhiteLabelSettings.trackAndTrace.patrolIcon));
                             byte[] fileArray = p;
                             // The stream factory returns a new MemoryStream each time over the same
                             // bytes, so the image can be read more than once.
@@ -251,7 +251,7 @@ namespace DorveNo.TrackAndTrace.Views
                     {
                         try
                         {
-                            byte[] p = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(svmwl.WhiteLabelSettings.trackAndTrace.pinIcon));
+                            byte[] p = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(wlsvm.WhiteLabelSettings.trackAndTrace.pinIcon));
                             byte[] fileArray = p;
                             _pinUser = ImageSource.FromStream(() => new System.IO.MemoryStream(fileArray));
                         }
