@@ -61,7 +61,7 @@ namespace DorveNo.ViewModels
                     LoadCountries(callWebServices);
 
                     //Load infos pages
-                    LoadInfosCoutry(callWebServices);
+                    LoadInfosCountry(callWebServices);
 
                     //Load Survival Guide
                     LoadGuides(callWebServices);
@@ -135,7 +135,7 @@ namespace DorveNo.ViewModels
             }
         }
 
-        private void LoadInfosCoutry(bool callWebServices)
+        private void LoadInfosCountry(bool callWebServices)
         {
             //Get Json on file system
             var result = _hozintManager.GetInfosPage();

@@ -659,7 +659,7 @@ namespace DorveNo.Assistance.ViewModels
         public ICommand ChooseOccupantNumberCommand => new Command<string>(ChooseOccupantNumberExecute);
         public ICommand ModifyOccupantsNumberAdultsCommand => new Command<string>(ModifyOccupantsNumberAdultsExecute);
         public ICommand ModifyOccupantsNumberChildrenCommand => new Command<string>(ModifyOccupantsNumberChildrenExecute);
-        public ICommand ActionScreenCommand => new Command<ActionScreen>(ActionSrceenCommandExecute);
+        public ICommand ActionScreenCommand => new Command<ActionScreen>(ActionScreenCommandExecute);
         /// <summary>
         /// The initial state is breakdown, one occupant, and media restored from the application
         /// property saved by NavigatedFrom.
@@ -2039,8 +2039,8 @@ namespace DorveNo.Assistance.ViewModels
             {
                 // This is an unboxing cast to int. The value stored by ValidatePickExecute is
                 // SelectedVehicle.id, so the cast only succeeds if that id is boxed as an int.
-                int idSelectedVehivle = (int)ShellViewModel.GetApplicationProperty("SelectedVehicleId");
-                selectedVehicle = profile.VehiclesList.FirstOrDefault(o => o.id == idSelectedVehivle);
+                int idSelectedVehicle = (int)ShellViewModel.GetApplicationProperty("SelectedVehicleId");
+                selectedVehicle = profile.VehiclesList.FirstOrDefault(o => o.id == idSelectedVehicle);
             }
 
             if (selectedVehicle != null)
@@ -2304,7 +2304,7 @@ namespace DorveNo.Assistance.ViewModels
             }
             return sb.ToString();
         }
-        void ActionSrceenCommandExecute(ActionScreen actionScreen)
+        void ActionScreenCommandExecute(ActionScreen actionScreen)
         {
         }
         public void RaiseNbrAdultEvent()

@@ -133,9 +133,9 @@ namespace DorveNo.ConnnectedCar.ViewModels
 
         public void GoToDongleLocationCommandExecute()
         {
-            NavigationParameters nativationParam = new NavigationParameters();
-            nativationParam.Parameters.Add("SynevelCarData", _synevelCarData);
-            ShellViewModel.NavigateToPage(typeof(DongleLocation), true, nativationParam);
+            NavigationParameters navigationParam = new NavigationParameters();
+            navigationParam.Parameters.Add("SynevelCarData", _synevelCarData);
+            ShellViewModel.NavigateToPage(typeof(DongleLocation), true, navigationParam);
         }
 
         private void NoImeiCommandExecute(object obj)

@@ -105,7 +105,7 @@ namespace DorveNo.ConnnectedCar.ViewModels
             {
                 // Ignition on and off times are cast to int to form the query window. The three
                 // requests run one after another.
-                List<SharpTurn> sharpTurns = await SynevelOperations.GetSharTurnsDetails(_imei, _identityToken, "be.connectedcar.interpreter.data.drivingbehavior.SharpTurn", (int)TripData.ignitionOnTime.Value, (int)TripData.ignitionOffTime.Value);
+                List<SharpTurn> sharpTurns = await SynevelOperations.GetSharpTurnsDetails(_imei, _identityToken, "be.connectedcar.interpreter.data.drivingbehavior.SharpTurn", (int)TripData.ignitionOnTime.Value, (int)TripData.ignitionOffTime.Value);
                 List<SuddenAcceleration> suddenAccelerations = await SynevelOperations.GetRapidAccelerationDetails(_imei, _identityToken, "be.connectedcar.interpreter.data.drivingbehavior.SuddenAcceleration", (int)TripData.ignitionOnTime.Value, (int)TripData.ignitionOffTime.Value);
                 List<SuddenDeceleration> suddenDecelerations = await SynevelOperations.GetRapidDecelerationDetails(_imei, _identityToken, "be.connectedcar.interpreter.data.drivingbehavior.SuddenDeceleration", (int)TripData.ignitionOnTime.Value, (int)TripData.ignitionOffTime.Value);
 

@@ -36,7 +36,7 @@ namespace DorveNo.Operations.Flight
 		}
 
 		/// <summary>
-		/// This forwards to the agent's GetSatus, spelled as the agent names it.
+		/// This forwards to the agent's GetStatus.
 		/// </summary>
 		public static Task<FlightStatusDTO> GetStatus(TransportDTO transport, string token)
 		{
@@ -44,7 +44,7 @@ namespace DorveNo.Operations.Flight
 			{
 				using (FlightServiceAgent sa = new FlightServiceAgent(MobileFabric.Infrastructure.Classes.MobileFabricApplication.Container.Resolve<System.Net.Http.HttpClient>()))
 				{
-					return sa.GetSatus(transport, token);
+					return sa.GetStatus(transport, token);
 				}
 			});
 		}

@@ -47,10 +47,10 @@ namespace DorveNo.Operations.Mulesoft
         }
 
         /// <summary>
-        /// Returns an ErrorMulseSoft object rather than a success flag. Callers inspect that object
+        /// Returns an ErrorMuleSoft object rather than a success flag. Callers inspect that object
         /// to learn the outcome.
         /// </summary>
-        public static Task<ErrorMulseSoft> CancelMission(CancelMissionDTO cancelMission, string token,string url)
+        public static Task<ErrorMuleSoft> CancelMission(CancelMissionDTO cancelMission, string token,string url)
         {
             return Task.Run(() =>
             {

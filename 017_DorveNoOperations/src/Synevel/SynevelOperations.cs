@@ -49,12 +49,12 @@ namespace DorveNo.Operations.Synevel
         /// type is forwarded as-is to the agent; no check is made here on its value, and the same
         /// holds for the two acceleration methods below.
         /// </summary>
-        public static Task<List<SharpTurn>> GetSharTurnsDetails(string deviceId, string token, string type, int timestampAfter = 0, int timestampBefore = 0)
+        public static Task<List<SharpTurn>> GetSharpTurnsDetails(string deviceId, string token, string type, int timestampAfter = 0, int timestampBefore = 0)
         {
             return Task.Run(() =>
             {
                 using (SynevelServiceAgent service = new SynevelServiceAgent(MobileFabricApplication.Container.Resolve<System.Net.Http.HttpClient>()))
-                    return service.GetSharTurnsDetails(deviceId, token, type, timestampAfter, timestampBefore);
+                    return service.GetSharpTurnsDetails(deviceId, token, type, timestampAfter, timestampBefore);
             });
         }
 

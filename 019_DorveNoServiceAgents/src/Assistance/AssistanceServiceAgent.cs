@@ -84,9 +84,9 @@ namespace DorveNo.ServiceAgents.Assistance
         /// The caller supplies the full endpoint URL and the bearer token. The body is the
         /// serialized DTO.
         /// </summary>
-        public ErrorMulseSoft CancelMission(CancelMissionDTO cancelMission, string token, string url)
+        public ErrorMuleSoft CancelMission(CancelMissionDTO cancelMission, string token, string url)
         {
-            return ExecuteWithoutServiceResult<ErrorMulseSoft>(() =>
+            return ExecuteWithoutServiceResult<ErrorMuleSoft>(() =>
             {
                 
                 using (var httpClient = new HttpClient())
@@ -415,8 +415,8 @@ namespace DorveNo.ServiceAgents.Assistance
             {
                 using (var httpClient = new HttpClient())
                 {
-                    var responseMesssage = httpClient.GetAsync(_urlBackEnd + "api/AppUsers/IsTrackandTraceActive").Result;
-                    return responseMesssage;
+                    var responseMessage = httpClient.GetAsync(_urlBackEnd + "api/AppUsers/IsTrackandTraceActive").Result;
+                    return responseMessage;
                 }
             });
         }
@@ -429,8 +429,8 @@ namespace DorveNo.ServiceAgents.Assistance
                 // "2.0" on every track-and-trace call.
                 string url = _url + "rest/taa/eventTrackAndtrace/eventNext" + "?cidDos=" + cidDos + "&lastIdEventReceive=" + eventId + "&ServiceVersion=" + "2.0";
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                var responseMesssage = httpClient.GetAsync(url).Result;
-                var contents = responseMesssage.Content.ReadAsStringAsync().Result;
+                var responseMessage = httpClient.GetAsync(url).Result;
+                var contents = responseMessage.Content.ReadAsStringAsync().Result;
                 var result = JsonConvert.DeserializeObject<List<Action>>(contents);
                 return result;
             }
@@ -442,13 +442,13 @@ namespace DorveNo.ServiceAgents.Assistance
             {
                 string url = _url + "rest/taa/eventTrackAndtrace/eventAll" + "?origin=" + origin + "&cidDos=" + cidDos + "&ServiceVersion=" + "2.0";
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                var responseMesssage = httpClient.GetAsync(url).Result;
+                var responseMessage = httpClient.GetAsync(url).Result;
                 // Any non-OK status returns null rather than an empty list.
-                if (responseMesssage.StatusCode != HttpStatusCode.OK)
+                if (responseMessage.StatusCode != HttpStatusCode.OK)
                 {
                     return null;
                 }
-                var contents = responseMesssage.Content.ReadAsStringAsync().Result;
+                var contents = responseMessage.Content.ReadAsStringAsync().Result;
                 var result = JsonConvert.DeserializeObject<List<Action>>(contents);
                 return result;
             }
@@ -479,8 +479,8 @@ namespace DorveNo.ServiceAgents.Assistance
             {
                 string url = _url + "rest/taa/eventTrackAndtrace/patrol?idPatrol=" + patrolId + "&ServiceVersion=" + "2.0";
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                var responseMesssage = httpClient.GetAsync(url).Result;
-                var contents = responseMesssage.Content.ReadAsStringAsync().Result;
+                var responseMessage = httpClient.GetAsync(url).Result;
+                var contents = responseMessage.Content.ReadAsStringAsync().Result;
                 var result = JsonConvert.DeserializeObject<Patrol>(contents);
                 return result;
             }
@@ -492,8 +492,8 @@ namespace DorveNo.ServiceAgents.Assistance
             {
                 string url = _url + "rest/taa/eventTrackAndtrace/eventParam" + "?ServiceVersion=" + "2.0";
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                var responseMesssage = httpClient.GetAsync(url).Result;
-                var contents = responseMesssage.Content.ReadAsStringAsync().Result;
+                var responseMessage = httpClient.GetAsync(url).Result;
+                var contents = responseMessage.Content.ReadAsStringAsync().Result;
                 var result = JsonConvert.DeserializeObject<List<EventLabels>>(contents);
                 return result;
             }
@@ -508,8 +508,8 @@ namespace DorveNo.ServiceAgents.Assistance
             {
                 string url = _url + "rest/taa/eventTrackAndtrace/synthese" + "?ServiceVersion=" + "2.0";
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                var responseMesssage = httpClient.GetAsync(url).Result;
-                var contents = responseMesssage.Content.ReadAsStringAsync().Result;
+                var responseMessage = httpClient.GetAsync(url).Result;
+                var contents = responseMessage.Content.ReadAsStringAsync().Result;
                 var result = JsonConvert.DeserializeObject<List<Action>>(contents);
                 // The same synthese call as GetLatestCiddos, but only the cidDos of the last entry
                 // is returned. Empty string means no entries.
@@ -531,8 +531,8 @@ namespace DorveNo.ServiceAgents.Assistance
               
                 string url = _url + "rest/taa/eventTrackAndtrace/synthese" + "?ServiceVersion=" + "2.0";
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                var responseMesssage = httpClient.GetAsync(url).Result;
-                var contents = responseMesssage.Content.ReadAsStringAsync().Result;
+                var responseMessage = httpClient.GetAsync(url).Result;
+                var contents = responseMessage.Content.ReadAsStringAsync().Result;
                 var result = JsonConvert.DeserializeObject<List<Action>>(contents);
                 // A null or empty result becomes a new empty list, so callers never get null from
                 // here.

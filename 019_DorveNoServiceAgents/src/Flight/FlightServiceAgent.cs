@@ -51,7 +51,7 @@ namespace DorveNo.ServiceAgents.Flight
         /// Posts the transport details. The body read below goes unused, and Execute parses the
         /// returned response.
         /// </summary>
-        public FlightStatusDTO GetSatus(TransportDTO transport, string token)
+        public FlightStatusDTO GetStatus(TransportDTO transport, string token)
         {
             return Execute<FlightStatusDTO>(() =>
             {

@@ -91,11 +91,11 @@ namespace DorveNo.ServiceAgents.Mulesoft
 
         /// <summary>
         /// Returns the raw response body. ExecuteWithoutServiceResult then maps that string to
-        /// ErrorMulseSoft.
+        /// ErrorMuleSoft.
         /// </summary>
-        public ErrorMulseSoft CancelMission(CancelMissionDTO cancelMission, string token, string url)
+        public ErrorMuleSoft CancelMission(CancelMissionDTO cancelMission, string token, string url)
         {
-            return ExecuteWithoutServiceResult<ErrorMulseSoft>(() =>
+            return ExecuteWithoutServiceResult<ErrorMuleSoft>(() =>
             {
                 using (var httpClient = new HttpClient())
                 {

@@ -377,7 +377,7 @@ namespace DorveNo.ServiceAgents.Synevel
         /// The type is supplied by the caller and inserted unescaped into the forwarded query. The
         /// same 0-means-open-ended rule for timestampBefore applies as in GetTripSummaryDatas.
         /// </summary>
-        public List<SharpTurn> GetSharTurnsDetails(string deviceId, string token, string type, int timestampAfter, int timestampBefore)
+        public List<SharpTurn> GetSharpTurnsDetails(string deviceId, string token, string type, int timestampAfter, int timestampBefore)
         {
             return base.Execute<List<SharpTurn>>(() =>
             {
@@ -410,7 +410,7 @@ namespace DorveNo.ServiceAgents.Synevel
         }
 
         /// <summary>
-        /// Same query-building rules as GetSharTurnsDetails: a timestampBefore of 0 drops the
+        /// Same query-building rules as GetSharpTurnsDetails: a timestampBefore of 0 drops the
         /// "before" filter, and the page size is 500.
         /// </summary>
         public List<SuddenAcceleration> GetRapidAccelerationDetails(string deviceId, string token, string type, int timestampAfter, int timestampBefore)
@@ -446,7 +446,7 @@ namespace DorveNo.ServiceAgents.Synevel
         }
 
         /// <summary>
-        /// Same query-building rules as GetSharTurnsDetails: a timestampBefore of 0 drops the
+        /// Same query-building rules as GetSharpTurnsDetails: a timestampBefore of 0 drops the
         /// "before" filter, and the page size is 500.
         /// </summary>
         public List<SuddenDeceleration> GetRapidDecelerationDetails(string deviceId, string token, string type, int timestampAfter, int timestampBefore)

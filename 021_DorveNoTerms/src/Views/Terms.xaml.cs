@@ -34,11 +34,11 @@ namespace DorveNo.Terms.Views
 
 			InitializeComponent();
 
-			var googleAnalitycsService = DependencyService.Get<IGoogleAnalyticsService>();
+			var googleAnalyticsService = DependencyService.Get<IGoogleAnalyticsService>();
 			// The analytics service may not be registered on every platform, so the screen is
 			// reported only when one is found.
-			if (googleAnalitycsService != null) {
-				googleAnalitycsService.RegisterScreen("Terms", typeof(Terms).AssemblyQualifiedName);
+			if (googleAnalyticsService != null) {
+				googleAnalyticsService.RegisterScreen("Terms", typeof(Terms).AssemblyQualifiedName);
 			}
 
 			// In modal mode there is no back menu; leaving goes through BackExecute or

@@ -57,7 +57,7 @@ namespace DorveNo.TrackAndTrace.ViewModels
         public ICommand UsePhone => new Command(UsePhoneExecute);
         public ICommand UseCidDos => new Command(UseCidDosExecute);
         public ICommand SelectCidDos => new Command<string>(SelectCidDosExecute);
-        public ICommand GetLatestCidDos => new Command(GetLatestCidDosExectute);
+        public ICommand GetLatestCidDos => new Command(GetLatestCidDosExecute);
         public ICommand BackCommand => new Command(BackExecute);
         #endregion
 
@@ -101,7 +101,7 @@ namespace DorveNo.TrackAndTrace.ViewModels
         {
             // The recent-case list is reloaded every time the screen is shown, not only on first
             // creation.
-            GetLatestCidDosExectute();
+            GetLatestCidDosExecute();
         }
 
         private void UsePhoneExecute()
@@ -150,7 +150,7 @@ namespace DorveNo.TrackAndTrace.ViewModels
             UseCidDosExecute();
         }
 
-        void GetLatestCidDosExectute()
+        void GetLatestCidDosExecute()
         {
             CallAuthorizedService(async () =>
             {

@@ -1,6 +1,6 @@
 namespace DorveNo.DataTransferObjects.DTO.Mulesoft.Error
 {
-    public class ErrorMulseSoft
+    public class ErrorMuleSoft
     {
         /// <summary>
         /// Error body with type, title, detail and identifier as separate strings.
