@@ -2325,14 +2325,12 @@ namespace DorveNo.Assistance.ViewModels
         /// </summary>
         public void ModifyOccupantsNumberAdultsExecute(string number)
         {
-            var number1 = int.Parse(number);
-            OccupantsNumberAdults += number1;
+            OccupantsNumberAdults += int.Parse(number);
             RaiseNbrAdultEvent();
         }
         public void ModifyOccupantsNumberChildrenExecute(string number)
         {
-            var number1 = int.Parse(number);
-            OccupantsNumberChildren += number1;
+            OccupantsNumberChildren += int.Parse(number);
             RaiseNbrChildrenEvent();
         }
         /// <summary>

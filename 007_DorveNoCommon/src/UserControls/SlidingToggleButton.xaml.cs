@@ -212,7 +212,7 @@ namespace DorveNo.Common.UserControls
         {
             get
             {
-                return (object)this.GetValue(CommandParameterProperty);
+                return this.GetValue(CommandParameterProperty);
             }
             set
             {

@@ -152,7 +152,7 @@ namespace DorveNo.ConnnectedCar.ViewModels
                     string identityToken = ShellViewModel.GetUserToken();
                     // The dongle-service user is looked up by email together with this app's
                     // white-label identifier.
-                    SynevelUserData currentSynevelUser = await SynevelOperations.GetUserWithCarDataFromEmail((string)identityToken, Email, (int)_wlsvm.WhiteLabelIdentifier);
+                    SynevelUserData currentSynevelUser = await SynevelOperations.GetUserWithCarDataFromEmail(identityToken, Email, (int)_wlsvm.WhiteLabelIdentifier);
 
                     if (currentSynevelUser == null)
                     {
@@ -162,9 +162,9 @@ namespace DorveNo.ConnnectedCar.ViewModels
 
                     // Stores the service UUID before fetching the car, so it is saved even if no
                     // car data comes back.
-                    await SynevelOperations.SaveSynevelUuid((string)currentSynevelUser.uuid, _userToken);
+                    await SynevelOperations.SaveSynevelUuid(currentSynevelUser.uuid, _userToken);
 
-                    SynevelCarData currentCar = await SynevelOperations.GetCarDataFromUserUUID((string)identityToken, (string)currentSynevelUser.uuid, (int)_wlsvm.WhiteLabelIdentifier);
+                    SynevelCarData currentCar = await SynevelOperations.GetCarDataFromUserUUID(identityToken, currentSynevelUser.uuid, (int)_wlsvm.WhiteLabelIdentifier);
                     if (currentCar == null)
                     {
                         this.ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Information"), TranslatorManager.GetTranslationWhiteLabel(_wlsvm.WhiteLabelSettings.synevel.ErrorRetrievingData), "Ok");

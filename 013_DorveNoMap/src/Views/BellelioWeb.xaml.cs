@@ -92,7 +92,7 @@ namespace DorveNo.Map.Views
 					}, _patrolNumberGrid.TranslationY, 0, Easing.CubicInOut);
 					Device.BeginInvokeOnMainThread(() =>
 					{
-						storyboard.Commit(_patrolNumberGrid, "FadeIn", 16, (uint)750, null, (action, b) =>
+						storyboard.Commit(_patrolNumberGrid, "FadeIn", 16, 750, null, (action, b) =>
 						{
 
 							(ViewModel as MainPageViewModel).ShowPatrolNumber = true;

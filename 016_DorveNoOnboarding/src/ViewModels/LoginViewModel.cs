@@ -412,9 +412,6 @@ namespace DorveNo.Onboarding.ViewModels
         }
         private void CallTouringExecute()
         {
-
-            var homePageViewModel = ShellViewModel.PagesManager.NavigationPage;
-
             ShellViewModel.NavigateToModulePage("DorveNo.Call.Views.MainPage, DorveNo.Call", false, null, true);
 
         }

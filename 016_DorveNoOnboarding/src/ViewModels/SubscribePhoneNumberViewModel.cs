@@ -321,7 +321,7 @@ namespace DorveNo.Onboarding.ViewModels
             // other error, including a null exception, gets the generic retry message.
             if (ex != null && !string.IsNullOrEmpty(ex.ErrorCode) && ex.ErrorCode.Contains("UserUnknown"))
             {
-                this.ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Information"), TranslatorManager.GetTranslationWhiteLabel((IWhiteLabelMultiLanguage)_wlsvm.WhiteLabelSettings.numberConfirmation.userUnknown), "Ok");
+                this.ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Information"), TranslatorManager.GetTranslationWhiteLabel(_wlsvm.WhiteLabelSettings.numberConfirmation.userUnknown), "Ok");
                 return;
             }
 
@@ -363,7 +363,6 @@ namespace DorveNo.Onboarding.ViewModels
                             {
                                 string title = TranslatorManager.GetTranslation("Warning");
                                 string message = TranslatorManager.GetTranslationWhiteLabel(
-                                    (IWhiteLabelMultiLanguage)
                                     ((IWhiteLabelSettings) ShellViewModel).WhiteLabelSettings.assistance
                                     .invalidPhoneError);
                                 ShellViewModel.ShowMessage(title,

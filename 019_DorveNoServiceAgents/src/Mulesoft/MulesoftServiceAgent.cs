@@ -75,11 +75,10 @@ namespace DorveNo.ServiceAgents.Mulesoft
         {
             using (var httpClient = new HttpClient())
             {
-                var geturl = url + "";
                 var data = JsonConvert.SerializeObject(list);
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                 var content = new StringContent(data, Encoding.UTF8, "application/json");
-                var Response = httpClient.PostAsync(geturl, content).Result;
+                var Response = httpClient.PostAsync(url, content).Result;
 
                 if (Response.StatusCode == HttpStatusCode.InternalServerError)
                 {
@@ -99,15 +98,13 @@ namespace DorveNo.ServiceAgents.Mulesoft
             {
                 using (var httpClient = new HttpClient())
                 {
-                    var geturl = url; 
                     // The typographic apostrophe is swapped for a plain one in the serialized JSON
                     // before sending.
                     var data = JsonConvert.SerializeObject(cancelMission).Replace("’", "'");
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                     var content = new StringContent(data, Encoding.UTF8, "application/json");
-                    var encoding = content.Headers.ContentEncoding;
 
-                    var Response = httpClient.PostAsync(geturl, content).Result;
+                    var Response = httpClient.PostAsync(url, content).Result;
 
                     if (Response.StatusCode == HttpStatusCode.InternalServerError)
                     {
@@ -132,7 +129,6 @@ namespace DorveNo.ServiceAgents.Mulesoft
         {
             return ExecuteWithoutServiceResult<WizardValidationDTO>(() =>
             {
-                var getUrl = url;
 				
 
 				using (var httpClient = new HttpClient())
@@ -140,7 +136,6 @@ namespace DorveNo.ServiceAgents.Mulesoft
                     var data = JsonConvert.SerializeObject(info);
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                     var content = new StringContent(data, Encoding.UTF8, "application/json");
-                    var encoding = content.Headers.ContentEncoding;
                     
 
 					// A reduced copy of the claim is what gets logged. info.vehicle and
@@ -148,7 +143,7 @@ namespace DorveNo.ServiceAgents.Mulesoft
 					var infoProspect = JsonConvert.SerializeObject(new CallProspectGeoLocalizedLight { cause = info.cause, causeDescription = info.causeDescription, causeType = info.causeType, origin = info.origin, licencePlate = info.vehicle.licencePlate, phone = info.phoneNumber.number });
 
 					Microsoft.AppCenter.Analytics.Analytics.TrackEvent(DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss") + " web-claims/cases-notifications BEFORE", new Dictionary<string, string> { { "_infoProspect", infoProspect } });
-					var Response = httpClient.PostAsync(getUrl, content).Result;
+					var Response = httpClient.PostAsync(url, content).Result;
 
 					string res = Response.Content.ReadAsStringAsync().Result;
 
@@ -215,7 +210,6 @@ namespace DorveNo.ServiceAgents.Mulesoft
 					var data = JsonConvert.SerializeObject(memberInfo);
 					httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 					var content = new StringContent(data, Encoding.UTF8, "application/json");
-					var encoding = content.Headers.ContentEncoding;
 					var Response = httpClient.PutAsync(getUrl, content).Result;
 
 					if (Response.StatusCode == HttpStatusCode.InternalServerError)

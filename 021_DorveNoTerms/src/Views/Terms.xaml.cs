@@ -47,8 +47,6 @@ namespace DorveNo.Terms.Views
 				HasBackMenu = false;
 			}
 
-			var htmlSource = new HtmlWebViewSource();
-
 			// Adds bottom space under the validate area on iPhone X so it clears the home
 			// indicator.
 			if (Device.OS == TargetPlatform.iOS && DependencyService.Get<IDisplay>().isIPhoneX) {

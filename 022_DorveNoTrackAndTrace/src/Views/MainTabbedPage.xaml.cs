@@ -137,12 +137,8 @@ namespace DorveNo.TrackAndTrace.Views
 
         private void CreateView()
         {
-            var x = (ViewModel as MainPageViewModel).MapCenter;
-
-            var initialMapSpan = _initMapSpan;
-
             // The map starts at _initMapSpan, so _initMapSpan must be set before this is called.
-            _mapView = new TKCustomMap(initialMapSpan);
+            _mapView = new TKCustomMap(_initMapSpan);
             _mapView.SetBinding(TKCustomMap.MapCenterProperty, new Binding("MapCenter"));
             _mapView.SetBinding(TKCustomMap.MapRegionProperty, new Binding("MapRegion"));
             _mapView.SetBinding(TKCustomMap.MapFunctionsProperty, new Binding("MapFunctions"));
@@ -223,8 +219,7 @@ namespace DorveNo.TrackAndTrace.Views
                     {
                         try
                         {
-                            byte[] p = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(wlsvm.WhiteLabelSettings.trackAndTrace.patrolIcon));
-                            byte[] fileArray = p;
+                            byte[] fileArray = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(wlsvm.WhiteLabelSettings.trackAndTrace.patrolIcon));
                             // The stream factory returns a new MemoryStream each time over the same
                             // bytes, so the image can be read more than once.
                             _pinPatrol = ImageSource.FromStream(() => new System.IO.MemoryStream(fileArray));
@@ -251,8 +246,7 @@ namespace DorveNo.TrackAndTrace.Views
                     {
                         try
                         {
-                            byte[] p = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(wlsvm.WhiteLabelSettings.trackAndTrace.pinIcon));
-                            byte[] fileArray = p;
+                            byte[] fileArray = await client.GetByteArrayAsync(ImageHelper.GetRightSizeImageUrl(wlsvm.WhiteLabelSettings.trackAndTrace.pinIcon));
                             _pinUser = ImageSource.FromStream(() => new System.IO.MemoryStream(fileArray));
                         }
                         catch (Exception)

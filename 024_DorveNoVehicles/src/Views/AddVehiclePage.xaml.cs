@@ -182,7 +182,6 @@ namespace DorveNo.Vehicles.Views
 
         private void ViewModel_VehicleLoaded(object sender, EventArgs e)
         {
-            var avpvm = this.ViewModel as AddVehiclePageViewModel;
         }
 
         /// <summary>
