@@ -1,5 +1,6 @@
 using DorveNo.Assistance.ViewModels;
 using DorveNo.Common.CustomControls;
+using DorveNo.Common.Constants;
 using DorveNo.Common.Services;
 using MobileFabric.Infrastructure.Interfaces;
 using MobileFabric.UI.Services;
@@ -21,7 +22,7 @@ namespace DorveNo.Assistance.Views
             ScreenSizeService = DependencyService.Get<IScreenSizeService>();
             // Screens 374 units wide or less get smaller text, a smaller icon and a 5-unit shift
             // so the intake content fits.
-            if (this.ScreenSizeService.GetScreenSize().Width <= 374)
+            if (this.ScreenSizeService.GetScreenSize().Width <= ModuleConstants.SmallDeviceWidth)
             {
                 this.digitalIntakeText1.FontSize = 16;
                 this.digitalIntakeText2.FontSize = 16;

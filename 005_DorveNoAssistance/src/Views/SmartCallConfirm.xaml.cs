@@ -1,4 +1,5 @@
 using DorveNo.Assistance.ViewModels;
+using DorveNo.Common.Constants;
 using DorveNo.Common.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -27,7 +28,7 @@ namespace DorveNo.Assistance.Views
 
             // Width of 374 or less counts as a small screen: text is shrunk and the icon limited
             // to 120 so the content fits.
-            if (this.ScreenSizeService.GetScreenSize().Width <= 374)
+            if (this.ScreenSizeService.GetScreenSize().Width <= ModuleConstants.SmallDeviceWidth)
             {
                 this.callIntakeText1.FontSize = 16;
                 this.callIntakeText2.FontSize = 16;

@@ -303,10 +303,8 @@ namespace DorveNo.Onboarding.ViewModels
                 string t = await this.ShellViewModel.LoadPersistentPropertyAsync<string>("PreUserGuidKey");
                 if (!string.IsNullOrEmpty(t))
                 {
-                    // Step 4 marks the registration as having reached the created profile.
-                    const int ProfileCreatedStep = 4;
                     int language = TranslatorManager.GetLanguage();
-                    bool isLinked = await ProfileOperations.LinkUserRegisteringToUser(new UserRegistering(t, null, ProfileCreatedStep, language, (int)(this.ShellViewModel as IWhiteLabelSettings).WhiteLabelIdentifier), token);
+                    bool isLinked = await ProfileOperations.LinkUserRegisteringToUser(new UserRegistering(t, null, (int)DorveNo.Common.Enums.RegisteringStatus.ProfileCreated, language, (int)(this.ShellViewModel as IWhiteLabelSettings).WhiteLabelIdentifier), token);
 
                     // The step keys and the registration key are cleared after the link call
                     // whatever its result, so the link is attempted once per stored key.

@@ -493,9 +493,9 @@ namespace DorveNo.Onboarding.ViewModels
                 if (!string.IsNullOrEmpty(anonymousGuid) && cancelBeforeSaving == null)
                 {
                     var languageId = TranslatorManager.GetLanguage();
-                    // The value 2 is the step recorded for this screen. The request is not
+                    // The phone-verified step is recorded for this screen. The request is not
                     // awaited.
-                    ProfileOperations.CreateOrUpdateUserRegistering(new UserRegistering(anonymousGuid, null, 2, languageId, (int)((IWhiteLabelSettings)ShellViewModel).WhiteLabelIdentifier));
+                    ProfileOperations.CreateOrUpdateUserRegistering(new UserRegistering(anonymousGuid, null, (int)DorveNo.Common.Enums.RegisteringStatus.PhoneVerified, languageId, (int)((IWhiteLabelSettings)ShellViewModel).WhiteLabelIdentifier));
                     await ShellViewModel.SavePersistentPropertyAsync("PhoneNumberVerifiedStepKey", string.Empty);
                 }
             }

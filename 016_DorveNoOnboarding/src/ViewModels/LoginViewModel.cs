@@ -277,7 +277,7 @@ namespace DorveNo.Onboarding.ViewModels
                     // two remote calls before the reset request itself.
                     var token = await MulesoftOperations.GetTokenMulesoft("_p_");
                     MuleSoftFormsRequestDTO form = MuleSoftHelper.CreateForm();
-                    MuleSoftFormRequest request = MuleSoftHelper.CreateRequest(1, TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
+                    MuleSoftFormRequest request = MuleSoftHelper.CreateRequest((int)MuleSoftModuleId.Profile, TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
 
                     var field = MuleSoftHelper.AddField(emailID, MuleSoftTypes.Email, this.Email, true);
                     request.fields.Add(field);

@@ -219,7 +219,7 @@ namespace DorveNo.Onboarding.ViewModels
 
                     var form = MuleSoftHelper.CreateForm();
                     // The form language is the app's language abbreviation in lower case.
-                    var request = MuleSoftHelper.CreateRequest(1, TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
+                    var request = MuleSoftHelper.CreateRequest((int)MuleSoftModuleId.Profile, TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
 
 
                     request.fields.Add(MuleSoftHelper.AddField(emailID, MuleSoftTypes.Email, Email, true));

@@ -151,7 +151,7 @@ namespace DorveNo.Onboarding.ViewModels
                 if (!String.IsNullOrEmpty(preuserguid) && profileCreated == null)
                 {
                     var language = TranslatorManager.GetLanguage();
-                    ProfileOperations.CreateOrUpdateUserRegistering(new UserRegistering(preuserguid, null, 3, language, (int)((IWhiteLabelSettings)ShellViewModel).WhiteLabelIdentifier));
+                    ProfileOperations.CreateOrUpdateUserRegistering(new UserRegistering(preuserguid, null, (int)DorveNo.Common.Enums.RegisteringStatus.CancelBeforeSaving, language, (int)((IWhiteLabelSettings)ShellViewModel).WhiteLabelIdentifier));
                     await ShellViewModel.SavePersistentPropertyAsync("CancelBeforeSavingStepKey", string.Empty);
                 }
             }
@@ -251,7 +251,7 @@ namespace DorveNo.Onboarding.ViewModels
                     MulesoftResponse mulesoftResponse = await MulesoftOperations.GetTokenMulesoft();
 
                     var muleSoftMasterForm = MuleSoftHelper.CreateForm();
-                    var muleSoftRequest = MuleSoftHelper.CreateRequest(1,
+                    var muleSoftRequest = MuleSoftHelper.CreateRequest((int)MuleSoftModuleId.Profile,
                         TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
 
                     muleSoftRequest.fields.Add(MuleSoftHelper.AddField(lastnameID,

@@ -135,9 +135,9 @@ namespace DorveNo.Onboarding.ViewModels
 				navigationParameters.Parameters.Remove("ItsmeVerificationResponse");
 			}
 
-			// A WhiteLabelIdentifier of 0 keeps the transparent frame set above. Any other value
-			// takes the toggle background colour from the white-label settings.
-			if (_wlsvm.WhiteLabelIdentifier != 0)
+			// The Touring white label keeps the transparent frame set above. Any other one takes
+			// the toggle background colour from the white-label settings.
+			if (_wlsvm.WhiteLabelIdentifier != DorveNo.Common.Enums.WhiteLabelIdentifiers.Touring)
 			{
 				BackgroundFrameColor = Color.FromHex(_wlsvm.WhiteLabelSettings.global.toggleControlBackgroundColor);
 			}			

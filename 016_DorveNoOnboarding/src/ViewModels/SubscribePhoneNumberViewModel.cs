@@ -201,7 +201,7 @@ namespace DorveNo.Onboarding.ViewModels
                     {
                         var responseToken = await MulesoftOperations.GetTokenMulesoft("_p_");
                         MuleSoftFormsRequestDTO form = MuleSoftHelper.CreateForm();
-                        MuleSoftFormRequest request1 = MuleSoftHelper.CreateRequest(1, TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
+                        MuleSoftFormRequest request1 = MuleSoftHelper.CreateRequest((int)MuleSoftModuleId.Profile, TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
 
                         // The field is sent under PhoneNumberID, the same key later looked up in
                         // the response, so both must stay equal.

@@ -4,6 +4,7 @@ using System;
 using DorveNo.Onboarding.ViewModels;
 using MobileFabric.UI.Services;
 using Xamarin.Forms;
+using DorveNo.Common.Constants;
 using DorveNo.Common.Services;
 using DorveNo.Common.Interfaces;
 using DorveNo.Common.Enums;
@@ -78,7 +79,7 @@ namespace DorveNo.Onboarding.Views
                 WithoutSignupLabel.FontSize = 15;
             }
 
-            if (size.Width <= 374)
+            if (size.Width <= ModuleConstants.SmallDeviceWidth)
             {
                 RegisterBtnGrid.Padding = new Thickness(10, 0, 10, 0);
                 LoginBtnGrid.Padding = new Thickness(10, 0, 10, 0);

@@ -98,7 +98,7 @@ namespace DorveNo.Profile.ViewModels
                 MulesoftResponse responseMulesoft = await MulesoftOperations.GetTokenMulesoft("_p_");
                 MuleSoftFormsRequestDTO form = MuleSoftHelper.CreateForm();
                 // The language abbreviation is lower-cased before being sent with the form.
-                MuleSoftFormRequest request = MuleSoftHelper.CreateRequest(1, TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
+                MuleSoftFormRequest request = MuleSoftHelper.CreateRequest((int)MuleSoftModuleId.Profile, TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
 
                 //Request
                 request.fields.Add(MuleSoftHelper.AddField(newPasswordID, MuleSoftTypes.Password, NewPassword, true));

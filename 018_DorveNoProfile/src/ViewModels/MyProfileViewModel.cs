@@ -27,6 +27,7 @@ using DorveNo.Operations.Vehicles;
 using DorveNo.DataTransferObjects.DTO.Mulesoft.Form.RequestForm;
 using DorveNo.Operations.Mulesoft;
 using DorveNo.Common.Managers;
+using DorveNo.Common.Settings;
 using DorveNo.DataTransferObjects.DTO.Travel;
 using DorveNo.Operations.NotificationReport;
 
@@ -542,7 +543,7 @@ namespace DorveNo.Profile.ViewModels
 
                         // Form id 1, with the language abbreviation in lower case, so the service
                         // can word its messages in the app's current language.
-                        var request = MuleSoftHelper.CreateRequest(1, TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
+                        var request = MuleSoftHelper.CreateRequest((int)MuleSoftModuleId.Profile, TranslatorManager.GetLanguageStringAbrev(TranslatorManager.GetLanguage()).ToLower());
 
                         request.fields.Add(MuleSoftHelper.AddField(lastnameID, MuleSoftTypes.LastName, LastName, true));
                         request.fields.Add(MuleSoftHelper.AddField(firstnameID, MuleSoftTypes.FirstName, FirstName, true));
@@ -873,33 +874,33 @@ namespace DorveNo.Profile.ViewModels
         /// </summary>
         private void ChooseLanguageExecute(string language)
         {
-            // Popup codes map to language ids: "nl" is 1, "fr" is 2, and any other value,
-            // including null, falls back to 0.
-            int l = 0;
+            // Popup codes map to language ids: "nl" is Dutch, "fr" is French, and any other value,
+            // including null, falls back to English.
+            int languageId = (int)Languages.en;
             if(language == "nl")
             {
-                l = 1;
+                languageId = (int)Languages.nl;
             } else if(language == "fr"){
-                l = 2;
+                languageId = (int)Languages.fr;
             } else {
-                l = 0;
+                languageId = (int)Languages.en;
             }
 
             // Picking the language that is already pending only closes the popup, with no label
             // change.
-            if(l == _newLanguage)
+            if(languageId == _newLanguage)
             {
                 CancelPopupExecute();
                 return;
             }
             // The choice is kept as pending only. It is applied on save, and leaving without
             // saving keeps the current language.
-            _newLanguage = l;
-            if(l == 2)
+            _newLanguage = languageId;
+            if(languageId == (int)Languages.fr)
             {
                 LanguageLabel = TranslatorManager.GetTranslation("FrenchMaj");
             }
-            else if (l == 1)
+            else if (languageId == (int)Languages.nl)
             {
                 LanguageLabel = TranslatorManager.GetTranslation("NdlsMaj");
             }
@@ -926,13 +927,13 @@ namespace DorveNo.Profile.ViewModels
             MyVehiclesLabel = TranslatorManager.GetTranslation("myVehicles");
             PasswordPlaceholder = TranslatorManager.GetTranslation("password");
             ValidateLabel = TranslatorManager.GetTranslation("Validate");
-            // Uses the same id-to-label mapping as ChooseLanguageExecute: 2 is French, 1 is Dutch,
+            // Uses the same id-to-label mapping as ChooseLanguageExecute: French, Dutch, and
             // anything else is English.
-            if(lang == 2)
+            if(lang == (int)Languages.fr)
             {
                 LanguageLabel = TranslatorManager.GetTranslation("FrenchMaj");
             }
-            else if (lang == 1)
+            else if (lang == (int)Languages.nl)
             {
                 LanguageLabel = TranslatorManager.GetTranslation("NdlsMaj");
             }
