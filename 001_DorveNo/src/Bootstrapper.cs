@@ -7,6 +7,7 @@ using MobileFabric.Infrastructure.Classes;
 using MobileFabric.Infrastructure.Interfaces;
 using DorveNo.Common.Classes;
 using DorveNo.Common.Enums;
+using DorveNo.Common.Settings;
 using DorveNo.Common.Interfaces;
 using DorveNo.DataTransferObjects.DTO;
 using DorveNo.DataTransferObjects.DTO.TrackAndTrace;
@@ -101,7 +102,7 @@ namespace DorveNo
             {
                 MobileFabricApplication.ShellViewModel.SetApplicationProperty("HasAcceptHozintReports", (bool)hasAcceptReports);
             }
-            else if (TranslatorManager.GetLanguage() != 0)
+            else if (TranslatorManager.GetLanguage() != (int)Languages.en)
             {
                 MobileFabricApplication.ShellViewModel.SetApplicationProperty("HasAcceptHozintReports", false);
             }

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using DorveNo.DataTransferObjects.DTO.Travel;
 using DorveNo.DataTransferObjects.DTO.Travel.Hozint;
+using DorveNo.Common.Settings;
 
 namespace DorveNo.ServiceAgents.CountryInfoPage
 {
@@ -30,10 +31,10 @@ namespace DorveNo.ServiceAgents.CountryInfoPage
                     string language = "en";
                     switch (lang)
                     {
-                        case 1:
+                        case (int)Languages.nl:
                             language = "nl";
                             break;
-                        case 2:
+                        case (int)Languages.fr:
                             language = "fr";
                             break;
                     }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Net.Http;
 using DorveNo.DataTransferObjects.DTO.Travel.Hozint;
+using DorveNo.Common.Settings;
 
 namespace DorveNo.ServiceAgents.SurvivalGuides
 {
@@ -32,10 +33,10 @@ namespace DorveNo.ServiceAgents.SurvivalGuides
                     string language = "en";
                     switch (lang)
                     {
-                        case 1:
+                        case (int)Languages.nl:
                             language = "nl";
                             break;
-                        case 2:
+                        case (int)Languages.fr:
                             language = "fr";
                             break;
                     }
@@ -64,10 +65,10 @@ namespace DorveNo.ServiceAgents.SurvivalGuides
                     string language = "en";
                     switch (lang)
                     {
-                        case 1:
+                        case (int)Languages.nl:
                             language = "nl";
                             break;
-                        case 2:
+                        case (int)Languages.fr:
                             language = "fr";
                             break;
                     }
