@@ -22,7 +22,7 @@ using Request = DorveNo.Assistance.ViewModels.MainPageViewModel;
 
 namespace DorveNo.Tests
 {
-    /// <summary>Jobs 30-40: home, the assistance request and its confirmations, the Call page; the seeded tester with a proven phone and a car.</summary>
+    /// <summary>Home, the assistance request and its confirmations, the Call page; the seeded tester with a proven phone and a car.</summary>
     [Collection("App")]
     public class AssistanceTests : IDisposable
     {

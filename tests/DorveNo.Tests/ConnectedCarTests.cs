@@ -22,7 +22,7 @@ using Xunit;
 
 namespace DorveNo.Tests
 {
-    // Jobs 48-49: the connected car, from the login through the menu entry. Each driver is a new account with a verified
+    // The connected car, from the login through the menu entry. Each driver is a new account with a verified
     // mobile number (the car account is made with it), so that the shared seeded tester keeps no car between tests.
     [Collection("App")]
     public class ConnectedCarTests

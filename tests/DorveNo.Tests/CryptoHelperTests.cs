@@ -3,7 +3,7 @@ using Xunit;
 
 namespace DorveNo.Tests
 {
-    // The connected-car password is kept in the profile encrypted with CryptoHelper (job 49).
+    // The connected-car password is kept in the profile encrypted with CryptoHelper.
     public class CryptoHelperTests
     {
         [Fact]

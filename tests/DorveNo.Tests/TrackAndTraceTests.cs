@@ -22,7 +22,7 @@ using TT = DorveNo.TrackAndTrace.ViewModels.MainPageViewModel;
 
 namespace DorveNo.Tests
 {
-    /// <summary>Jobs 41-43 and 45: follow a case, act on it, the tester's case finder, the intervention reports; the seeded tester with a proven phone and a car.</summary>
+    /// <summary>Following a case and acting on it, the tester's case finder, the intervention reports; the seeded tester with a proven phone and a car.</summary>
     [Collection("App")]
     public class TrackAndTraceTests : IDisposable
     {

@@ -17,7 +17,7 @@ using ZXing.Net.Mobile.Forms;
 
 namespace DorveNo.Tests
 {
-    /// <summary>Jobs 28-29: my vehicles and the add/edit vehicle page, for the seeded tester signed in on the Login page.</summary>
+    /// <summary>My vehicles and the add/edit vehicle page, for the seeded tester signed in on the Login page.</summary>
     [Collection("App")]
     public class VehiclesTests : IDisposable
     {
