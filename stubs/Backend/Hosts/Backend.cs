@@ -1,4 +1,4 @@
-// Stands in for https://backend.example/: the account API (api/Account, as 019 ProfileServiceAgents calls it)
+// Stands in for https://backend.example/: the account API (api/Account, as DorveNo.ServiceAgents' ProfileServiceAgents calls it)
 // and the mulesoft token (api/Account/GetMT/{env}).
 using System;
 using System.Linq;
