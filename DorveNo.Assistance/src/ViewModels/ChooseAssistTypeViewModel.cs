@@ -48,7 +48,7 @@ namespace DorveNo.Assistance.ViewModels
         private string _explainText3;
         private bool _isCallingMeBack;
         private string _assistanceDeclarationTitle;
-        private SmartCallSaving _scs;
+        private SmartCallSaving _smartCallSaving;
 
         public Color ScheduleAppointmentTextColor
         {
@@ -264,7 +264,7 @@ namespace DorveNo.Assistance.ViewModels
                 _infoProspect.causeDescription = string.Empty;
 
                 // Snapshot for the waiting screen, taken from the prospect as it is on arrival.
-                _scs = new SmartCallSaving
+                _smartCallSaving = new SmartCallSaving
                 {
                     AppGUID = (ShellViewModel as IWhiteLabelSettings).WhiteLabelSettings.global.application.appGuid,
                     Phone = _infoProspect.phoneNumber.number,
@@ -441,7 +441,7 @@ namespace DorveNo.Assistance.ViewModels
                 nav.Parameters.Add("PaviCodeStrKey", paviCodeStr);
                 nav.Parameters.Add("IsDigitalIntakeKey", IsDigitalIntake);
                 nav.Parameters.Add("AssistanceTitleKey", AssistanceDeclarationTitle);
-                nav.Parameters.Add("SmartCallSavingKey", _scs);
+                nav.Parameters.Add("SmartCallSavingKey", _smartCallSaving);
                 nav.Parameters.Add("Token", _token);
 
                 ShellViewModel.NavigateToPage(typeof(WaitingScreen), false, nav);

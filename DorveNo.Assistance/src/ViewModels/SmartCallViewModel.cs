@@ -31,7 +31,7 @@ namespace DorveNo.Assistance.ViewModels
         /// </summary>
         public bool IsTimerRunning;
         private string _phoneNumber;
-        private SmartCallOnDemand _scod;
+        private SmartCallOnDemand _smartCallOnDemand;
         private List<CallBackMessage> _cbMessages;
 
         #region Properties
@@ -92,17 +92,17 @@ namespace DorveNo.Assistance.ViewModels
             _cbMessages = wlsvm.WhiteLabelSettings.assistance.callBackMessages;
             // The message with timeLimit -1 is the initial text shown before any waiting time has
             // been fetched.
-            var oh = _cbMessages.FirstOrDefault(o => o.timeLimit == -1);
-            if (oh != null)
+            var callBackMessage = _cbMessages.FirstOrDefault(o => o.timeLimit == -1);
+            if (callBackMessage != null)
             {
                 // A message without a title hides the arrival time block, so the title decides
                 // visibility.
-                if (oh.title != null)
+                if (callBackMessage.title != null)
                 {
-                    MessageTitle = TranslatorManager.GetTranslationWhiteLabel(oh.title);
+                    MessageTitle = TranslatorManager.GetTranslationWhiteLabel(callBackMessage.title);
                     IsArrivalTimeVisible = true;
                 }
-                EstimatedTime = TranslatorManager.GetTranslationWhiteLabel(oh.timeLabel);
+                EstimatedTime = TranslatorManager.GetTranslationWhiteLabel(callBackMessage.timeLabel);
             }
 
             if (navigationParameters.Parameters.ContainsKey("AssistanceTitleKey"))
@@ -156,9 +156,9 @@ namespace DorveNo.Assistance.ViewModels
             {
                 // Built once and reused on every refresh, so a phone number change after the first
                 // call is not picked up.
-                if (_scod == null)
+                if (_smartCallOnDemand == null)
                 {
-                    _scod = new SmartCallOnDemand
+                    _smartCallOnDemand = new SmartCallOnDemand
                     {
                         AppGUID = (ShellViewModel as IWhiteLabelSettings).WhiteLabelSettings.global.application.appGuid,
                         Phone = _phoneNumber,
@@ -166,12 +166,12 @@ namespace DorveNo.Assistance.ViewModels
                         function = "queue"
                     };
                 }
-                var sc = await Operations.Assistance.AssistanceOperations.WaitingTimeOnDemand(_scod);
+                var waitingTime = await Operations.Assistance.AssistanceOperations.WaitingTimeOnDemand(_smartCallOnDemand);
                 // Both values must contain a dash; only the callback value is used, as
                 // minutes-seconds.
-                if (sc != null && sc.call != null && sc.callback != null && sc.call.Contains("-") && sc.callback.Contains("-"))
+                if (waitingTime != null && waitingTime.call != null && waitingTime.callback != null && waitingTime.call.Contains("-") && waitingTime.callback.Contains("-"))
                 {
-                    var times = sc.callback.Split('-');
+                    var times = waitingTime.callback.Split('-');
                     int minutes = 0;
                     try
                     {
@@ -192,18 +192,18 @@ namespace DorveNo.Assistance.ViewModels
                     secondsCallBack = secondsCallBack + (minutes * 60);
                     // Picks the message with the smallest timeLimit above the waiting time; with
                     // limits 60, 300 and 900, a wait of 135 seconds selects 300.
-                    var oh = _cbMessages.OrderBy(o => o.timeLimit).FirstOrDefault(o => o.timeLimit > secondsCallBack);
-                    if (oh == null)
+                    var callBackMessage = _cbMessages.OrderBy(o => o.timeLimit).FirstOrDefault(o => o.timeLimit > secondsCallBack);
+                    if (callBackMessage == null)
                         return;
-                    if (oh.title != null)
+                    if (callBackMessage.title != null)
                     {
-                        MessageTitle = TranslatorManager.GetTranslationWhiteLabel(oh.title);
+                        MessageTitle = TranslatorManager.GetTranslationWhiteLabel(callBackMessage.title);
                         IsArrivalTimeVisible = true;
                     }
                     else
                         IsArrivalTimeVisible = false;
 
-                    EstimatedTime = TranslatorManager.GetTranslationWhiteLabel(oh.timeLabel);
+                    EstimatedTime = TranslatorManager.GetTranslationWhiteLabel(callBackMessage.timeLabel);
                 }
             },
             true);

@@ -41,7 +41,7 @@ namespace DorveNo.Assistance.ViewModels
 
         #region Properties
 
-        private SmartCallSaving _scs;
+        private SmartCallSaving _smartCallSaving;
 
 
         private string _assistanceDeclarationTitle;
@@ -80,7 +80,7 @@ namespace DorveNo.Assistance.ViewModels
 
             if (navigationParameters.Parameters.ContainsKey("SmartCallSavingKey"))
             {
-                _scs = navigationParameters.Parameters["SmartCallSavingKey"] as SmartCallSaving;
+                _smartCallSaving = navigationParameters.Parameters["SmartCallSavingKey"] as SmartCallSaving;
             }
 
             if (navigationParameters.Parameters.ContainsKey("IsDigitalIntakeKey"))
@@ -214,9 +214,9 @@ namespace DorveNo.Assistance.ViewModels
                 }
 
                 // save waiting time for later use, save here because we have complete _infoProspect entry from wizard, if we don't have this the save will not appear
-                if (_scs != null && _infoProspect.callback)
+                if (_smartCallSaving != null && _infoProspect.callback)
                 {
-                    await AssistanceOperations.SaveForWaitingTimeOnDemand(_scs);
+                    await AssistanceOperations.SaveForWaitingTimeOnDemand(_smartCallSaving);
                 }
             }
             catch (Exception) { }

@@ -37,14 +37,14 @@ namespace DorveNo.Interventions
 
         private void ShellViewModel_ResourcesReady(object sender, EventArgs e)
         {
-            var wap = (_container.Resolve<IShellViewModel>() as IWhiteLabelSettings).WhiteLabelSettings.menuItems.FirstOrDefault(x => x.moduleId == this.Title);
-            if (wap != null)
+            var menuItem = (_container.Resolve<IShellViewModel>() as IWhiteLabelSettings).WhiteLabelSettings.menuItems.FirstOrDefault(x => x.moduleId == this.Title);
+            if (menuItem != null)
             {
-                if (wap.icon != null)
+                if (menuItem.icon != null)
                 {
                     // Settings.Add runs on every ResourcesReady event, so a second event would add
                     // the same key again.
-                    this.Settings.Add("ImageNotSelected", wap.icon.x3);
+                    this.Settings.Add("ImageNotSelected", menuItem.icon.x3);
                 }
             }
         }

@@ -169,9 +169,9 @@ namespace DorveNo.Onboarding.ViewModels
 
             // Only options flagged signupVisible are listed, and each starts with its configured
             // isChecked value. A missing option list gives an empty screen rather than an error.
-            foreach (GDPROption gdpropt in _wlsvm?.gdpr?.gdprOptin?.gdprOptions?.Where(o => o.signupVisible) ?? new List<GDPROption>())
+            foreach (GDPROption gdprOption in _wlsvm?.gdpr?.gdprOptin?.gdprOptions?.Where(o => o.signupVisible) ?? new List<GDPROption>())
             {
-                OptionsList.Add(new GDPROptionCell(gdpropt, gdpropt.isChecked));
+                OptionsList.Add(new GDPROptionCell(gdprOption, gdprOption.isChecked));
             }
             GdprOptions = new ObservableCollection<GDPROptionCell>(OptionsList);
 
@@ -279,11 +279,11 @@ namespace DorveNo.Onboarding.ViewModels
             // Any acceptance state is sent as is.
             CallAuthorizedService(async () =>
             {
-                List<GDPROptionDTO> DTO = new List<GDPROptionDTO>();
+                List<GDPROptionDTO> optionDtos = new List<GDPROptionDTO>();
                 // There is one DTO per visible option, each carrying the same selected channel.
                 foreach (GDPROptionCell optioncell in GdprOptions)
                 {
-                    DTO.Add(new GDPROptionDTO()
+                    optionDtos.Add(new GDPROptionDTO()
                     {
                         Code = optioncell.GDPROption.code,
                         IsAccepted = optioncell.IsAccepted,
@@ -294,7 +294,7 @@ namespace DorveNo.Onboarding.ViewModels
                 // The order matters. The choices are saved first, then the profile is reloaded so
                 // the shell's user reflects them, and only then does the app move on to adding a
                 // vehicle.
-                await ProfileOperations.SaveGDPROptions(DTO, _token);
+                await ProfileOperations.SaveGDPROptions(optionDtos, _token);
                 LorreVikProfile profile = await ProfileOperations.GetProfile(_token);
                 ShellViewModel.SetUser(profile);
                 NavigationParameters navParam = new NavigationParameters();
@@ -365,10 +365,10 @@ namespace DorveNo.Onboarding.ViewModels
         /// </summary>
         private async Task NextStep()
         {
-            List<GDPROptionDTO> DTO = new List<GDPROptionDTO>();
+            List<GDPROptionDTO> optionDtos = new List<GDPROptionDTO>();
             foreach (GDPROptionCell optioncell in GdprOptions)
             {
-                DTO.Add(new GDPROptionDTO()
+                optionDtos.Add(new GDPROptionDTO()
                 {
                     Code = optioncell.GDPROption.code,
                     IsAccepted = optioncell.IsAccepted,
@@ -376,7 +376,7 @@ namespace DorveNo.Onboarding.ViewModels
                 });
             }
 
-            await ProfileOperations.SaveGDPROptions(DTO, _token);
+            await ProfileOperations.SaveGDPROptions(optionDtos, _token);
             LorreVikProfile profile = await ProfileOperations.GetProfile(_token);
             ShellViewModel.SetUser(profile);
             NavigationParameters navParam = new NavigationParameters();

@@ -176,16 +176,16 @@ namespace DorveNo.Profile.ViewModels
             ButtonTextColor = _wlsvm.global.secondaryButton.textColor;
             TextColor = _wlsvm.MyProfile.labelColor;
 
-            List<GDPROptionCell> lgoc = new List<GDPROptionCell>();
+            List<GDPROptionCell> optionCells = new List<GDPROptionCell>();
 
             // Each visible option starts from the profile's stored acceptance for the same code,
             // and from false when the profile, its list or a matching code is absent.
             foreach (var option in _wlsvm?.gdpr?.gdprOptin?.gdprOptions?.Where(o => o.profileVisible) ?? (new List<GDPROption>()))
             {
-                lgoc.Add(new GDPROptionCell(option, _profile?.GDPROptions?.FirstOrDefault(o => o.Code == option.code)?.IsAccepted ?? false));
+                optionCells.Add(new GDPROptionCell(option, _profile?.GDPROptions?.FirstOrDefault(o => o.Code == option.code)?.IsAccepted ?? false));
             }
 
-            GdprOptions = new ObservableCollection<GDPROptionCell>(lgoc);
+            GdprOptions = new ObservableCollection<GDPROptionCell>(optionCells);
             // Options area is hidden when no option is profile-visible; saving then sends an empty
             // list.
             IsOptionsVisible = GdprOptions.Count > 0;
