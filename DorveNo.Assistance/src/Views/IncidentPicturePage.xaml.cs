@@ -123,7 +123,6 @@ namespace DorveNo.Assistance.Views
                         var image = _imageToCreate;
                         _imageToCreate.SuccessCommand = new Command(() =>
                         {
-                            if (!PictureDisplay.Children.Contains(image)) return;
                             _aM = picture;
                             _imageToCreate = image;
                             UploadImage();

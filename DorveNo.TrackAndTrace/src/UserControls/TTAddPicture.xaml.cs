@@ -66,7 +66,6 @@ namespace DorveNo.TrackAndTrace.UserControls
                         var image = _imageToCreate;
                         _imageToCreate.SuccessCommand = new Command(() =>
                         {
-                            if (!PictureDisplay.Children.Contains(image)) return;
                             _aM = media;
                             _imageToCreate = image;
                             UploadImage();
