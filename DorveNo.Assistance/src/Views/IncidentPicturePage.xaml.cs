@@ -1,7 +1,6 @@
 using FFImageLoading.Forms;
 using System;
 using System.Threading.Tasks;
-using System.Windows.Input;
 using DorveNo.Assistance.ViewModels;
 using DorveNo.Common.Converters;
 using DorveNo.Common.CustomControls;

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Input;
 using FFImageLoading.Forms;
 using DorveNo.DataTransferObjects.DTO;
 using DorveNo.TrackAndTrace.ViewModels;
