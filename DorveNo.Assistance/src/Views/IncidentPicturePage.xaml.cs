@@ -14,10 +14,6 @@ namespace DorveNo.Assistance.Views
 {
     public partial class IncidentPicturePage : GenericPage, MobileFabric.Infrastructure.Interfaces.IView
     {
-        private AssistanceMedia _aM;
-
-        private CachedImage _imageToCreate;
-
         private bool _animationStarted = false;
 
         private string _textFreeEntry;
@@ -84,10 +80,6 @@ namespace DorveNo.Assistance.Views
         /// </summary>
         private void LoadPictureDisplay()
         {
-            // Cleared first so a reload with no pending image leaves nothing for UploadImage to
-            // act on.
-            _aM = null;
-            _imageToCreate = null;
             var pictures = (ViewModel as MainPageViewModel).Pictures;
             if (pictures == null)
             {
@@ -103,10 +95,9 @@ namespace DorveNo.Assistance.Views
                 {
                     if (picture.MustCreateImage)
                     {
-                        _aM = picture;              
                         // Loaded at full 1080x1920 so the JPEG re-encoded in UploadImage keeps
                         // that resolution, unlike the 65-high thumbnails below.
-                        _imageToCreate = new CachedImage()
+                        var image = new CachedImage()
                         {
                             CacheDuration = TimeSpan.FromDays(30),
                             DownsampleWidth = 1080,
@@ -119,14 +110,8 @@ namespace DorveNo.Assistance.Views
                         };
                         // Upload starts only once this image has loaded, since its pixels are what
                         // gets encoded.
-                        var image = _imageToCreate;
-                        _imageToCreate.SuccessCommand = new Command(() =>
-                        {
-                            _aM = picture;
-                            _imageToCreate = image;
-                            UploadImage();
-                        });
-                        PictureDisplay.Children.Add(_imageToCreate, cpt % 4, cpt / 4);
+                        image.SuccessCommand = new Command(() => UploadImage(picture, image));
+                        PictureDisplay.Children.Add(image, cpt % 4, cpt / 4);
                         // Skips the preview button and the cpt increment, so the next item shares
                         // this cell.
                         continue;
@@ -190,11 +175,10 @@ namespace DorveNo.Assistance.Views
         /// <summary>
         /// async void: an exception in encoding or upload is not observed by any caller.
         /// </summary>
-        private async void UploadImage()
+        private async void UploadImage(AssistanceMedia media, CachedImage image)
         {
             // Quality 92 at 1080x1920, the same bounds the image was downsampled to.
-            var media = _aM;
-            var data = await _imageToCreate.GetImageAsJpgAsync(92, 1080, 1920);
+            var data = await image.GetImageAsJpgAsync(92, 1080, 1920);
             media.Data = data;
             // The await may resume off the UI thread, so the view-model call is marshalled back.
             Device.BeginInvokeOnMainThread(() =>

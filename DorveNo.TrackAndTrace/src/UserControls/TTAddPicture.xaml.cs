@@ -10,8 +10,6 @@ namespace DorveNo.TrackAndTrace.UserControls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TTAddPicture : ContentView
     {
-        private AssistanceMedia _aM;
-        private CachedImage _imageToCreate;
         private bool _animationStarted;
         private string _textFreeEntry;
 
@@ -32,9 +30,6 @@ namespace DorveNo.TrackAndTrace.UserControls
         /// </summary>
         private void LoadPictureDisplay()
         {
-            // Cleared so that a previous layout's pending image is never uploaded again.
-            _aM = null;
-            _imageToCreate = null;
             var ViewModel = BindingContext as MainPageViewModel;
 
             var Medias = ViewModel == null
@@ -50,8 +45,7 @@ namespace DorveNo.TrackAndTrace.UserControls
                     if (media.MustCreateImage)
                     {
                         // Each media that needs creating uploads itself once its image has loaded.
-                        _aM = media;
-                        _imageToCreate = new CachedImage()
+                        var image = new CachedImage()
                         {
                             CacheDuration = TimeSpan.FromDays(30),
                             DownsampleWidth = 1080,
@@ -62,15 +56,9 @@ namespace DorveNo.TrackAndTrace.UserControls
                             Source = media.Source,
                             Aspect = Aspect.AspectFill,
                         };
-                        var image = _imageToCreate;
-                        _imageToCreate.SuccessCommand = new Command(() =>
-                        {
-                            _aM = media;
-                            _imageToCreate = image;
-                            UploadImage();
-                        });
+                        image.SuccessCommand = new Command(() => UploadImage(media, image));
                         
-                        PictureDisplay.Children.Add(_imageToCreate,
+                        PictureDisplay.Children.Add(image,
                             i % 4,
                             i / 4);
                         // An image still being created gets no preview button.
@@ -150,12 +138,9 @@ namespace DorveNo.TrackAndTrace.UserControls
             }
         }
 
-        async void UploadImage()
+        async void UploadImage(AssistanceMedia aM, CachedImage image)
         {
             // Encodes as JPEG at quality 92, at the same 1080 by 1920 used for downsampling.
-            var image = _imageToCreate;
-            var aM = _aM;
-            if (image == null || aM == null) return;
             byte[] b = await image.GetImageAsJpgAsync(92, 1080, 1920);
             aM.Data = b;
 
