@@ -193,15 +193,7 @@ namespace DorveNo.ConnnectedCar.ViewModels
 
         public ICommand RefreshTripsCommand
         {
-            get
-            {
-                return new Command(() => CallAuthorizedService<Task>(async () =>
-                {
-                    await RefreshTrips();
-                    IsListRefreshing = false;
-                },
-                true, true, ManageSynevelError));
-            }
+            get { return new Command(LoadTrips); }
         }
 
         public ICommand RefreshLocationsCommand
@@ -1012,6 +1004,15 @@ namespace DorveNo.ConnnectedCar.ViewModels
             {
                 return;
             }
+            LoadTrips();
+        }
+
+        /// <summary>
+        /// Loads the trips as a service call, for the trips tab and its pull-to-refresh; a failure
+        /// goes to ManageSynevelError.
+        /// </summary>
+        void LoadTrips()
+        {
             CallAuthorizedService<Task>(async () =>
             {
                 await RefreshTrips();
