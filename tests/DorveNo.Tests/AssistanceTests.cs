@@ -291,6 +291,28 @@ namespace DorveNo.Tests
         }
 
         [Fact]
+        public void WhenOnlyACallIsOfferedTheProvenChangedNumberDialsTheHelpLine()
+        {
+            var request = Compose();
+            Settings.global.options.callConfirm = false;
+            Settings.global.options.callBack = false;
+            _app.Do(() => request.EditFieldCommand.Execute("0"));
+            _app.Do(() => { request.PopupEntry = "0470112233"; request.ValidateEditFieldCommand.Execute(null); });
+            Assert.True(_app.WaitFor(() => request.PhoneNumber == "+32470112233"));
+            var pictures = ToPictures(request, "Engine", "Yes, but it stops");
+            _app.Do(() => pictures.ChooseAssistanceTypeCommand.Execute(null));
+            Assert.True(_app.WaitFor(() => _app.Page is DorveNo.Onboarding.Views.CheckPhoneNumberPage), "page: " + _app.Page);
+            var check = _app.ViewModel<CheckPhoneNumberPageViewModel>();
+            var code = _app.Server.LastSmsCode("+32470112233");
+            Dialogs.Answerer = d => d.Buttons[1];
+            _app.Do(() => { check.CodeNum1 = code.Substring(0, 1); check.CodeNum2 = code.Substring(1, 1); check.CodeNum3 = code.Substring(2, 1); check.CodeNum4 = code.Substring(3, 1); });
+            _app.Do(() => check.NextStepCommand.Execute(null));
+
+            Assert.True(_app.WaitFor(() => DeviceSetup.OpenedUris.Any()), "page: " + _app.Page);
+            Assert.Equal("tel:+3220000000", DeviceSetup.OpenedUris.Last().ToString());
+        }
+
+        [Fact]
         public void AScheduledCallBackBooksItsSlotWhichIsNoLongerOffered()
         {
             var choose = Submit(ToPictures(Compose(), "Engine", "Yes, but it stops"));

@@ -976,9 +976,9 @@ namespace DorveNo.Onboarding.ViewModels
 
         private async void ContinueAfterCallAssistance(bool isTTAvailable)
         {
-            // By default the number dialled is _phoneNumber. A VIP vehicle is sent to its own
-            // number when the settings allow VIP display.
-            var uri = "tel:" + _phoneNumber;
+            // By default the number dialled is the white label's call number. A VIP vehicle is sent
+            // to its own number when the settings allow VIP display.
+            var uri = "tel:" + ((IWhiteLabelSettings)ShellViewModel).WhiteLabelSettings.global.application.callNumber;
             if (((IWhiteLabelSettings)ShellViewModel).WhiteLabelSettings.global.options.showVip && _infoProspect.vehicle.Vip)
             {
                 uri = "tel:" + _infoProspect.vehicle.VipNumber;
