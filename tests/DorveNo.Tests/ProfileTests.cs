@@ -7,6 +7,7 @@ using DorveNo.Onboarding.ViewModels;
 using DorveNo.Onboarding.Views;
 using DorveNo.Operations.Profile;
 using DorveNo.Phone;
+using MobileFabric.Infrastructure.Classes;
 using DorveNo.Profile.ViewModels;
 using DorveNo.Profile.Views;
 using Xamarin.Forms;
@@ -203,6 +204,14 @@ namespace DorveNo.Tests
             var page = Assert.IsType<DorveNo.Terms.Views.MainPage>(_app.Page);
             var file = (string)_app.Server.State.WhiteLabels[0].Settings["terms"]["file"]["en"];
             Assert.Equal(file, ((UrlWebViewSource)page.FindByName<WebView>("browser").Source).Url);
+
+            // Opened for a consent's help file, the page shows that file.
+            var help = (string)_app.Server.State.WhiteLabels[0].Settings["gdpr"]["gdprTerms"]["privacyNote"]["en"];
+            var parameters = new NavigationParameters();
+            parameters.Parameters.Add("ValidatingGDPROption", new DorveNo.Common.Classes.GDPROption { code = "HelpButton", helpFileLocation = new DorveNo.Common.Classes.MultiLangualText { en = help } });
+            _app.Do(() => _app.Shell.NavigateToModulePage("DorveNo.Terms.Views.MainPage, DorveNo.Terms", false, parameters));
+            page = Assert.IsType<DorveNo.Terms.Views.MainPage>(_app.Page);
+            Assert.Equal(help, ((UrlWebViewSource)page.FindByName<WebView>("browser").Source).Url);
         }
 
         [Fact]

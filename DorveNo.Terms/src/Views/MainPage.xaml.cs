@@ -22,8 +22,8 @@ namespace DorveNo.Terms.Views
 		}
 
 		/// <summary>
-		/// This page always shows the generic terms file and reads it straight from the shell's
-		/// white-label settings, not from the view model's Html.
+		/// The web view shows the view model's Html: the document its constructor or NavigatedTo
+		/// chose, the generic terms when nothing else was asked for.
 		/// </summary>
 		public MainPage(MainPageViewModel viewModel)
 		{
@@ -38,10 +38,7 @@ namespace DorveNo.Terms.Views
 
 			DependencyService.Get<IGoogleAnalyticsService>().RegisterScreen("Terms", typeof(MainPage).AssemblyQualifiedName);
 
-			var _converter = new IWhiteLabelMultiLanguageToStringConverter();
-			// The converter picks the language-specific string from the multi-language value; its
-			// result is used directly as the web view address.
-			browser.Source = _converter.Convert(((viewModel.ShellViewModel) as IWhiteLabelSettings).WhiteLabelSettings.terms.file, null, null, null) as string;
+			browser.SetBinding(WebView.SourceProperty, nameof(MainPageViewModel.Html));
 		}
 	}
 }
