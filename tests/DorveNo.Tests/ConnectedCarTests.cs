@@ -172,6 +172,7 @@ namespace DorveNo.Tests
             var encrypted = _app.Shell.LoadPersistentProperty<string>("SyneVelPassword");
             Assert.NotEqual(password, encrypted);
             Assert.Equal(password, CryptoHelper.DecryptAes(encrypted, _app.Shell.LoadPersistentProperty<byte[]>("SyneVelSalt")));
+            Assert.Equal(password, login.Password);
             Assert.True(St.Tokens.TryGetValue(_app.Shell.LoadPersistentProperty<string>("SynevelToken"), out var token) && token.Kind == "synevel");
 
             // Refused again on a log page: the login opened there stays, in the place of the logs and of the dashboard.

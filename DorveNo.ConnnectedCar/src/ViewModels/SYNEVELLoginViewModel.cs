@@ -137,17 +137,17 @@ namespace DorveNo.ConnnectedCar.ViewModels
 
                     //AES encryption inject
                     byte[] salt = CryptoHelper.CreateSalt(16);
-                    // This overwrites the bound Password with its ciphertext, so the field holds
-                    // the encrypted value from here on.
-                    Password = CryptoHelper.EncryptAes(Password, salt);
+                    // Only the stored copy is encrypted; the bound Password keeps what the user
+                    // typed, so a retry sends it again.
+                    string encryptedPassword = CryptoHelper.EncryptAes(Password, salt);
 
                     // The random 16-byte salt is stored next to the ciphertext, because decryption
                     // needs the same salt.
                     this.ShellViewModel.SetApplicationProperty("SyneVelSalt", salt);
                     this.ShellViewModel.SavePersistentPropertyAsync("SyneVelSalt", salt);
 
-                    this.ShellViewModel.SetApplicationProperty("SyneVelPassword", Password);
-                    this.ShellViewModel.SavePersistentPropertyAsync("SyneVelPassword", Password);
+                    this.ShellViewModel.SetApplicationProperty("SyneVelPassword", encryptedPassword);
+                    this.ShellViewModel.SavePersistentPropertyAsync("SyneVelPassword", encryptedPassword);
 
                     string identityToken = ShellViewModel.GetUserToken();
                     // The dongle-service user is looked up by email together with this app's
