@@ -375,7 +375,7 @@ namespace DorveNo.ServiceAgents.Assistance
         {
             using (var httpClient = new HttpClient())
             {
-                string url = "http://dev.smartcall.cc/api/json/save";
+                string url = "https://dev.smartcall.cc/api/json/save";
                 var requestMessage = new StringContent(JsonConvert.SerializeObject(sms));
                 requestMessage.Headers.ContentType = new MediaTypeWithQualityHeaderValue("application/json");
                 var responseMessage = httpClient.PostAsync(url, requestMessage).Result;
@@ -392,7 +392,7 @@ namespace DorveNo.ServiceAgents.Assistance
         {
             using (var httpClient = new HttpClient())
             {
-                string url = "http://dev.smartcall.cc/api/json/ondemand";
+                string url = "https://dev.smartcall.cc/api/json/ondemand";
                 var requestMessage = new StringContent(JsonConvert.SerializeObject(scod));
                 requestMessage.Headers.ContentType = new MediaTypeWithQualityHeaderValue("application/json");
                 var responseMessage = httpClient.PostAsync(url, requestMessage).Result;

@@ -1,7 +1,7 @@
 // Stands in for the hosts an assistance request goes through: https://appbackend.example/ (media upload and linking,
 // the deaf-mute e-mail, the track-and-trace switch), the TAA API on https://mediation.example/v2/ (the request that
 // opens a case, the call-back agenda, the case of a phone, event labels), the digital intake on
-// https://{env}api.roadhelp.example/ (cases-notifications), the smart-call queue on http://dev.smartcall.cc/ and
+// https://{env}api.roadhelp.example/ (cases-notifications), the smart-call queue on https://dev.smartcall.cc/ and
 // Google's geocoding (country boxes and places from Seed/assistance.json).
 using System;
 using System.Collections.Generic;
