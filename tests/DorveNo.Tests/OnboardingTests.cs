@@ -239,6 +239,13 @@ namespace DorveNo.Tests
             var optins = _app.ViewModel<GDPROptinsViewModel>();
             _app.Do(() => optins.HelpButtonGdprOptinCommand.Execute(optins.GdprOptions[0]));
             DeviceSetup.PressBack();
+            // A mandatory choice left open stops the step with its message.
+            var news = optins.GdprOptions[0].GDPROption;
+            news.isMandatory = true;
+            news.errorMessage = new MultiLangualText { en = "Please choose the news." };
+            _app.Do(() => optins.NextStepCommand.Execute(null));
+            Assert.Equal("Please choose the news.", _app.Shell.Dialogs.Last().Message);
+            Assert.IsType<GDPROptins>(_app.Page);
             _app.Do(() => { optins.SelectAcceptedCommand.Execute(optins.GdprOptions[0]); optins.SelectedChannel = "SMS"; optins.NextStepCommand.Execute(null); });
 
             Assert.True(_app.WaitFor(() => _app.Page?.GetType().Name == "AddVehiclePage"), ScreenReader.Read());

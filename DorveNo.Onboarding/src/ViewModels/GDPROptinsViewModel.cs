@@ -275,8 +275,13 @@ namespace DorveNo.Onboarding.ViewModels
 
         private void NextStepExecute()
         {
-            // Mandatory options are not checked before saving; CheckFields is never called here.
-            // Any acceptance state is sent as is.
+            // A mandatory option left unaccepted stops the step with its own error message.
+            string message = CheckFields();
+            if (!string.IsNullOrEmpty(message))
+            {
+                ShellViewModel.ShowMessage(TranslatorManager.GetTranslation("Warning"), message, "Ok");
+                return;
+            }
             CallAuthorizedService(async () =>
             {
                 List<GDPROptionDTO> optionDtos = new List<GDPROptionDTO>();
