@@ -82,6 +82,32 @@ namespace DorveNo.Tests
         }
 
         [Fact]
+        public void TheEllatoCarouselGivesEachPageItsOwnText()
+        {
+            var ellato = new DorveNo.Backend.WhiteLabel { Id = (int)DorveNo.Common.Enums.WhiteLabelIdentifiers.Ellato, Modified = DateTime.UtcNow };
+            lock (_app.Server.State)
+            {
+                ellato.Settings = _app.Server.State.WhiteLabels[0].Settings.DeepClone();
+                _app.Server.State.WhiteLabels.Add(ellato);
+            }
+            try
+            {
+                ContextHelper.deepLinking = null;
+                _app.Start(0, DorveNo.Common.Enums.WhiteLabelIdentifiers.Ellato);
+                var vm = _app.ViewModel<LanguageViewModel>();
+                _app.Do(() => vm.ChooseLanguageCommand.Execute(vm.Languages.Single(l => l.CultureInfo == "en")));
+                var carousel = _app.ViewModel<CarouselPageViewModel>();
+                Assert.True(_app.WaitFor(() => carousel.CarouselList.Count == 3));
+                Assert.Equal(new[] { "Ask for assistance in a few taps.", "See when help arrives.", "Keep your vehicles at hand." },
+                    carousel.CarouselList.Select(p => p.RawText.Trim()));
+            }
+            finally
+            {
+                lock (_app.Server.State) _app.Server.State.WhiteLabels.Remove(ellato);
+            }
+        }
+
+        [Fact]
         public void EmailLoginChecksItsFieldsAndTellsAWrongPassword()
         {
             var login = ToLogin();

@@ -93,7 +93,7 @@ namespace DorveNo.Onboarding.ViewModels
             var formattedString2 = new FormattedString();
             formattedString2.Spans.Add(new Span { Text = TxtMessage2Part1 + " " , ForegroundColor = Color.FromHex(whiteLabelSettings.WhiteLabelSettings.global.secondaryText.color), FontSize = 18 });
             formattedString2.Spans.Add(new Span { Text = TxtMessage2Part2, ForegroundColor = Color.FromHex(whiteLabelSettings.WhiteLabelSettings.global.secondaryText.color), FontSize = 18 });
-            var rawText2 = TxtWelcomePart1 + " " + TxtWelcomePart2 + " " + TxtWelcomePart3 + " " + TxtWelcomePart4 + " " + TxtWelcomePart5 + " " + TxtWelcomePart6;
+            var rawText2 = TxtMessage2Part1 + " " + TxtMessage2Part2 + " " + TxtMessage2Part3;
             // Index 1 places the page after the first page and before the third, matching the
             // order LoadCarouselList uses. This assumes the first page is already in the list.
             CarouselList.Insert(1, new CarouselItem 
@@ -174,7 +174,7 @@ namespace DorveNo.Onboarding.ViewModels
                 }
             }
 
-            // Built whatever isTTActive is, but used only when the middle page is added.
+            // Built whatever isTTActive is: Guide's middle page and Ellato's third page use it.
             var rawText2 = TxtWelcomePart1 + " " + TxtWelcomePart2 + " " + TxtWelcomePart3 + " " + TxtWelcomePart4 + " " + TxtWelcomePart5 + " " + TxtWelcomePart6;
 
             //Third Page
@@ -226,7 +226,8 @@ namespace DorveNo.Onboarding.ViewModels
                         Icon = (ImageSource)converter.Convert(whiteLabelSettings.WhiteLabelSettings.landingPages.pages[1].icon, null, null, null),
                         Title = TxtTitle2,
                         FormattedString = formattedString2,
-                        RawText = rawText2
+                        // Ellato's middle page shows the Message2 texts, which rawText3 joins.
+                        RawText = rawText3
                     });
                 }
 
@@ -240,7 +241,8 @@ namespace DorveNo.Onboarding.ViewModels
                         Icon = (ImageSource)converter.Convert(whiteLabelSettings.WhiteLabelSettings.landingPages.pages[2].icon, null, null, null),
                         Title = TxtTitle3,
                         FormattedString = formattedString3,
-                        RawText = rawText3
+                        // Its third page shows the Welcome texts, which rawText2 joins.
+                        RawText = rawText2
                     });
                 }
             }
