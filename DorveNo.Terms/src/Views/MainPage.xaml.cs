@@ -1,9 +1,7 @@
 #region Using Directives
 
 using MobileFabric.Infrastructure.Interfaces;
-using DorveNo.Common.Converters;
 using DorveNo.Common.CustomControls;
-using DorveNo.Common.Interfaces;
 using DorveNo.Common.Services;
 using DorveNo.Terms.ViewModels;
 using Xamarin.Forms;
@@ -22,8 +20,8 @@ namespace DorveNo.Terms.Views
 		}
 
 		/// <summary>
-		/// The web view shows the view model's Html: the document its constructor or NavigatedTo
-		/// chose, the generic terms when nothing else was asked for.
+		/// The web view is bound to the view model's Html: the document its constructor or
+		/// NavigatedTo chose, the generic terms when nothing else was asked for.
 		/// </summary>
 		public MainPage(MainPageViewModel viewModel)
 		{
@@ -37,8 +35,6 @@ namespace DorveNo.Terms.Views
 			InitializeComponent();
 
 			DependencyService.Get<IGoogleAnalyticsService>().RegisterScreen("Terms", typeof(MainPage).AssemblyQualifiedName);
-
-			browser.SetBinding(WebView.SourceProperty, nameof(MainPageViewModel.Html));
 		}
 	}
 }
